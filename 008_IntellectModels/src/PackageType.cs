@@ -1,0 +1,11 @@
+namespace IntellectModels
+{
+    /// <summary>
+    /// Query asks, Answer replies.
+    /// </summary>
+    public enum PackageType
+    {
+        Query,
+        Answer
+    }
+}

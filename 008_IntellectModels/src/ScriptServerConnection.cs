@@ -1,0 +1,12 @@
+namespace IntellectModels
+{
+	/// <summary>
+	/// Same layout as HttpServerConnection; Connected is zero.
+	/// </summary>
+	public enum ScriptServerConnection
+	{
+		Connected = 0,
+		Disconnected,
+		Unknown
+	}
+}

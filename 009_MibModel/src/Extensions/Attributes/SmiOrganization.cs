@@ -1,0 +1,9 @@
+using System;
+
+namespace Mib.Model.Extensions.Attributes
+{
+    [AttributeUsage(AttributeTargets.Property)]
+    public class SmiOrganization : Attribute
+    {
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using System.Xml.Serialization;
+
+namespace Universal.Common.Base {
+    /// <summary>
+    /// Groups the video and audio settings of one media stream so both serialize together.
+    /// </summary>
+    [Serializable]
+    public struct stream_parameters {
+        [XmlAttribute]
+        public video_parameters video_param;
+        [XmlAttribute]
+        public audio_parameters audio_param;
+
+    }
+}
