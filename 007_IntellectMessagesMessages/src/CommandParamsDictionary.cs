@@ -1,0 +1,89 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Xml;
+using System.Xml.Schema;
+using System.Xml.Serialization;
+
+namespace IntellectMessages
+{
+    /// <summary>
+    /// Command parameters by name. Each value crosses the XML envelope with the name of its type,
+    /// enums as their integer, so the reader gets the same boxed value back.
+    /// </summary>
+    public class CommandParamsDictionary<TKey, TValue> : Dictionary<TKey, TValue>, IXmlSerializable
+    {
+        public XmlSchema GetSchema() => null;
+
+        public void ReadXml(XmlReader reader)
+        {
+            bool empty = reader.IsEmptyElement;
+            reader.ReadStartElement();
+            if (empty)
+                return;
+
+            while (reader.MoveToContent() == XmlNodeType.Element)
+            {
+                var key = (TKey)Convert.ChangeType(reader.GetAttribute("Key"), typeof(TKey), CultureInfo.InvariantCulture);
+                var typeName = reader.GetAttribute("Type");
+                object value = null;
+
+                if (reader.IsEmptyElement)
+                {
+                    if (typeName != null)
+                        value = FromText(string.Empty, Type.GetType(typeName, true));
+                    reader.Read();
+                }
+                else
+                {
+                    var text = reader.ReadElementContentAsString();
+                    value = typeName == null ? null : FromText(text, Type.GetType(typeName, true));
+                }
+
+                this[key] = (TValue)value;
+            }
+
+            reader.ReadEndElement();
+        }
+
+        public void WriteXml(XmlWriter writer)
+        {
+            foreach (var pair in this)
+            {
+                writer.WriteStartElement("Param");
+                writer.WriteAttributeString("Key", Convert.ToString(pair.Key, CultureInfo.InvariantCulture));
+
+                object value = pair.Value;
+                if (value != null)
+                {
+                    var type = value.GetType();
+                    if (type.IsEnum)
+                    {
+                        type = Enum.GetUnderlyingType(type);
+                        value = Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
+                    }
+
+                    writer.WriteAttributeString("Type", type.FullName);
+                    writer.WriteString(value is DateTime time
+                        ? time.ToString("o", CultureInfo.InvariantCulture)
+                        : Convert.ToString(value, CultureInfo.InvariantCulture));
+                }
+
+                writer.WriteEndElement();
+            }
+        }
+
+        private static object FromText(string text, Type type)
+        {
+            if (type == typeof(string))
+                return text;
+            if (type == typeof(DateTime))
+                return DateTime.Parse(text, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
+            if (type == typeof(Guid))
+                return Guid.Parse(text);
+            if (type == typeof(TimeSpan))
+                return TimeSpan.Parse(text, CultureInfo.InvariantCulture);
+            return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
+        }
+    }
+}
