@@ -38,7 +38,7 @@ namespace Mib.Model
                 Type = mibLine.Trim();
                 return;
             }
-            Type = mibLine.Substring(0, typeStart).TrimStart(SmiKeywords.StartEndTrim);
+            Type = mibLine.Substring(0, typeStart).Trim();
             // Brackets, the word SIZE and spaces are removed, leaving for example 0..255.
             mibLine = mibLine.Substring(typeStart).Replace(SmiKeywords.ROUND_BRACKET_START, string.Empty).Replace(SmiKeywords.ROUND_BRACKET_STOP, string.Empty).Replace(SIZE, string.Empty).Replace(SmiKeywords.SPACE, string.Empty);
             // Splitting on dots with empty entries removed turns 0..255 into 0 and 255; a single

@@ -59,6 +59,7 @@ namespace Mib.Model
             }
             else
             {
+                DataType = block.Substring(0, start).Trim();
                 block = block.Substring(start).TrimStart(SmiKeywords.StartEndTrim);
 
                 start = block.IndexOf("}");

@@ -294,9 +294,10 @@ namespace Mib.Model
                                 {
                                     throw new NotSupportedException();
                                 }
-                                // Unlike the outer switch, this path does not add the module
-                                // identity to ObjectIdentifierList.
+                                // As in the outer switch, the module identity joins ObjectIdentifierList
+                                // so the objects after a type assignment find it as their parent.
                                 ModuleIdentity = MibModuleIdentity.FromString(block.ToString(), ObjectIdentifierList, Imports);
+                                ObjectIdentifierList.Add(ModuleIdentity);
                                 block.Clear();
                                 break;
                             case "TRAP-TYPE":

@@ -29,7 +29,7 @@ namespace Mib
         /// <summary>
         /// 通知 v2
         /// </summary>
-        public const string NOTIF = "NOTIFICATION-TYPE";
+        public const string NOTIFICATION_TYPE = "NOTIFICATION-TYPE";
         /// <summary>
         /// 通知
         /// </summary>
@@ -68,11 +68,11 @@ namespace Mib
         /// <summary>
         /// 状态
         /// </summary>
-        public const string OID_STATUS = "STATUS";
+        public const string STATUS = "STATUS";
         /// <summary>
         /// 描述
         /// </summary>
-        public const string OID_DESCRIPTION = "DESCRIPTION";
+        public const string DESCRIPTION = "DESCRIPTION";
         /// <summary>
         /// 默认值类型
         /// </summary>
@@ -84,7 +84,7 @@ namespace Mib
         /// <summary>
         /// 引用
         /// </summary>
-        public const string OID_REFERENCE = "REFERENCE";
+        public const string REFERENCE = "REFERENCE";
         /// <summary>
         /// 增强
         /// </summary>
@@ -105,11 +105,11 @@ namespace Mib
         /// <summary>
         /// 版本
         /// </summary>
-        public const string MODULE_REVISION = "REVISION";
+        public const string REVISION = "REVISION";
         /// <summary>
         /// 对象
         /// </summary>
-        public const string OBJS = "OBJECTS";
+        public const string OBJECTS = "OBJECTS";
         /// <summary>
         /// 企业标记
         /// </summary>
@@ -137,7 +137,7 @@ namespace Mib
         /// <summary>
         /// 包括的头部
         /// </summary>
-        public const string IMPORT_FROM = "FROM";
+        public const string FROM = "FROM";
 
         /// <summary>
         /// 换行模式字符
@@ -166,7 +166,7 @@ namespace Mib
         /// <summary>
         /// 等号标识
         /// </summary>
-        public const string Equal = "::=";
+        public const string ASSIGNMENT = "::=";
 
         /// <summary>
         /// 双制表符
@@ -176,5 +176,14 @@ namespace Mib
         /// 单制表符
         /// </summary>
         public const string Tab = "     ";
+
+        public const string QUOTE = "\"";
+        public const string SPACE = " ";
+        public const string COMMA = ",";
+        public const string SINGLE_LINE_COMMENT = "--";
+        public const string ROUND_BRACKET_START = "(";
+        public const string ROUND_BRACKET_STOP = ")";
+        public const string CURLY_BRACKET_START = "{";
+        public const string CURLY_BRACKET_STOP = "}";
     }
 }

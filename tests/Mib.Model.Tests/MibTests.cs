@@ -1,0 +1,132 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Mib.Model;
+using Mib.Model.Base;
+using Mib.Model.Enums;
+using Mib.Model.Extensions.Attributes;
+using Xunit;
+
+namespace Mib.Model.Tests
+{
+    [SmiObjectIdentity("unit", 1, Status.Current, Description = "One unit")]
+    public class Unit : ObjectIdentity
+    {
+        [SmiObjectType("unitName", 1, Status.Current, Access.ReadOnly)]
+        public string Name = "u1";
+        [SmiObjectType("unitCount", 2, Status.Current, Access.ReadWrite, SyntaxDefaultType.Integer32)]
+        public int Count = 3;
+    }
+
+    public class Station : ModuleIdentity
+    {
+        [SmiLastUpdate]
+        public override DateTime? LastUpdated { get; set; } = new DateTime(2024, 1, 15);
+        public Unit Unit = new Unit();
+        [SmiObjectType("uptime", 2, Status.Current, Access.ReadOnly, SyntaxDefaultType.TimeTicks)]
+        public int Uptime = 42;
+    }
+
+    public class TwiceNumbered : Station
+    {
+        [SmiObjectType("again", 2, Status.Current, Access.ReadOnly)]
+        public int Again = 1;
+    }
+
+    public class MibTests
+    {
+        static readonly string SampleFile = Path.Combine(Path.GetDirectoryName(typeof(MibTests).Assembly.Location), "SAMPLE-MIB.mib");
+
+        static string[] Tree(RootMib mib)
+        {
+            return mib.ObjectIdentifierList.Select(c => c.Name + " " + c.Oid).ToArray();
+        }
+
+        [Fact]
+        public void ParsesMibFileIntoTreeWithOids()
+        {
+            var mib = RootMib.FromMibFileInfo(new FileInfo(SampleFile));
+
+            Assert.Equal("SAMPLE-MIB", mib.Name);
+            Assert.Equal(new[] { "sampleMib .99999", "sampleObjects .99999.1", "sampleName .99999.1.1", "sampleState .99999.1.2", "sampleStateChange .99999.2" }, Tree(mib));
+            Assert.Equal("enterprises", mib.ModuleIdentity.Parent.Name);
+            var level = Assert.Single(mib.DataTypes);
+            Assert.Equal(new object[] { "SampleLevel", "Integer32", 0, 100 }, new object[] { level.Name, level.Type, level.MinSize, level.MaxSize });
+            var name = (MibObjectType)mib.ObjectIdentifierList[2];
+            Assert.Equal(new object[] { "DisplayString", 0, 32, Access.ReadOnly }, new object[] { name.Syntax.DataType, name.Syntax.MinSize, name.Syntax.MaxSize, name.Access });
+            Assert.Equal("sampleState", Assert.Single(((MibNotificationType)mib.ObjectIdentifierList[4]).Objects).Name);
+        }
+
+        [Fact]
+        public void WrittenMibReadsBackIntoTheSameTree()
+        {
+            var mib = RootMib.FromMibFileInfo(new FileInfo(SampleFile));
+            var file = mib.ToFile(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".mib"));
+            try
+            {
+                var again = RootMib.FromMibFileInfo(file);
+                Assert.Equal(Tree(mib), Tree(again));
+                Assert.Equal(mib.Imports.ToString(), again.Imports.ToString());
+                Assert.Equal(mib.DataTypes.Single().ToString(), again.DataTypes.Single().ToString());
+                Assert.Equal(new DateTime(2024, 1, 15), again.ModuleIdentity.Revisions.Single().RevisionDate);
+            }
+            finally
+            {
+                file.Delete();
+            }
+        }
+
+        [Fact]
+        public void GeneratesMibFromAnnotatedObjectWithOidMap()
+        {
+            var map = new Dictionary<string, DictionaryEntry>();
+            var station = new Station { Organization = "Org" };
+
+            var mib = RootMib.FromSampleObject(station, map);
+
+            Assert.Equal(new[] { "1.3.6.1.4.1.80000.1.1", "1.3.6.1.4.1.80000.1.2", "1.3.6.1.4.1.80000.2" }, map.Keys.OrderBy(c => c).ToArray());
+            Assert.Equal("Count", ((MemberInfo)map["1.3.6.1.4.1.80000.1.2"].Key).Name);
+            Assert.Same(station.Unit, map["1.3.6.1.4.1.80000.1.2"].Value);
+            Assert.Same(station, map["1.3.6.1.4.1.80000.2"].Value);
+            var back = RootMib.FromString(mib.ToString());
+            Assert.Equal(new[] { "telnolio .80000", "unit .80000.1", "unitName .80000.1.1", "unitCount .80000.1.2", "uptime .80000.2" }, Tree(back));
+            Assert.Equal("Integer32", ((MibObjectType)back.ObjectIdentifierList[3]).Syntax.DataType);
+            Assert.Equal("Org", back.ModuleIdentity.Organization.Trim());
+        }
+
+        [Fact]
+        public void ImportsSplitPerFrom()
+        {
+            var imports = MibImportList.FromString("IMPORTS a, b FROM X-MIB\n  c\n  FROM Y-MIB;");
+
+            Assert.Equal(new[] { "X-MIB: a b", "Y-MIB: c" }, imports.Items.Select(c => c.From + ": " + string.Join(" ", c.Items)).ToArray());
+            Assert.Equal(new[] { "a", "b", "c" }, imports.ImportItems.ToArray());
+            Assert.Equal(new[] { "a", "b", "c" }, MibImportList.FromString(imports.ToString()).ImportItems.ToArray());
+        }
+
+        [Fact]
+        public void ValueListSyntaxKeepsItsTypeWhenWrittenBack()
+        {
+            var syntax = MibSyntax.FromString("SYNTAX INTEGER { up(1),\ndown(2) }");
+            var again = MibSyntax.FromString(syntax.ToString());
+
+            Assert.Equal("INTEGER", again.DataType);
+            Assert.Equal(new[] { "up(1)", "down(2)" }, again.ValueList.Select(c => c.ToString()).ToArray());
+        }
+
+        [Fact]
+        public void RejectsWhatItCannotReadOrWrite()
+        {
+            Assert.Throws<NotSupportedException>(() => RootMib.FromMibFileInfo(new FileInfo(Path.ChangeExtension(SampleFile, ".txt"))));
+            Assert.Throws<NotSupportedException>(() => RootMib.FromMibFileInfo(new FileInfo(SampleFile)).ToFile(Path.Combine(Path.GetTempPath(), "out.txt")));
+            Assert.Throws<NotSupportedException>(() => RootMib.FromSampleObject(new Unit()));
+            Assert.Throws<NotSupportedException>(() => RootMib.FromSampleObject(new TwiceNumbered()));
+            // A parent that is neither defined before nor imported.
+            var text = File.ReadAllText(SampleFile).Replace("{ enterprises 99999 }", "{ nowhere 99999 }");
+            Assert.Throws<NotSupportedException>(() => RootMib.FromString(text));
+        }
+    }
+}
