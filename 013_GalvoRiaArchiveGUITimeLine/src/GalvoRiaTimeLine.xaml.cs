@@ -372,13 +372,14 @@ namespace GalvoRia.Archive.GUI.TimeLine
                 render = new RenderControl(800, 18);
                 if (render.Initialized)
                     CurrentTimeLine.Items.Add(render.parent);
-
+                // Read here because this loop runs on a worker thread and a ScrollViewer may only
+                // be read on the UI thread.
+                maxScrollerOffset = scroller.ScrollableWidth;
             }), null);
 
             visibleTimeLineArea.OnMarginChange+=new OnMarginChangeDelegate(visibleTimeLineArea_OnMarginChange);
 
             scrollerOffset = minScrollerOffset = 0;
-            maxScrollerOffset = scroller.ScrollableWidth;
 
             bool loadOK = true;
             bool mSingle_ = mSingle;

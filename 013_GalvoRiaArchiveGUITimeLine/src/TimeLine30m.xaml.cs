@@ -6,8 +6,6 @@ namespace GalvoRia.Archive.GUI.TimeLine
 	using System.Windows.Media;
 	using System.Windows.Shapes;
 	using System;
-	using GalvoRia.Library;
-	using GalvoRia.Archive.GUI.Controls;
 	
 	/// <summary>
 	/// Interaction logic for TimeLine30m.xaml

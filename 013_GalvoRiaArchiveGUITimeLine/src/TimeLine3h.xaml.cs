@@ -6,7 +6,6 @@ namespace GalvoRia.Archive.GUI.TimeLine
 	using System.Windows.Media;
 	using System.Windows.Shapes;
 	using System;
-	using GalvoRia.Library;
 	
 	/// <summary>
 	/// Interaction logic for TimeLine3h.xaml
