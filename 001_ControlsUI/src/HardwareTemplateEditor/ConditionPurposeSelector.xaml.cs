@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Collections.Generic;
 using System;
+using GalvoRia.Common.Enums;
 
 namespace ControlsUI.HardwareTemplateEditor
 {

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using GalvoRia.Common.Enums;
 using GalvoRia.Common.Enums.Extensions;
 namespace ControlsUI.HardwareTemplateEditor
 {

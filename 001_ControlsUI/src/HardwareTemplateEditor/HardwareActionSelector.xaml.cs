@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
+using GalvoRia.Common.Enums;
 using GalvoRia.Common.Enums.Extensions;
 
 namespace ControlsUI.HardwareTemplateEditor
