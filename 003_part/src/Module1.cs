@@ -5,74 +5,77 @@ using System.Security;
 
 internal partial class Module1
 {
+	[DllImport("msvcrt.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "malloc", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe void* @new(uint p0);
 
-	[DllImport(".", CallingConvention = CallingConvention.StdCall, EntryPoint = "?WMCreateWriter@@YAJPAUIUnknown@@PAPAUIWMWriter@@@Z", SetLastError = true)]
+	[DllImport("wmvcore.dll", CallingConvention = CallingConvention.StdCall, EntryPoint = "WMCreateWriter", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe int WMCreateWriter(IUnknown* p0, IWMWriter** p1);
 
-	[DllImport(".", CallingConvention = CallingConvention.StdCall, EntryPoint = "?WMCreateProfileManager@@YAJPAPAUIWMProfileManager@@@Z", SetLastError = true)]
+	[DllImport("wmvcore.dll", CallingConvention = CallingConvention.StdCall, EntryPoint = "WMCreateProfileManager", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe int WMCreateProfileManager(IWMProfileManager** p0);
 
-	[DllImport(".", CallingConvention = CallingConvention.StdCall, EntryPoint = "?SetRect@@YAHPAUtagRECT@@HHHH@Z", SetLastError = true)]
+	[DllImport("user32.dll", CallingConvention = CallingConvention.StdCall, EntryPoint = "SetRect", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe int SetRect(tagRECT* p0, int p1, int p2, int p3, int p4);
 
-	[DllImport(".", CallingConvention = CallingConvention.Cdecl, EntryPoint = "?free@@YAXPAX@Z", SetLastError = true)]
+	[DllImport("msvcrt.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "free", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe void free(void* p0);
 
-	[DllImport(".", CallingConvention = CallingConvention.StdCall, EntryPoint = "?AVIFileInit@@YAXXZ", SetLastError = true)]
+	[DllImport("avifil32.dll", CallingConvention = CallingConvention.StdCall, EntryPoint = "AVIFileInit", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void AVIFileInit();
 
-	[DllImport(".", CallingConvention = CallingConvention.StdCall, EntryPoint = "?AVIStreamWrite@@YAJPAUIAVIStream@@HHPAXH_KKPAH1@Z", SetLastError = true)]
+	[DllImport("avifil32.dll", CallingConvention = CallingConvention.StdCall, EntryPoint = "AVIStreamWrite", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe int AVIStreamWrite(IAVIStream* p0, int p1, int p2, void* p3, int p4, uint p5, int* p6, int* p7);
 
-	[DllImport(".", CallingConvention = CallingConvention.StdCall, EntryPoint = "?AVIFileRelease@@YAKPAUIAVIFile@@@Z", SetLastError = true)]
+	[DllImport("avifil32.dll", CallingConvention = CallingConvention.StdCall, EntryPoint = "AVIFileRelease", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe uint AVIFileRelease(IAVIFile* p0);
 
-	[DllImport(".", CallingConvention = CallingConvention.StdCall, EntryPoint = "?AVIStreamRelease@@YAKPAUIAVIStream@@@Z", SetLastError = true)]
+	[DllImport("avifil32.dll", CallingConvention = CallingConvention.StdCall, EntryPoint = "AVIStreamRelease", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe uint AVIStreamRelease(IAVIStream* p0);
 
-	[DllImport(".", CallingConvention = CallingConvention.StdCall, EntryPoint = "?AVIStreamSetFormat@@YAJPAUIAVIStream@@HPAXH@Z", SetLastError = true)]
+	[DllImport("avifil32.dll", CallingConvention = CallingConvention.StdCall, EntryPoint = "AVIStreamSetFormat", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe int AVIStreamSetFormat(IAVIStream* p0, int p1, void* p2, int p3);
 
-	[DllImport(".", CallingConvention = CallingConvention.StdCall, EntryPoint = "?AVIFileCreateStreamW@@YAJPAUIAVIFile@@PAPAUIAVIStream@@PAU_AVISTREAMINFOW@@@Z", SetLastError = true)]
+	[DllImport("avifil32.dll", CallingConvention = CallingConvention.StdCall, EntryPoint = "AVIFileCreateStreamW", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe int AVIFileCreateStreamW(IAVIFile* p0, IAVIStream** p1, _AVISTREAMINFOW* p2);
 
-	[DllImport(".", CallingConvention = CallingConvention.StdCall, EntryPoint = "?AVIFileOpenW@@YAJPAPAUIAVIFile@@PA_WIPAU_GUID@@@Z", SetLastError = true)]
+	[DllImport("avifil32.dll", CallingConvention = CallingConvention.StdCall, EntryPoint = "AVIFileOpenW", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe int AVIFileOpenW(IAVIFile** p0, char* p1, uint p2, _GUID* p3);
 
+	[DllImport("msvcrt.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "free", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe void delete(void* p0);
 
+	[DllImport("msvcrt.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "malloc", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern unsafe void* NewArray(uint p0);
 
-	[DllImport(".", CallingConvention = CallingConvention.StdCall, EntryPoint = "?Sleep@@YAXK@Z", SetLastError = true)]
+	[DllImport("kernel32.dll", CallingConvention = CallingConvention.StdCall, EntryPoint = "Sleep", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void Sleep(uint p0);
