@@ -176,7 +176,7 @@ namespace GalvoRia.Archive.ReaderClient
 						continue;
 					}
 					ReaderChannel.clientStream = ReaderChannel.client.GetStream();
-					byte[] id1 = ReaderChannel.SimpleRequest(ReaderTag.GetVersion, id);
+					byte[] id1 = ReaderChannel.SimpleRequest(ReaderTag.Open, id);
 					length = CheckVersion(ReaderChannel.accessIpAddress, id1);
 					if (length < 0)
 					{
@@ -222,7 +222,7 @@ namespace GalvoRia.Archive.ReaderClient
 				}
 				if (request)
 				{
-					result = ReaderChannel.SimpleRequest(ReaderTag.GetFill, null);
+					result = ReaderChannel.SimpleRequest(ReaderTag.GetFillArchInfo, null);
 					if (result == null)
 					{
 						SetConnected(false);

@@ -10,7 +10,6 @@ using System.IO;
 
 using GalvoRia.Realtime.BaseTypes.Enums;
 using GalvoRia.Archive.ReaderBase;
-using GalvoRia.Archive.ReaderBase.Interfaces;
 using GalvoRia.Archive.ReaderBase.Structs;
 using GalvoRia.Archive.ReaderBase.Enums;
 using GalvoRia.Archive.ReaderClient.Interfaces;
@@ -356,7 +355,7 @@ namespace GalvoRia.Archive.ReaderClient
                         if (answerTag != ctag)
                         {
                             // skip late timeline answers
-                            if (answerTag == ReaderTag.GetETL || answerTag == ReaderTag.GetSpan)
+                            if (answerTag == ReaderTag.NewGetTimeLine || answerTag == ReaderTag.GetTimeLine)
                                 continue;
 
                             failed = true;
@@ -448,7 +447,7 @@ namespace GalvoRia.Archive.ReaderClient
         {
             byte[] Access = new byte[1];
             Access[0] = FreeAccess ? (byte)1 : (byte)0;
-            return RequestOK(ReaderTag.SetFreeArchiveLimit, Access);
+            return RequestOK(ReaderTag.SetFreeArchiveAccess, Access);
         }
 
         /// <summary>
@@ -522,7 +521,7 @@ namespace GalvoRia.Archive.ReaderClient
                 pb = ms.ToArray();
             }
 
-            ReaderTag tag = ReaderTag.GetETL;
+            ReaderTag tag = ReaderTag.NewGetTimeLine;
             int len = 4;
             // Version 6 and later return one combined event timeline (GetETL), which is split per
             // channel here. Older servers return, per channel, a length-prefixed span block
@@ -530,7 +529,7 @@ namespace GalvoRia.Archive.ReaderClient
             // for the new form and 4 bytes per channel for the old one.
             if (vers < 6)
             {
-                tag = ReaderTag.GetSpan;
+                tag = ReaderTag.GetTimeLine;
                 len = 4 * count;
             }
 
@@ -657,38 +656,38 @@ namespace GalvoRia.Archive.ReaderClient
 
                 switch ((EventTag) evt.State)
                 {
-                    case EventTag.input_state:
-                    case EventTag.ack_event:
-                    case EventTag.motion_static:
+                    case EventTag.VideoDetect:
+                    case EventTag.VideoAlarm:
+                    case EventTag.VideoOff:
                         {
                             log[event_count] = evt;
                             event_count++;
                         }
                         break;
 
-                    // All these event kinds are shown as input_TSM.
-                    case EventTag.input_TSM:
-                    case EventTag.move_cam:
-                    case EventTag.move_cam_ex:
-                    case EventTag.input_tag:
-                    case EventTag.input_daytimer:
-                    case EventTag.input_week:
-                    case EventTag.input_month:
-                    case EventTag.input_month_year:
-                    case EventTag.input_ack:
-                    case EventTag.input_motion:
-                    case EventTag.input_ack_motion:
-                    case EventTag.input_stream:
-                    case EventTag.input_stream_prev:
-                    case EventTag.find_mtn:
+                    // All these detector event kinds are shown as TamperingDetection.
+                    case EventTag.TamperingDetection:
+                    case EventTag.FaceDetection:
+                    case EventTag.AudioDetection:
+                    case EventTag.PassingDetection:
+                    case EventTag.EnteringDetection:
+                    case EventTag.ExitingDetection:
+                    case EventTag.AppearingDetection:
+                    case EventTag.DisappearingDetection:
+                    case EventTag.PacketLostDetection:
+                    case EventTag.HighDensityDetection:
+                    case EventTag.Alarm1InputDetection:
+                    case EventTag.Alarm2InputDetection:
+                    case EventTag.Alarm3InputDetection:
+                    case EventTag.Alarm4InputDetection:
                         {
-                            evt.State = (byte)EventTag.input_TSM;
+                            evt.State = (byte)EventTag.TamperingDetection;
                             log[event_count] = evt;
                             event_count++;
                         }
                         break;
 
-                    case EventTag.sync_start:
+                    case EventTag.VideoStart:
                         {
                             if (!motion)
                             {
@@ -712,15 +711,15 @@ namespace GalvoRia.Archive.ReaderClient
                         }
                         break;
 
-                    case EventTag.sync_end:
-                    case EventTag.sync_end_prev:
-                    case EventTag.sync_end_next:
-                    case EventTag.sync_end_all:
+                    case EventTag.VideoFinal:
+                    case EventTag.AbnormalWriterFinal:
+                    case EventTag.InvalidEvent:
+                    case EventTag.WriterFinal:
                         {
                             if (motion)
                             {
                                 // Close Motion
-                                evt.State = (byte)EventTag.sync_end;
+                                evt.State = (byte)EventTag.VideoFinal;
 
                                 // Set correct duration
                                 if (time > evt.Time)
@@ -904,7 +903,7 @@ namespace GalvoRia.Archive.ReaderClient
         /// <summary>
         /// Decodes an old-format event-log block: an int32 header length and header, then 12-byte
         /// items of an int32 event code and an OLE date. Servers up to version 3 use other codes:
-        /// 16 maps to ack_event and everything else to input_state. Decoding stops at the first
+        /// 16 maps to VideoAlarm and everything else to VideoDetect. Decoding stops at the first
         /// error, and the events read so far are returned.
         /// </summary>
         private TimelineRecord[] BytesToLog(byte vers, ushort chNum, DateTime Date, byte[] pbEvtInfo)
@@ -937,7 +936,7 @@ namespace GalvoRia.Archive.ReaderClient
                     offset += sizeof(UInt64);
 
                     if (vers <= 3)
-                        evt = evt == 16 ? (byte)EventTag.ack_event : (byte)EventTag.input_state;
+                        evt = evt == 16 ? (byte)EventTag.VideoAlarm : (byte)EventTag.VideoDetect;
 
                     TimelineRecord te = new TimelineRecord();
 
@@ -974,7 +973,7 @@ namespace GalvoRia.Archive.ReaderClient
         {
             byte[] pb = TwoDatesToToByteArray(dtFrom, dtTo);
 
-            byte[] reqest = SimpleRequest(ReaderTag.GetFilesSize, pb);
+            byte[] reqest = SimpleRequest(ReaderTag.GetFileSize, pb);
 
             pb = null;
             long ReqestedSize = -1;
@@ -997,11 +996,11 @@ namespace GalvoRia.Archive.ReaderClient
 
         public byte[] DownloadFrame()
         {
-            return SimpleRequest(ReaderTag.DownloadPackArch, null);
+            return SimpleRequest(ReaderTag.DownloadFrame, null);
         }
         public bool StopDownload()
         {
-            return RequestOK(ReaderTag.DownloadPackStop, null);
+            return RequestOK(ReaderTag.StopDownload, null);
         }
 
         #endregion
@@ -1034,7 +1033,7 @@ namespace GalvoRia.Archive.ReaderClient
                 pb = ms.ToArray();
             }
 
-            byte [] rc = SimpleRequest(ReaderTag.GetEvtList, pb);
+            byte [] rc = SimpleRequest(ReaderTag.GetEventList, pb);
             pb = null;
 
             ArchiveEvent[] aes = ArchiveEvent.ByteArrayToArchiveEvents(rc);
@@ -1047,7 +1046,7 @@ namespace GalvoRia.Archive.ReaderClient
         {
             byte[] pb = Marker.ToArray(Version(ipAddressInt));
 
-            return RequestOK(ReaderTag.SetMark, pb);
+            return RequestOK(ReaderTag.SetMarker, pb);
         }
 
         public bool DeleteMarker(long id)
@@ -1062,7 +1061,7 @@ namespace GalvoRia.Archive.ReaderClient
                 pb = ms.ToArray();
             }
 
-            return RequestOK(ReaderTag.DeleteMark, pb);
+            return RequestOK(ReaderTag.DeleteMarker, pb);
         }
 
         /// <summary>
@@ -1093,7 +1092,7 @@ namespace GalvoRia.Archive.ReaderClient
                 nc = ms.ToArray();
             }
 
-            byte[] rc = SimpleRequest(ReaderTag.GetMarkList, nc);
+            byte[] rc = SimpleRequest(ReaderTag.SelectMarkers, nc);
             nc = null;
 
             ArchiveMarker[] arc = ArchiveMarker.ByteArrayToArchiveMarkers(rc, vers);
@@ -1214,7 +1213,7 @@ namespace GalvoRia.Archive.ReaderClient
                 ArchQueue.Clear();
             }
 
-            ArchQueue.Enqueue(ReaderTag.Play);
+            ArchQueue.Enqueue(ReaderTag.StartPlay);
 
             // Wakes the worker at once instead of after its one-second wait.
             ArchClosing.Set();
@@ -1230,7 +1229,7 @@ namespace GalvoRia.Archive.ReaderClient
         }
         
         /// <summary>
-        /// Tries Rebind first. If that fails, it reconnects twice, 1 s apart, before giving up.
+        /// Tries ExtendLease first. If that fails, it reconnects twice, 1 s apart, before giving up.
         /// Then it refreshes the streams and restarts playback through StartPlay.
         /// </summary>
         public bool RestartPlay(byte[] nChannels, DateTime dt, bool Backward, double speed, int audioChannel)
@@ -1239,7 +1238,7 @@ namespace GalvoRia.Archive.ReaderClient
                 return false;
 
             // First time try to rebind request
-            if (!RequestOK(ReaderTag.Rebind, null))
+            if (!RequestOK(ReaderTag.ExtendLease, null))
             {
                 // Second time try to reestablish connection
                 if (!ConnectToServer())
@@ -1288,7 +1287,7 @@ namespace GalvoRia.Archive.ReaderClient
         }
         /// <summary>
         /// With no worker running, playback is restarted through the render instead of queuing
-        /// Continue. The same applies to the speed methods below.
+        /// Play. The same applies to the speed methods below.
         /// </summary>
         public void Play()
         {
@@ -1302,7 +1301,7 @@ namespace GalvoRia.Archive.ReaderClient
             }
             else
             {
-                ArchQueue.Enqueue(ReaderTag.Continue);
+                ArchQueue.Enqueue(ReaderTag.Play);
                 ArchClosing.Set();
             }
         }
@@ -1382,7 +1381,7 @@ namespace GalvoRia.Archive.ReaderClient
                 return;
 
             audioRequest[0] = (byte)audioChannel;
-            ArchQueue.Enqueue(ReaderTag.ChangeAudio);
+            ArchQueue.Enqueue(ReaderTag.SetAudioIndex);
             ArchClosing.Set();
 
         }
@@ -1452,7 +1451,7 @@ namespace GalvoRia.Archive.ReaderClient
                 pb[0] = m_Render.Synchro() ? (byte)1 : (byte)0;
             }
 
-            byte[] reqest = SimpleRequest(ReaderTag.GetTimestump, pb);
+            byte[] reqest = SimpleRequest(ReaderTag.GetCurrentDateTime, pb);
 
             if (reqest == null)
                 return false;
@@ -1597,11 +1596,11 @@ namespace GalvoRia.Archive.ReaderClient
                             ReaderTag comand = ArchQueue.Dequeue();
                             switch (comand)
                             {
-                                case ReaderTag.Play:
+                                case ReaderTag.StartPlay:
                                     work = RequestOK(comand, playRequest);
                                     m_speed = playRequest_speed;
                                     break;
-                                case ReaderTag.Continue:
+                                case ReaderTag.Play:
                                 case ReaderTag.Pause:
                                     work = RequestOK(comand, null);
                                     break;
@@ -1614,7 +1613,7 @@ namespace GalvoRia.Archive.ReaderClient
                                     // value.
                                     work = SetSpeed(m_Render.GetSpeed());
                                     break;
-                                case ReaderTag.ChangeAudio:
+                                case ReaderTag.SetAudioIndex:
                                     work = RequestOK(comand, audioRequest);
                                     break;
                                 default:
@@ -1669,7 +1668,7 @@ namespace GalvoRia.Archive.ReaderClient
             string specStr = string.Empty;
             stat = StatisticsManager.EmptyStatistics();
 
-            byte[] exch = SimpleRequest(ReaderTag.Stat, null);
+            byte[] exch = SimpleRequest(ReaderTag.GetFACount, null);
 
             if (exch != null)
             {
@@ -1748,7 +1747,7 @@ namespace GalvoRia.Archive.ReaderClient
 
         public bool SetReaderPause()
         {
-            return RequestOK(ReaderTag.SetReaderPause, null);
+            return RequestOK(ReaderTag.ReaderPause, null);
         }
 
         #endregion

@@ -50,7 +50,7 @@ namespace GalvoRia.Archive.WriterClient
                 cameraIndex = cameraIndex & 0xff | ClientService.ServerIndecies[ipAddress] << 8;
             }
             this.cameraIndex=(ushort)cameraIndex;
-            WP.State = WorkState.Active;
+            WP.State = WorkState.On;
             CheckWriter();
         }
 
@@ -129,12 +129,12 @@ namespace GalvoRia.Archive.WriterClient
                 Tag tag;
                 switch (ctag)
                 {
-                    case WriterTag.CWriterIsActive: tag = Tag.MSEventRecordRequest; break;
-                    case WriterTag.CWriterWorkState: tag = Tag.MSSetWorkState; break;
-                    case WriterTag.CWriterCheckWriter: tag = Tag.MSTryToActive; break;
-                    case WriterTag.CWriterWriterParameters: tag = Tag.MStateRequest; break;
-                    case WriterTag.CWriterWriterParametersSet: tag = Tag.MStateSet; break;
-                    case WriterTag.CWriterAllocation: tag = Tag.MAllocationsRequest; break;
+                    case WriterTag.SetExternalEventRecord: tag = Tag.SetExternalEventRecord; break;
+                    case WriterTag.SetWorkState: tag = Tag.SetWorkState; break;
+                    case WriterTag.CheckWriter: tag = Tag.CheckWriter; break;
+                    case WriterTag.GetWriterParam: tag = Tag.GetWriterParameters; break;
+                    case WriterTag.SetWriterParam: tag = Tag.SetWriterParameters; break;
+                    case WriterTag.GetFACount: tag = Tag.GetFACount; break;
                     // Writer tags with no gateway equivalent return null, and error stays true.
                     default: return null;
                 }
@@ -170,7 +170,7 @@ namespace GalvoRia.Archive.WriterClient
         private bool GetWriterParameters(ref WriterParameters WriterParameters)
         {
             bool error;
-            byte[] buff = SimpleRequest(WriterTag.CWriterWriterParameters, null, out error);
+            byte[] buff = SimpleRequest(WriterTag.GetWriterParam, null, out error);
             if (buff == null) return false;
             byte version = WriterParameters.FromArray(buff);
             // The stored version is only ever raised here, never lowered, so a parameter reply
@@ -186,7 +186,7 @@ namespace GalvoRia.Archive.WriterClient
             // The parameter block is serialized in the format of the version currently known for
             // this address.
             byte[] buff = WriterParameters.ToArray(Version(ipAddress));
-            byte[] response = SimpleRequest(WriterTag.CWriterWriterParametersSet, buff, out error);
+            byte[] response = SimpleRequest(WriterTag.SetWriterParam, buff, out error);
             buff = null;
             response = null;
             return !error;
@@ -251,7 +251,7 @@ namespace GalvoRia.Archive.WriterClient
         public bool SetWorkState(WorkState state)
         {
             bool error;
-            byte[] response = SimpleRequest(WriterTag.CWriterWorkState, new byte[] {(byte)state}, out error);
+            byte[] response = SimpleRequest(WriterTag.SetWorkState, new byte[] {(byte)state}, out error);
             return !error;
         }
 
@@ -260,7 +260,7 @@ namespace GalvoRia.Archive.WriterClient
             // No request is sent below version 3. An unknown version (0) also gives false.
             if (Version(ipAddress) < EXTERNALEVENT_VERSION) return false;
             bool error;
-            byte[] response = SimpleRequest(WriterTag.CWriterIsActive, new byte[] { (byte)(SwitchOn ? 1 : 0) }, out error);
+            byte[] response = SimpleRequest(WriterTag.SetExternalEventRecord, new byte[] { (byte)(SwitchOn ? 1 : 0) }, out error);
             return !error;
         }
 
@@ -332,11 +332,11 @@ namespace GalvoRia.Archive.WriterClient
             {
                 RefreshWP();
                 // Recorders older than version 3, including version 0 when the version is unknown,
-                // accept modes only up to SoftEvent. Higher values are lowered to SoftEvent rather
+                // accept modes only up to RecordOnEvent. Higher values are lowered to RecordOnEvent rather
                 // than rejected.
-                if ((Version(ipAddress) < EXTERNALEVENT_VERSION) && (value > ChanelWorkMode.SoftEvent))
+                if ((Version(ipAddress) < EXTERNALEVENT_VERSION) && (value > ChanelWorkMode.RecordOnEvent))
                 {
-                    value = ChanelWorkMode.SoftEvent;
+                    value = ChanelWorkMode.RecordOnEvent;
                 }
 
                 WP.WorkMode = value;
@@ -347,14 +347,14 @@ namespace GalvoRia.Archive.WriterClient
         public bool SaveAllSettingsCam()
         {
             bool error;
-            SimpleRequest(WriterTag.CWriterSaveAllSettingsCam, null, out error);
+            SimpleRequest(WriterTag.SaveAllSettingsCam, null, out error);
             return !error;
         }
 
         public bool SaveAllSettingsAllCam(byte[] nChannels)
         {
             bool error;
-            SimpleRequest(WriterTag.CWriterSaveAllSettingsAllCam, nChannels, out error);
+            SimpleRequest(WriterTag.SaveAllSettingsAllCam, nChannels, out error);
             return !error;
         }
 
@@ -364,14 +364,14 @@ namespace GalvoRia.Archive.WriterClient
             // from the recorder.
             WP_RefreshTime = DateTime.MinValue;
             bool error;
-            SimpleRequest(WriterTag.CWriterLoadAllSettingsCam, null, out error);
+            SimpleRequest(WriterTag.LoadAllSettingsCam, null, out error);
             return !error;
         }
 
         public bool CheckWriter()
         {
             bool error;
-            byte[] data = SimpleRequest(WriterTag.CWriterCheckWriter, null, out error);
+            byte[] data = SimpleRequest(WriterTag.CheckWriter, null, out error);
             bool hasResponse = !error;
             if (hasResponse)
             {
@@ -393,7 +393,7 @@ namespace GalvoRia.Archive.WriterClient
             string res = string.Empty;
             stat = StatisticsManager.EmptyStatistics();
             bool error;
-            byte[] buffer = SimpleRequest(WriterTag.CWriterAllocation, null, out error);
+            byte[] buffer = SimpleRequest(WriterTag.GetFACount, null, out error);
             // When there is no reply, the method returns an empty string and empty statistics.
             if (buffer != null)
             {

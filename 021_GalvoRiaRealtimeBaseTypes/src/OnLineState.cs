@@ -15,10 +15,10 @@ namespace GalvoRia.Realtime.BaseTypes
         /// These shared instances are plain mutable fields, so a caller that edits one changes it
         /// for every user.
         /// </summary>
-        public static OnLineState UnknownOnLineState = new OnLineState {MainOnLineState = StreamOnLineState.SOLS_Unknown, SubOnLineState = StreamOnLineState.SOLS_Unknown};
-        public static OnLineState DisabledOnLineState = new OnLineState {MainOnLineState = StreamOnLineState.SOLS_Disabled, SubOnLineState = StreamOnLineState.SOLS_Disabled };
-        public static OnLineState OffLineOnLineState = new OnLineState {MainOnLineState = StreamOnLineState.SOLS_OffLine, SubOnLineState = StreamOnLineState.SOLS_OffLine};
-        public static OnLineState OnLineOnLineState = new OnLineState {MainOnLineState = StreamOnLineState.SOLS_OnLine, SubOnLineState = StreamOnLineState.SOLS_OnLine};
+        public static OnLineState UnknownOnLineState = new OnLineState {MainOnLineState = StreamOnLineState.Unknown, SubOnLineState = StreamOnLineState.Unknown};
+        public static OnLineState DisabledOnLineState = new OnLineState {MainOnLineState = StreamOnLineState.Disabled, SubOnLineState = StreamOnLineState.Disabled };
+        public static OnLineState OffLineOnLineState = new OnLineState {MainOnLineState = StreamOnLineState.IsOffLine, SubOnLineState = StreamOnLineState.IsOffLine};
+        public static OnLineState OnLineOnLineState = new OnLineState {MainOnLineState = StreamOnLineState.IsOnLine, SubOnLineState = StreamOnLineState.IsOnLine};
 
 
         public StreamOnLineState MainOnLineState;

@@ -13,11 +13,9 @@ namespace GalvoRia.Realtime.RealtimeClient
     using GalvoRia.Archive.BaseTypes.Enums;
     using GalvoRia.BaseClient;
     using GalvoRia.Realtime.BaseTypes;
-    using GalvoRia.Realtime.BaseClient;
     using GalvoRia.Realtime.BaseTypes.Enums;
     using GalvoRia.Realtime.BaseTypes.Structs;
     using GalvoRia.Realtime.RealtimeClient.Interfaces;
-    using GalvoRia.Realtime.RealtimeClient.Events;
 
     #endregion
 
@@ -239,9 +237,9 @@ namespace GalvoRia.Realtime.RealtimeClient
 
         public static InputFormat DefineConfig(int ipAddressInt)
         {
-            // A cached format other than IF_Unknown is returned without any network call.
+            // A cached format other than UNKNOWN is returned without any network call.
             InputFormat inputFormat = ServerConfig[ipAddressInt].InputFormat;
-            if (inputFormat != InputFormat.IF_Unknown)
+            if (inputFormat != InputFormat.UNKNOWN)
                 return inputFormat;
 
             ControlHeader header;
@@ -261,7 +259,7 @@ namespace GalvoRia.Realtime.RealtimeClient
                 }
             }
             else
-                inputFormat = InputFormat.IF_Analog;
+                inputFormat = InputFormat.HIK;
 
             response = null;
             return inputFormat;

@@ -152,29 +152,29 @@ namespace GalvoRia.Realtime.RealtimeClient
         {
             switch ((Tag)header.tag)
             {
-                case Tag.TAG_ON_CHANGE_TIME:
+                case Tag.SendDateTime:
                     return header.size == sizeof(Int64);
 
-                case Tag.TAG_NEW_RECORD:
-                case Tag.TAG_NO_RECORD:
-                case Tag.TAG_NEW_CAMERANAME:
+                case Tag.ArchiveStateOn:
+                case Tag.ArchiveStateOff:
+                case Tag.NewCameraName:
                     return header.size == 0;
 
-                case Tag.TAG_BEEP:
-                case Tag.TAG_LOST_VIDEO_SIGNAL:
-                case Tag.TAG_RESTORE_VIDEO_SIGNAL:
+                case Tag.Beep:
+                case Tag.VideoSignalOff:
+                case Tag.VideoSignalOn:
                     // A size of 0 is allowed here, and buffer then stays null, so handlers for
                     // these tags must test it before indexing.
                     return header.size <= 1;
 
-                case Tag.TAG_REQUEST_MOTION_DETECT:
-                case Tag.TAG_MOTION_DETECT:
-                case Tag.TAG_MOTION_SENSOR:
+                case Tag.MotionDetect:
+                case Tag.AlarmMotionDetect:
+                case Tag.AlarmDetect:
                     // Motion payloads must be a non-zero multiple of the 16-byte record size that
                     // ByteArrayToColorRectList reads.
                     return header.size >= 16 && header.size % 16 == 0;
 
-                case Tag.TAG_NEW_STATE:
+                case Tag.NewState:
                     return header.size == 1;
             }
 
@@ -376,7 +376,7 @@ namespace GalvoRia.Realtime.RealtimeClient
 
 
                     // Servers of version 6 to 10 start video only after the first time event that
-                    // carries a channel count; see TAG_ON_CHANGE_TIME.
+                    // carries a channel count; see SendDateTime.
                     if (version >= 6 && version <= 10)
 						startVideo = true;
                     else if (!isStopped) 
@@ -465,7 +465,7 @@ namespace GalvoRia.Realtime.RealtimeClient
                     byte serverCameraIndex = responseHeader.channelIndex;
                     Tag tag = (Tag)responseHeader.tag;
 
-                    if (tag == Tag.TAG_NEW_STATE) ServerConfiguration.SetRealTimeState(serverIpAddress, serverCameraIndex, buffer[0]);
+                    if (tag == Tag.NewState) ServerConfiguration.SetRealTimeState(serverIpAddress, serverCameraIndex, buffer[0]);
 
                     if (CtrlClient.Retranslator)
                     {
@@ -479,7 +479,7 @@ namespace GalvoRia.Realtime.RealtimeClient
 
                     switch (tag)
                     {
-                        case Tag.TAG_ON_CHANGE_TIME:
+                        case Tag.SendDateTime:
                             // The reference point is reset here, so archiveTime counts forward
                             // from this new server time.
                             startTime = Environment.TickCount;
@@ -522,8 +522,8 @@ namespace GalvoRia.Realtime.RealtimeClient
                             CurrentArchiveTime = NewArchiveTime;
                             break;
 
-                        case Tag.TAG_NEW_RECORD:
-                        case Tag.TAG_NO_RECORD:
+                        case Tag.ArchiveStateOn:
+                        case Tag.ArchiveStateOff:
                             LastLookForServer = DateTime.Now;
 
                             // An event for a camera that is not subscribed means the server's view
@@ -531,13 +531,13 @@ namespace GalvoRia.Realtime.RealtimeClient
                             if (!serverUnit.IsSpying(serverCameraIndex)) serverUnit.changeCameras = true;
                             else if (CheckWriter)
                             {
-                                ExtendedWorkState enState = (tag == Tag.TAG_NEW_RECORD) ? ExtendedWorkState.IS_WRITE_EN : ExtendedWorkState.IS_WRITE_DIS;
+                                ExtendedWorkState enState = (tag == Tag.ArchiveStateOn) ? ExtendedWorkState.OldServerRecordOn : ExtendedWorkState.RecordOff;
                                 CtrlClient.SetRecordState(serverIpAddress, serverCameraIndex, enState);
                                 RealTimeControl.OnSetRecordState(serverCameraIndex, (byte)enState, archiveTime);
                             }
                             break;
 
-                        case Tag.TAG_BEEP: // get vlaue form buffer
+                        case Tag.Beep: // get vlaue form buffer
                             // A beep with an empty payload is a plain beep. With a payload, its
                             // first byte is a record state.
                             if (buffer == null)
@@ -551,22 +551,22 @@ namespace GalvoRia.Realtime.RealtimeClient
                             }
                             break;
 
-                        case Tag.TAG_NEW_CAMERANAME:
+                        case Tag.NewCameraName:
                             serverUnit.RemoveCameraName(serverCameraIndex);
                             RealTimeControl.OnNewCameraName(serverCameraIndex, archiveTime);
                             break;
 
-                        case Tag.TAG_LOST_VIDEO_SIGNAL:
-                        case Tag.TAG_RESTORE_VIDEO_SIGNAL:
-                            EventTag et = tag == Tag.TAG_LOST_VIDEO_SIGNAL ? EventTag.ET_VIDEO_SIGNAL_LOST : EventTag.ET_VIDEO_SIGNAL_RESTORE;
+                        case Tag.VideoSignalOff:
+                        case Tag.VideoSignalOn:
+                            EventTag et = tag == Tag.VideoSignalOff ? EventTag.VideoOff : EventTag.VideoOn;
                             byte videoSensorCaseState = 0;
                             if (buffer != null) videoSensorCaseState = buffer[0];
                             RealTimeControl.OnChangeVideoSignal(serverCameraIndex, serverUnit.CameraNameByInx(serverCameraIndex), et, videoSensorCaseState, archiveTime);
                             break;
 
-                        case Tag.TAG_REQUEST_MOTION_DETECT:
-                        case Tag.TAG_MOTION_DETECT:
-                        case Tag.TAG_MOTION_SENSOR:
+                        case Tag.MotionDetect:
+                        case Tag.AlarmMotionDetect:
+                        case Tag.AlarmDetect:
                             if (!serverUnit.IsSpying(serverCameraIndex)) serverUnit.changeCameras = true;
                             else
                             {
@@ -577,15 +577,15 @@ namespace GalvoRia.Realtime.RealtimeClient
                             }
                             break;
 
-                        case Tag.TAG_NEW_STATE:
+                        case Tag.NewState:
                             RealTimeControl.OnNewState(serverCameraIndex, buffer[0], archiveTime);
                             break;
 
-                        case Tag.TAG_RETRANSLATOR:
+                        case Tag.RetranslatorConfigurationChanged:
                             ApplyNewRetranslatorConfiguration(buffer);
                             break;
 
-                        case Tag.TAG_NEW_SETTINGS:
+                        case Tag.ServerConnected:
                             ServerConfiguration.SetServerConfig(serverIpAddress, buffer);
                             if (!isStopped)
                             {
@@ -594,7 +594,7 @@ namespace GalvoRia.Realtime.RealtimeClient
                             serverUnit.OnChangeState();
                             break;
 
-                        case Tag.TAG_SERVER_REMOVED:
+                        case Tag.ServerNotConnected:
                             ServerConfiguration.SetServerConfig(serverIpAddress, ServerConfig.DefaultServerConfig);
                             serverUnit.OnChangeState();
                             break;
@@ -714,9 +714,9 @@ namespace GalvoRia.Realtime.RealtimeClient
                 ColorRectList[i].rect.left = rect.left;
                 ColorRectList[i].rect.right = rect.right;
                 ColorRectList[i].rect.top = rect.top;
-                if (tag == Tag.TAG_MOTION_SENSOR)
+                if (tag == Tag.AlarmDetect)
                 {
-                    // For TAG_MOTION_SENSOR the event tag comes from the mask of the last
+                    // For AlarmDetect the event tag comes from the mask of the last
                     // rectangle only, because mask is overwritten on every pass.
                     mask = (byte)(rect.bottom >> 24);
                     if (mask <= 2)
@@ -724,11 +724,11 @@ namespace GalvoRia.Realtime.RealtimeClient
                         ColorRectList[i].zoneType = (ZoneType)mask;
                         // A general zone maps to event value 4, while other zone types up to 2
                         // keep their own number.
-                        if (ColorRectList[i].zoneType == ZoneType.ZoneType_general) mask = 4;
+                        if (ColorRectList[i].zoneType == ZoneType.Detect) mask = 4;
                     }
                     else
                     {
-                        ColorRectList[i].zoneType = (ZoneType)ZoneType.ZoneType_ignoring;
+                        ColorRectList[i].zoneType = (ZoneType)ZoneType.Unknown;
 
                         // Masks outside 15..28 in an ignoring zone fall back to event value 3.
                         // Masks inside that range pass through unchanged as the event tag.
@@ -737,7 +737,7 @@ namespace GalvoRia.Realtime.RealtimeClient
                 }
                 else
                 {
-                    ColorRectList[i].zoneType = ZoneType.ZoneType_general;
+                    ColorRectList[i].zoneType = ZoneType.Detect;
                 }
 
             }
@@ -745,11 +745,11 @@ namespace GalvoRia.Realtime.RealtimeClient
 
             switch (tag)
             {
-                case Tag.TAG_REQUEST_MOTION_DETECT:
-                    eventTag = EventTag.ET_MOTION_REQUEST;
+                case Tag.MotionDetect:
+                    eventTag = EventTag.VideoDetect;
                     break;
-                case Tag.TAG_MOTION_DETECT:
-                    eventTag = EventTag.ET_MOTION_DETECT;
+                case Tag.AlarmMotionDetect:
+                    eventTag = EventTag.VideoDetect;
                     break;
                 default:
                     // With no rectangles the loop never runs, and mask keeps its initial value of
@@ -794,7 +794,7 @@ namespace GalvoRia.Realtime.RealtimeClient
         {
             get
             {
-                return CtrlClient.ServerConfig[serverIpAddress].InputFormat != InputFormat._;
+                return CtrlClient.ServerConfig[serverIpAddress].InputFormat != InputFormat.UNKNOWN;
             }
         }
 

@@ -7,6 +7,10 @@ namespace GalvoRia.Archive.ReaderBase.Enums
     {
         Play,
         Stop,
-        Pause
+        Pause,
+        /// <summary>
+        /// The reader's play worker is not running or has no position yet.
+        /// </summary>
+        PlayError
     }
 }

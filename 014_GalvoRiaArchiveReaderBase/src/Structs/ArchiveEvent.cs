@@ -6,7 +6,7 @@ using GalvoRia.Realtime.BaseTypes.Enums;
 namespace GalvoRia.Archive.ReaderBase.Structs
 {
     /// <summary>
-    /// Recorded event; Name and Description are carried only for events tagged Description.
+    /// Recorded event; Name and Description are carried only for events tagged External.
     /// </summary>
     public struct ArchiveEvent
     {
@@ -34,9 +34,9 @@ namespace GalvoRia.Archive.ReaderBase.Structs
                         writer.Write((byte)evn.State);
                         writer.Write(evn.Flags);
                         writer.Write(evn.dtEvent);
-                        // Strings are written only for Description events; the reader uses the
+                        // Strings are written only for External events; the reader uses the
                         // same check, so the two sides must stay in step.
-                        if (evn.State == EventTag.Description)
+                        if (evn.State == EventTag.External)
                         {
                             writer.Write(evn.Name);
                             writer.Write(evn.Description);
@@ -73,7 +73,7 @@ namespace GalvoRia.Archive.ReaderBase.Structs
                             evn.State = (EventTag)reader.ReadByte();
                             evn.Flags = reader.ReadByte();
                             evn.dtEvent = reader.ReadInt64();
-                            if (evn.State == EventTag.Description)
+                            if (evn.State == EventTag.External)
                             {
                                 evn.Name = reader.ReadString();
                                 evn.Description = reader.ReadString();

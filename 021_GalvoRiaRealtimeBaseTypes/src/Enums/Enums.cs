@@ -73,6 +73,8 @@ namespace GalvoRia.Realtime.BaseTypes.Enums
         Alarm3InputDetection = 27,
         //обнаружение тревожного события Alarm-input номер 4
         Alarm4InputDetection = 28,
+        //внешнее событие (SetExternalEventRecord): несёт свои имя и описание
+        External = 29,
 
 
 
@@ -385,6 +387,18 @@ namespace GalvoRia.Realtime.BaseTypes.Enums
 
 
 
+
+    /// <summary>
+    /// Requests of a kept realtime connection, on the numbers of their Tag counterparts:
+    /// IDENTIFY logs in like Tag.Connect, QUIT ends like Tag.Close, and LOOK_FOR_CAMERA names the
+    /// watched cameras, which the server answers with Tag.MotionDetect.
+    /// </summary>
+    public enum Asks
+    {
+        IDENTIFY = Tag.Connect,
+        QUIT = Tag.Close,
+        LOOK_FOR_CAMERA = Tag.MotionDetect
+    }
 
     [Serializable]
     public enum ZoneType

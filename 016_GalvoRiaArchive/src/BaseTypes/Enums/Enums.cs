@@ -9,7 +9,11 @@ namespace GalvoRia.Archive.BaseTypes.Enums
         [Description("Включено")]
         On,
         [Description("Выключено")]
-        Off
+        Off,
+        /// <summary>
+        /// No valid answer was had from the server.
+        /// </summary>
+        WorkingBrokenWrongState
     }
 
     /// <summary>
@@ -52,6 +56,10 @@ namespace GalvoRia.Archive.BaseTypes.Enums
         RecordOff,        
         ConstantRecordOn,
         RecordOnEventReady,
-        RecordOnEventOn
+        RecordOnEventOn,
+        /// <summary>
+        /// No state is known for the channel.
+        /// </summary>
+        WorkingBrokenWrongMeasurements
     }
 }
