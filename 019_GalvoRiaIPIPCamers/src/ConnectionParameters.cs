@@ -141,7 +141,7 @@ namespace GalvoRia.IP.IPCamers
         bool m_InputAudio;
         GalvoRia.IP.IPCamers.Enums.IPCameraType m_IpCameraType;
 
-        GalvoRia.Realtime.BaseTypes.Enums.ChannelType m_Type = GalvoRia.Realtime.BaseTypes.Enums.ChannelType.IPVideoChannel;
+        GalvoRia.Realtime.BaseTypes.Enums.ChannelType m_Type = GalvoRia.Realtime.BaseTypes.Enums.ChannelType.NetworkCamera;
 
         /// <summary>
         /// Constructor
@@ -477,7 +477,7 @@ namespace GalvoRia.IP.IPCamers
             if (!CheckUrls(mainUrl, subUrl, supportsSubChannel, out errorMessage))
                 return null;
 
-            return new ConnectionParameters(ChannelType.IPVideoChannel, channelNum, mainUrl + "↔" + subUrl, "", "", IPCameraType.RTSP_URL, 0, 0, 0, supportsSubChannel, supportsAudio);
+            return new ConnectionParameters(ChannelType.NetworkCamera, channelNum, mainUrl + "↔" + subUrl, "", "", IPCameraType.RTSP_URL, 0, 0, 0, supportsSubChannel, supportsAudio);
         }
         #endregion
         public static string PluginNameByPluginType(IPCameraType camType)

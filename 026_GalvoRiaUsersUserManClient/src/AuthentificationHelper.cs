@@ -37,7 +37,7 @@ namespace GalvoRia.Users.UserManClient
             out UserGroup CurrentUserGroup, out string FN, out string SN, out string LN,
             out string UserConfig, out Dictionary<UserPrivilege, long[]> Privilege)
         {
-            CurrentUserGroup = UserGroup.GroupUser;
+            CurrentUserGroup = UserGroup.User;
             FN = "";
             SN = "";
             LN = "";
@@ -82,7 +82,7 @@ namespace GalvoRia.Users.UserManClient
                     LN = ud.LN;
 
                     UserConfig = ud.UserConfig;
-                    Privilege.Add(UserPrivilege.RecordStateChange, ud.RecordStateChangeAvailable);
+                    Privilege.Add(UserPrivilege.RecordControl, ud.RecordStateChangeAvailable);
                     Privilege.Add(UserPrivilege.PTZControl, ud.PTZControlAvailable);
                     res = true;
                 }
@@ -99,8 +99,8 @@ namespace GalvoRia.Users.UserManClient
                         switch (tag)
                         {
                             case Tag.Error: S = "Сервер авторизации недоступен!"; break;
-                            case Tag.ErrorPasswordAccess: S = "Отказано в доступе, неверный пароль!"; break;
-                            case Tag.ErrorUserAccess: S = "Отказано в доступе, недостаточно прав для выполнения операции!"; break;
+                            case Tag.AccessDeniedInvalidPassword: S = "Отказано в доступе, неверный пароль!"; break;
+                            case Tag.AccessDeniedNoRights: S = "Отказано в доступе, недостаточно прав для выполнения операции!"; break;
                         }
                     }
             }
@@ -225,7 +225,7 @@ namespace GalvoRia.Users.UserManClient
             else if (UserConfig == "") return false;
             FN = ""; SN = ""; LN = "";
 
-            if (!UserData.IsEqualPrivilege(dp[UserPrivilege.RecordStateChange], prevPrivilege[UserPrivilege.RecordStateChange]) ||
+            if (!UserData.IsEqualPrivilege(dp[UserPrivilege.RecordControl], prevPrivilege[UserPrivilege.RecordControl]) ||
                 !UserData.IsEqualPrivilege(dp[UserPrivilege.PTZControl], prevPrivilege[UserPrivilege.PTZControl]))
             {
                 newConfig = true;

@@ -191,9 +191,9 @@ namespace GalvoRia.Users.UserManClient
 
             switch (tag)
             {
-                case Tag.ErrorAccessDenied: throw new AccessViolationException("Отказано в доступе!");
-                case Tag.ErrorPasswordAccess: throw new AccessViolationException("Отказано в доступе, неверный пароль!");
-                case Tag.ErrorUserAccess: throw new AccessViolationException("Отказано в доступе, недостаточно прав для выполнения операции!");
+                case Tag.AccessDenied: throw new AccessViolationException("Отказано в доступе!");
+                case Tag.AccessDeniedInvalidPassword: throw new AccessViolationException("Отказано в доступе, неверный пароль!");
+                case Tag.AccessDeniedNoRights: throw new AccessViolationException("Отказано в доступе, недостаточно прав для выполнения операции!");
             }
             return false;
         }
@@ -492,9 +492,9 @@ namespace GalvoRia.Users.UserManClient
                 bw.Write(Password);
                 request = ms.ToArray();
             }
-            byte[] Answer = ProtectedRequest(Tag.CheckIsInstaller, request, out header);
+            byte[] Answer = ProtectedRequest(Tag.IsInstaller, request, out header);
             bool res = false;
-            if (CheckAnswerTag((Tag)header.tag, Tag.CheckIsInstaller) && Answer != null)
+            if (CheckAnswerTag((Tag)header.tag, Tag.IsInstaller) && Answer != null)
                 res = Answer[0] == 1;
             Answer = null;
             return res;

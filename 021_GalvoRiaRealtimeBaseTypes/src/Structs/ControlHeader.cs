@@ -26,6 +26,11 @@ namespace GalvoRia.Realtime.BaseTypes.Structs
         public int size;
 
         /// <summary>
+        /// Camera index that addresses the connection itself rather than a camera.
+        /// </summary>
+        public const ushort ClientID = ushort.MaxValue;
+
+        /// <summary>
         /// Shared static template for an empty or failed header; it is a mutable public field, so
         /// callers should copy it rather than assign into it.
         /// </summary>
