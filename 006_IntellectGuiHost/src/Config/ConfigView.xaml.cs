@@ -12,7 +12,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Interop;
 using IntellectGuiHost.Config.Common;
 using IntellectModels.ConfigModels;
-using IntellectModels.ConfigModels.Analytics;
 using Application = System.Windows.Application;
 using Point = System.Windows.Point;
 

@@ -116,6 +116,11 @@ namespace IntellectGuiHost.Config.ViewModels
             }
         }
 
+        /// <summary>
+        /// Licence states are shown only after the root has checked them.
+        /// </summary>
+        public bool CanLicenseView => Root?.CanLicenseView == true;
+
         public NestedDeviceTypeViewModel SelectedNestedDeviceType
         {
             // The first read falls back to the first entry of NestedDeviceTypeList and caches it.

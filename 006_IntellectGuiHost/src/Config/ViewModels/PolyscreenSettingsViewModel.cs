@@ -1,5 +1,4 @@
 using System;
-using IntellectGuiHost.Config.Models.Validate;
 using IntellectModels.ConfigModels;
 
 namespace IntellectGuiHost.Config.ViewModels

@@ -7,8 +7,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using IntellectGuiHost.Config.Common;
 using IntellectGuiHost.Config.Models;
-using IntellectGuiHost.Config.Services;
-using IntellectGuiHost.Config.Services.Navigation;
 using IntellectModels;
 using IntellectModels.ConfigModels;
 

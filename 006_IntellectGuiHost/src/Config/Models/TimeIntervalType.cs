@@ -1,0 +1,8 @@
+namespace IntellectGuiHost.Config.Models
+{
+    public enum TimeIntervalType
+    {
+        Sec,
+        Min
+    }
+}

@@ -1,0 +1,8 @@
+namespace IntellectGuiHost.Config.ViewModels
+{
+    public interface IValidatable
+    {
+        bool HasErrors { get; }
+        void ValidateAll();
+    }
+}
