@@ -507,7 +507,7 @@ namespace Universal.Common
                                                {
                                                    CameraIndex = CameraIndex,
                                                    RegistratorIP = RegistratorIP,
-                                                   DriverType = DriverType
+                                                   Driver = DriverType
                                                } , DriverType);
         }
 

@@ -1,6 +1,5 @@
 using System;
 using Universal.BaseTypes.Common;
-using Universal.BaseTypes.Common.RegistratorResponse;
 using Universal.BaseTypes.Enums;
 using Universal.Common.Base;
 using Universal.Common.ChannelScreens;

@@ -30,7 +30,7 @@ namespace Universal.Common
         /// <summary>
         /// Configures the render for channel; archiveStreamStartInfo is for archive view.
         /// </summary>
-        void TuneByChannel(bool isArchiveView, bool proportional, ChannelScreens.BaseChannelScreen channel, BaseTypes.Common.StreamInfo archiveStreamStartInfo);
+        void TuneByChannel(bool isArchiveView, bool proportional, ChannelScreens.BaseChannelScreen channel, BaseTypes.Common.StreamInfo archiveStreamStartInfo = null);
 
         void Pause();
 

@@ -56,7 +56,7 @@ namespace Universal.Common
 
         void UpdateWorkPeriod(int? period);
 
-        void SetVisibleChildsWindows(bool visible);
+        void SetVisibleChildsWindows(bool isVisible);
 
         /// <summary>
         /// Returns whether the window came to the foreground.
@@ -93,7 +93,7 @@ namespace Universal.Common
         /// <summary>
         /// cameraId names the camera whose window type closes.
         /// </summary>
-        void SendCloseCommand(WindowType type, bool rememberWindow, string cameraId);
+        void SendCloseCommand(WindowType type, bool rememberWindows, string cameraId = null);
 
         /// <summary>
         /// isSignalLost shows or clears the lost-signal message.

@@ -70,6 +70,9 @@ namespace GalvoRia.Rtp
         public static extern bool stream_play(int rt_stream);
 
         [DllImport(LibFileName, CallingConvention = CallingConvention.Cdecl)]
+        public static extern bool stream_replay(int rt_stream, [MarshalAs(UnmanagedType.LPWStr)]string clock, double scale);
+
+        [DllImport(LibFileName, CallingConvention = CallingConvention.Cdecl)]
         public static extern bool get_audio_codec(int rt_stream, out RtpBase.Structs.audio_parameters audio_param);
         [DllImport(LibFileName, CallingConvention = CallingConvention.Cdecl)]
         public static extern bool get_video_codec(int rt_stream, out RtpBase.Structs.video_parameters video_param);

@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 using System.Windows;
 using Universal.Common.Polyscreen;
 using GalvoRia.Realtime.BaseTypes.Structs;
-using GalvoRia.Realtime.RealtimeBase;
 using GalvoRia.Realtime.RealtimeClient;
 
 namespace Universal.Common.Base

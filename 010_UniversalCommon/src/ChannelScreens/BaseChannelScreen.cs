@@ -12,6 +12,7 @@ using GalvoRia.Realtime.RealtimeClient.Structs;
 using Universal.Common.ChannelScreens;
 using Universal.BaseTypes.Common;
 using GalvoRia.Realtime.BaseTypes.Structs;
+using GalvoRia.Rtp;
 
 namespace Universal.Common.ChannelScreens
 {
@@ -246,7 +247,7 @@ namespace Universal.Common.ChannelScreens
             m_Paused = false;
 
             // If resuming the paused stream fails, the stream is started again instead.
-            if (!av_client.stream_play(rt_stream))
+            if (!RtpClient.stream_play(rt_stream))
                 stream_start();
         }
 
@@ -411,7 +412,7 @@ namespace Universal.Common.ChannelScreens
             avc_dec.AssignFrameToDecoder((uint)rt_stream, render.WindowInx, frameInx);
         }
 
-        public void Stop(bool forDispose)
+        public void Stop(bool dispose)
         {
             if (!m_bRun)
                 return;
@@ -490,7 +491,7 @@ namespace Universal.Common.ChannelScreens
                 if (KeepStream && rt_stream >= 0 && !m_Paused && CI.VideoType != ReceiveVideoType.Audio
                     && LiveStreamInfo.Type == StreamType.Mjpeg)
                 {
-                    av_client.stream_pause(rt_stream);
+                    RtpClient.stream_pause(rt_stream);
                     m_Paused = true;
                 }
                 else

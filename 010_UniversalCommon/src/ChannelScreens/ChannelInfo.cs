@@ -1,5 +1,6 @@
 using System;
 using GalvoRia.Realtime.RealtimeClient;
+using GalvoRia.Rtp;
 using GalvoRia.Realtime.RealtimeClient.Enums;
 using GalvoRia.Realtime.RealtimeClient.Structs;
 using Universal.BaseTypes.Common;
@@ -135,19 +136,19 @@ namespace Universal.Common.ChannelScreens
         }
         public void RtpStreamClose(int streamInx)
         {
-            av_client.stream_close(streamInx);
+            RtpClient.stream_close(streamInx);
         }
         public void RtpStreamPause(int streamInx)
         {
-            av_client.stream_pause(streamInx);
+            RtpClient.stream_pause(streamInx);
         }
         public void RtpStreamPlay(int streamInx)
         {
-            av_client.stream_play(streamInx);
+            RtpClient.stream_play(streamInx);
         }
         public void RtpStreamReplay(int streamInx, string clock, double scale)
         {
-            av_client.stream_replay(streamInx, clock, scale);
+            RtpClient.stream_replay(streamInx, clock, scale);
         }
         #endregion
     }

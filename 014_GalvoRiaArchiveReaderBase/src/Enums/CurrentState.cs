@@ -11,6 +11,10 @@ namespace GalvoRia.Archive.ReaderBase.Enums
         /// <summary>
         /// The reader's play worker is not running or has no position yet.
         /// </summary>
-        PlayError
+        PlayError,
+        /// <summary>
+        /// A render window showing live video rather than archive.
+        /// </summary>
+        Real
     }
 }

@@ -9,5 +9,16 @@ namespace GalvoRia.Realtime.RealtimeClient.Enums
         RVN,
         MUDP,
         RTP_TCP,
+        /// <summary>
+        /// The client's names for the three transports of its TransportProtocol setting.
+        /// </summary>
+        Utp = RVN,
+        Io = MUDP,
+        Tcp = RTP_TCP,
+        /// <summary>
+        /// What a channel receives rather than how: full video (a recognition channel), or audio.
+        /// </summary>
+        Full = 3,
+        Audio = 4,
     }
 }

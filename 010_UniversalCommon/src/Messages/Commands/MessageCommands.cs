@@ -5,7 +5,13 @@ namespace Universal.Common.Messages.Commands
     /// </summary>
     public enum MessageCommandType {
         NoResponse,
-        NeedResponse
+        NeedResponse,
+        None,
+        Input,
+        Command,
+        Request,
+        Self,
+        Video
     }
 
     /// <summary>
@@ -20,7 +26,13 @@ namespace Universal.Common.Messages.Commands
     public enum MsgTypeAnswer
     {
         Async,
-        Sync
+        Sync,
+        // The client's commands name the same two kinds by what the sender waits for.
+        OneWay = Async,
+        NoAnswer = Async,
+        TwoWay = Sync,
+        Answer = Sync,
+        Response = Sync
     }
 
     /// <summary>
@@ -99,7 +111,66 @@ namespace Universal.Common.Messages.Commands
         CloseAllDriverWindows,
         ExecutePtzCommand,
         ClosePtzSession,
-        SetSignalLostMsg
+        SetSignalLostMsg,
+        // Recognition commands that the client handles off the UI thread; no sender has them yet.
+        DeleteRecognizeToken,
+        AddNewRecognizeToken,
+        EditRecognizeToken,
+        AddNewSource,
+        DeleteSource,
+        EditSource,
+        SendSourceData,
+        SendSourceConfig,
+        Reconnect,
+        SendRecognizeToken,
+        SendRecognizeTokenConfig,
+        EditRecognizeTokenStateInDb,
+        Addchannels,
+
+        // Names the client's commands use for the commands above: one value each.
+        Viewvideo = ViewWindowVideo,
+        Workspace3DView = ViewWindowVideo,
+        Viewarchivevideo = ViewWindowArhiveVideo,
+        Gotopreset = GoToPresetPtzControl,
+        REGISTER_REGISTRATOR = Connect,
+        Subscribedetectedevents = SubscribeDetectEvents,
+        SubscribeDetectEvent = SubscribeDetectEvents,
+        Unsubscribedetectevents = UnsubscribeDetectEvents,
+        StopDetectEventsSubscribe = UnsubscribeDetectEvents,
+        Getserverdatetime = GetServerDateTime,
+        GetServerTime = GetServerDateTime,
+        Exitdriver = ExitDriver,
+        EXIT_APPLICATION = ExitDriver,
+        TerminateProgram = ExitDriver,
+        Writearchiveonoff = OnOfWriteArhive,
+        ArchiveOnOff = OnOfWriteArhive,
+        Setlocaldatetime = SetDateTime,
+        SetDateTimeToRegistrator = SetDateTime,
+        Closevideocommit = CloseViewVideoWindow,
+        Closevideoarchivecommit = CloseViewWindowArhiveVideo,
+        Showvideowindow = ShowVideoWindow,
+        Hidevideowindow = HideVideoWindow,
+        Setarchivevideodatetime = SetArchiveVideoDateTime,
+        SetArchiveTime = SetArchiveVideoDateTime,
+        Setwindowstopmost = SetWindowsTopMost,
+        Setaspectratio = SetAspectRatio,
+        Disconnectchannel = Disconnect,
+        DISCONNECT = Disconnect,
+        Changepolyscreenparams = ApplyPolyscreenSettings,
+        EXECUTE_USER_ACTION = ExecuteUserAction,
+        Createrealtimesession = CreateRtpProfile,
+        Setarchiveperiods = SetArchiveIntervals,
+        Restartvideo = RestartVideo,
+        Getregistratorinfo = GetRegistratorInfo,
+        Restartarchivevideo = RestartArchiveVideo,
+        Showalldriverwindows = ShowDriverWindows,
+        Checkconnectionstate = CheckConnectionState,
+        Closealldriverwindows = CloseAllDriverWindows,
+        Executeptz = ExecutePtzCommand,
+        Closeptzsession = ClosePtzSession,
+        Setsignallostwindow = SetSignalLostMsg,
+        SetSignalLostWindow = SetSignalLostMsg,
+        Reconnected = Reconnect
     }
 
     

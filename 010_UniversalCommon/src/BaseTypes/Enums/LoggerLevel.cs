@@ -1,0 +1,9 @@
+namespace Universal.BaseTypes.Enums
+{
+    public enum LoggerLevel
+    {
+        None,
+        Info,
+        Warning
+    }
+}
