@@ -155,15 +155,7 @@ namespace Universal.Common.ChannelScreens
         /// </summary>
         public void UpdateTimeIntervals(DateTime time)
         {
-            Send(new GetArchiveIntervalsCommand
-            {
-                RegistratorIP = RealTimeChannel.CI.ChannelIP,
-                Driver = RealTimeChannel.CI.Driver,
-                CameraIndex = cameraIndex,
-                WindowIndex = (int)_render.WindowInx,
-                StreamID = ArchiveStreamInfo?.StreamID,
-                StartTime = time
-            });
+            Send(new GetArchiveIntervalsCommand(), time);
         }
 
         /// <summary>
@@ -171,15 +163,7 @@ namespace Universal.Common.ChannelScreens
         /// </summary>
         public void QueryArchiveStreamRestart(DateTime start)
         {
-            Send(new QueryRestartArchiveVideoCommand
-            {
-                RegistratorIP = RealTimeChannel.CI.ChannelIP,
-                Driver = RealTimeChannel.CI.Driver,
-                CameraIndex = cameraIndex,
-                WindowIndex = (int)_render.WindowInx,
-                StreamID = ArchiveStreamInfo?.StreamID,
-                StartTime = start
-            });
+            Send(new QueryRestartArchiveVideoCommand(), start);
         }
 
         /// <summary>
@@ -187,20 +171,19 @@ namespace Universal.Common.ChannelScreens
         /// </summary>
         public void SendArchivePlayCmd(DateTime start)
         {
-            Send(new PlayArchiveCommand
-            {
-                RegistratorIP = RealTimeChannel.CI.ChannelIP,
-                Driver = RealTimeChannel.CI.Driver,
-                CameraIndex = cameraIndex,
-                WindowIndex = (int)_render.WindowInx,
-                StreamID = ArchiveStreamInfo?.StreamID,
-                StartTime = start
-            });
+            Send(new PlayArchiveCommand(), start);
         }
 
-        private void Send(Messages.Commands.OutputCommandBase command)
+        private void Send(ArchiveStreamCommand command, DateTime time)
         {
-            _render.ClientContext.Messager.SendCommand(command, RealTimeChannel.CI.Driver);
+            var ci = RealTimeChannel.CI;
+            command.RegistratorIP = ci.ChannelIP;
+            command.Driver = ci.Driver;
+            command.CameraIndex = ci.CameraIndex;
+            command.WindowIndex = (int)_render.WindowInx;
+            command.StreamID = ArchiveStreamInfo?.StreamID;
+            command.StartTime = time;
+            _render.ClientContext.Messager.SendCommand(command, ci.Driver);
         }
 
         /// <summary>

@@ -30,7 +30,7 @@ namespace Universal.Common.ChannelScreens
 
         public string CamName { get; set; }
 
-        public ChannelInfo(string IP, int cameraIndex, ReceiveVideoType receiveVideoType, bool Alarmed, DriverType driverType, string CamName)
+        public ChannelInfo(string IP, int cameraIndex, ReceiveVideoType receiveVideoType, bool Alarmed, DriverType driverType, string CamName = null)
         {
             base.IP = IP;
             base.cameraIndex = cameraIndex;

@@ -1,10 +1,15 @@
+using System;
+
 namespace Universal.BaseTypes.Common
 {
     /// <summary>
-    /// A recorded span of a camera's archive: the sending side's type, so the list it writes in
-    /// ArchiveIntervalsList reads back here.
+    /// A recorded span of a camera's archive, in the XML form of the sending side's
+    /// ArchiveInterval (a subclass of it would share its XML type name, which XmlSerializer
+    /// refuses), so the list the sender writes in ArchiveIntervalsList reads back here.
     /// </summary>
-    public class ArchiveInterval : IntellectMessages.Messages.Commands.ArchiveInterval
+    public class ArchiveInterval
     {
+        public DateTime StartTime { get; set; }
+        public DateTime EndTime { get; set; }
     }
 }

@@ -1,21 +1,12 @@
 namespace Universal.Common.Messages.Commands.Output
 {
     /// <summary>
-    /// A live window closed, with its place for the sender to restore it.
+    /// A live window closed.
     /// </summary>
-    public class LiveWindowCloseInfoCommand : OutputCommandBase
+    public class LiveWindowCloseInfoCommand : WindowCloseInfoCommand
     {
         public LiveWindowCloseInfoCommand() : base(MessageCommands.LiveWindowCloseInfo)
         {
         }
-
-        public int? CameraIndex { get; set; }
-        public string CameraId { get; set; }
-        public double CoordinateX { get; set; }
-        public double CoordinateY { get; set; }
-        public double Height { get; set; }
-        public double Width { get; set; }
-        public bool RememberWindow { get; set; }
-        public string RegistratorIP { get; set; }
     }
 }
