@@ -22,10 +22,11 @@ namespace Intellect.Module
         public void Dispose()
         {
             // Cameras are removed from the map while it is being enumerated, so this relies on
-            // GetValues returning a separate collection.
+            // GetValues returning a separate collection. The key is the one the client stored the
+            // camera under (DriversProvider.GetCamKey: ip_index).
             foreach (ICamera cam in Camers.GetValues())
             {
-                Camers.Remove(cam.RegistratorIP);
+                Camers.Remove(cam.RegistratorIP + "_" + cam.CameraIndex);
                 cam.Dispose();
             }
         }
@@ -71,18 +72,22 @@ namespace Intellect.Module
         public TransportType Transport => TransportType.RTP;
 
         /// <summary>
-        /// Shared by every instance; GetArchiveViewSupported hands out this same list.
+        /// Shared by every instance; GetArchiveViewSupported hands out this same list. The archive
+        /// plays forward from the time the user or the driver picks (the driver restarts the RTP
+        /// stream there); its spans are not on a GalvoRia server, whose timeline is hidden.
         /// </summary>
         private static readonly List<ArchiveSupported> ArchiveSupportsList = new List<ArchiveSupported>
-            {ArchiveSupported.TIME, ArchiveSupported.MAURY};
+            {ArchiveSupported.PlayFrw, ArchiveSupported.TimeLineHidden};
 
-        public bool SupportDriverHost => false;
+        /// <summary>
+        /// The Intellect driver writes to the client's pipe, or in its host mode to the host's.
+        /// </summary>
+        public bool SupportDriverHost => true;
 
         public string GetTransportName(bool isDriverHost)
         {
-            // The MSMQ queue name is used only outside the driver host; inside it there is no
-            // transport name.
-            return !isDriverHost ? MsmqClientName : null;
+            // The pipes the client listens on (PipeHost.HostPipeName and ClientPipeName).
+            return isDriverHost ? "UniversalClientHost.Pipe" : "UniversalClient.Pipe";
         }
 
         public BaseChannelScreen CreateChannelScreen(IChannelInfo ci, int channelIndex)

@@ -12,7 +12,6 @@ using System.Windows;
 using System.Configuration;
 using GalvoRia.Realtime.RealtimeClient;
 using GalvoRia.Realtime.RealtimeClient.Enums;
-using GalvoRia.Realtime.RealtimeClient.HelpClasses;
 using Universal.Common;
 using Universal.Common.Base;
 using UniversalClient.Common;

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
 using System.Windows;
@@ -24,6 +25,7 @@ using UniversalClient.GUI.UserControls;
 using UniversalClient.GUI;
 using Universal.BaseTypes.Common;
 using Universal.Common.ChannelScreens;
+using Universal.Common.Messages.Commands.Output;
 
 namespace UniversalClient
 {
@@ -346,7 +348,7 @@ namespace UniversalClient
 
                 // The archive is stopped and the agent notified before anything is disposed, so
                 // the agent still gets a live Render.
-                ArhivePanel?.StopArchive(remember: false);
+                ArhivePanel?.StopArchive(switchToReal: false);
                 Render?.ArchiveAgent?.OnStopArchive(Render);
 
                 ArhivePanel?.Dispose();
@@ -773,6 +775,71 @@ namespace UniversalClient
         {
             _rememberWindow = rememberWindow;
             Close();
+        }
+
+        /// <summary>
+        /// Tells the driver that the window closed: its place, its camera and, for an archive
+        /// window, the time it showed. With rememberWindows the driver opens it there again.
+        /// </summary>
+        public void SendCloseCommand(WindowType type, bool rememberWindows, string cameraId = null)
+        {
+            var command = type == WindowType.Archive
+                ? new ArchiveWindowCloseInfoCommand { Time = Render?.DtInfo ?? StartDateTime }
+                : (WindowCloseInfoCommand)new LiveWindowCloseInfoCommand();
+            command.CoordinateX = Left;
+            command.CoordinateY = Top;
+            command.Width = Width;
+            command.Height = Height;
+            command.CameraIndex = CameraIndex;
+            command.CameraId = cameraId;
+            command.RegistratorIP = RegistratorIP;
+            command.RememberWindow = rememberWindows;
+            Context?.Messager.SendCommand(command, DriverType);
+        }
+
+        /// <summary>
+        /// A closing live window hands its cell back to the window an alarm window displaced, frees
+        /// its cell and lets its camera forget it; either kind stops its video and reports the
+        /// close.
+        /// </summary>
+        private void Window_Closing(object sender, CancelEventArgs e)
+        {
+            try
+            {
+                ChannelContainer.Instance.OneSecondEvent -= Instance_OneSecondEvent;
+                SendCloseCommand(IsArhive ? WindowType.Archive : WindowType.Live, _rememberWindow);
+                if (!IsArhive && Context != null)
+                {
+                    RestoreLastWindow();
+                    Context.Polyscreen.CleanCell(CameraIndex, RegistratorIP);
+                    var camera = Context.DriversProvider.GetCameraByIndex(RegistratorIP, CameraIndex, DriverType);
+                    if ((camera as Camera)?.LiveWindow == this)
+                        camera.DisposeLiveWindow();
+                    StopVideo();
+                }
+                DisposeChilds();
+            }
+            catch (Exception ex)
+            {
+                Logger.WriteEntry($"{ex.Message}\r\n{ex.StackTrace}\r\n{ex.InnerException}", EventLogEntryType.Error);
+            }
+        }
+
+        /// <summary>
+        /// The title bar's maximize and restore go the way of the double click: maximized on the
+        /// window's own screen, restored to the place and aspect ratio it had.
+        /// </summary>
+        private IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
+        {
+            if (msg == (int)WinApi.WM.SYSCOMMAND)
+            {
+                var command = (WinApi.SC)(wParam.ToInt32() & 0xFFF0);
+                if (command == WinApi.SC.MAXIMIZE && WindowState != WindowState.Maximized)
+                    SetFullScreenSettings();
+                else if (command == WinApi.SC.RESTORE && WindowState == WindowState.Maximized)
+                    RestoreScreenSettings();
+            }
+            return IntPtr.Zero;
         }
     }
 

@@ -67,7 +67,7 @@ namespace UniversalClient.Implements
         public bool ProfileCreated { get; private set; }
         public void CreateRtpProfile(string login, string password)
         {
-			Base.av_client.create_profile(login, password);
+			GalvoRia.Rtp.RtpClient.create_profile(login, password);
             ProfileCreated = true;
         }
 

@@ -1,6 +1,7 @@
 using Universal.BaseTypes.Enums;
 using Universal.Common;
 using GalvoRia.BaseClient;
+using Base = Universal.Common.Base;
 
 namespace UniversalClient.Implements
 {

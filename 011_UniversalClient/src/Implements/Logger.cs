@@ -1,5 +1,6 @@
 using System;
 using System.Configuration;
+using System.Diagnostics;
 using System.IO;
 using Universal.Common;
 using Universal.BaseTypes.Enums;
@@ -24,7 +25,7 @@ namespace UniversalClient.Implements
         /// Settings are read on the first call only, with no lock. A missing key makes ToString
         /// throw, which is caught and falls back to LogLevel 1 and MinLogMemory 10 MB.
         /// </summary>
-        public static void WriteEntry(string message, int messageLevel)
+        public static void WriteEntry(string message, int messageLevel = 1)
         {
             if (!_isInit)
             {
@@ -90,6 +91,29 @@ namespace UniversalClient.Implements
                 }
             }
             catch (Exception) { }
+        }
+
+        /// <summary>
+        /// Errors are written at level 1, warnings at 2, the rest at 3.
+        /// </summary>
+        public static void WriteEntry(string message, EventLogEntryType type)
+        {
+            WriteEntry(message, type == EventLogEntryType.Error ? 1 : type == EventLogEntryType.Warning ? 2 : 3);
+        }
+
+        public static void WriteEntry(string message, TraceEventType type)
+        {
+            WriteEntry(message, type <= TraceEventType.Error ? 1 : type == TraceEventType.Warning ? 2 : 3);
+        }
+
+        public static void WriteEntry(string message, Level level)
+        {
+            WriteEntry(message, (int)level);
+        }
+
+        public static void WriteEntry(string message, LogEntryType type)
+        {
+            WriteEntry(message, (int)type);
         }
 
         /// <summary>
@@ -241,5 +265,19 @@ namespace UniversalClient.Implements
         {
             return LoggerLevel.None;
         }
+    }
+
+    /// <summary>
+    /// Log levels named by the queue transport and the archive panel: the numbers WriteEntry
+    /// compares with LogLevel.
+    /// </summary>
+    public enum Level
+    {
+        Critical = 1
+    }
+
+    public enum LogEntryType
+    {
+        ErrorWriteApplicationInformationToLog = 1
     }
 }

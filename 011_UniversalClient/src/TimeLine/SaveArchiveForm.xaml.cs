@@ -9,10 +9,8 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Universal.Common;
 using Universal.Common.ChannelScreens;
-using Universal.Common.Drivers;
-using Universal.Common.Interfaces;
 using UniversalClient.Properties;
-using UniversalClient.Services;
+
 using UniversalClient.VideoRenderer.ClientInstall.UserControls;
 using GalvoRia.Archive.FileSigner;
 using GalvoRia.Archive.GUI.TimeLine;

@@ -119,7 +119,7 @@ namespace UniversalClient.VideoRenderer
                     {
                         if (intIP == selectedIP)
                         {
-                            ReaderChannel rdCl = new ReaderChannel(intIP, -1, cred.Login);
+                            ReaderChannel rdCl = new ReaderChannel(intIP, -1, cred.Login, false);
                             rdCl.DeleteMarker(selectedID);
                             App.Show(this,"Закладка удалена " + strIP, MessageBoxImage.Information);
                             markerSaved = true;
@@ -141,7 +141,7 @@ namespace UniversalClient.VideoRenderer
                         // gets -1 and stores a new bookmark.
                         marker.id_marker = intIP == selectedIP ? selectedID : -1;
 
-                        ReaderChannel rdCl = new ReaderChannel(intIP, -1, cred.Login);
+                        ReaderChannel rdCl = new ReaderChannel(intIP, -1, cred.Login, false);
                         if (!rdCl.SetMarker(marker))
                         {
                             App.Show(this, "Cлужба Reader не запущена или не поддерживает данный запрос " + strIP, MessageBoxImage.Error);

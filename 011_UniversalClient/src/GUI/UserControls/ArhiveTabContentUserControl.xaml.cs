@@ -22,6 +22,7 @@ namespace UniversalClient.GUI.UserControls
     using Universal.BaseTypes.Enums;
     using Universal.Common;
     using Universal.Common.ChannelScreens;
+    using RenderControl = Universal.Common.RenderControl;
 
     using Button = System.Windows.Controls.Button;
     using Expander = System.Windows.Controls.Expander;

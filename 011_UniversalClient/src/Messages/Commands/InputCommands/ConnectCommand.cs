@@ -4,7 +4,6 @@ using Universal.BaseTypes.Common;
 using Universal.BaseTypes.Enums;
 using Universal.Common;
 using Universal.Common.Messages.Commands;
-using Universal.Common.Messages.Commands.Input.Connect;
 using Universal.Common.Messages.Commands.Output;
 using UniversalClient.Common;
 using UniversalClient.Implements;

@@ -5,7 +5,6 @@ using Universal.BaseTypes.Common;
 using Universal.BaseTypes.Enums;
 using Universal.Common;
 using Universal.Common.Messages.Commands;
-using Universal.Common.Messages.Commands.Input.Connect;
 using Universal.Common.Messages.Commands.Output;
 using UniversalClient.Implements;
 

@@ -1,6 +1,5 @@
 using System;
 using Universal.Common.Messages.Commands;
-using Universal.Common.Messages.Commands.Input.Connect;
 using Universal.Common.Messages.Commands.Output;
 using Universal.Common;
 

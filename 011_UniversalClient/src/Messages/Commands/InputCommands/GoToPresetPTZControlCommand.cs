@@ -1,6 +1,5 @@
 using Universal.BaseTypes.Enums;
 using Universal.Common;
-using Universal.Common.Exceptions;
 using Universal.Common.Messages.Commands;
 using Universal.Common.Messages.Commands.Output;
 

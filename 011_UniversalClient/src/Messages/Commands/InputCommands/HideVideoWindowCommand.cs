@@ -1,7 +1,6 @@
 using System;
 using Universal.BaseTypes.Enums;
 using Universal.Common;
-using Universal.Common.Exceptions;
 using Universal.Common.Messages.Commands;
 using UniversalClient.Implements;
 
