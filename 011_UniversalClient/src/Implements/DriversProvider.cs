@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using GalvoRia.Archive.ReaderClient;
+using GalvoRia.BaseClient;
+using GalvoRia.Realtime.RealtimeClient;
 using Universal.BaseTypes.Common;
 using Universal.BaseTypes.Enums;
 using Universal.Common;
@@ -60,8 +63,8 @@ namespace UniversalClient.Implements
         /// <returns></returns>
         public IDriverEntity GetDriverEntity(DriverType driverType)
         {
-            // Throws KeyNotFoundException for a driver type that was not loaded.
-            return _driverEntities[driverType];
+            // null for a driver type that was not loaded; the callers test for it.
+            return _driverEntities.TryGetValue(driverType, out var driverEntity) ? driverEntity : null;
         }
 
         public IEnumerable<IDriverEntity> DriverEntities => _driverEntities.Values;
@@ -120,6 +123,14 @@ namespace UniversalClient.Implements
                 registrator = driverEntity.CreateRegistrator(info);
             }
             var isConnected = registrator.Connect();
+            // A GalvoRia server is also watched by its library's services, which fill what the
+            // archive window and its forms read (CtrlClient.Connected, ReaderChannel, GetFilled);
+            // App.ExitDriver stops them (CtrlClient.ExitService).
+            if (info.DriverType == DriverType.GalvoRia)
+            {
+                GalvoRiaNetInterface.LookForServer(info.Ip, info.Login, info.Password);
+                LookForReader.LookFor(ClientService.ipAddressToInt32(info.Ip), info.Login);
+            }
             if (!driverEntity.Registrators.ContainsKey(info.Ip))
             {
                 driverEntity.Registrators.AddEntity(info.Ip, registrator);
