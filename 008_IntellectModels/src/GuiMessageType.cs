@@ -22,5 +22,23 @@ namespace IntellectModels
         ShowAll,
         CloseAll,
         GetRecognizeServerInfo,
+        Info,
+        // The driver's and the settings window's names of the same messages.
+        ShowConfig = OpenConfig,
+        ConfigViewInfo = OpenConfig,
+        GetConfigInfo = GetConfig,
+        SetConfigInfo = SaveConfig,
+        CloseConfig = ConfigClosed,
+        Restart = ConfigClosed,
+        UpdateConfig = UpdateConfigDevices,
+        PtzCmd = ExecutePtzCmd,
+        PtzCommand = ExecutePtzCmd,
+        CallPtz = CallPtzPreset,
+        PtzPresetCommand = CallPtzPreset,
+        ShowPtz = OpenPtzView,
+        PtzViewInfo = OpenPtzView,
+        ShowAllPTZView = ShowAll,
+        ClosePTZView = CloseAll,
+        RecognizeServerInfo = GetRecognizeServerInfo,
     }
 }

@@ -7,6 +7,8 @@ namespace IntellectModels
 	{
 		Connected = 0,
 		Disconnected,
-		Unknown
+		Unknown,
+		Configured = Connected,
+		NotConfigured = Disconnected
 	}
 }

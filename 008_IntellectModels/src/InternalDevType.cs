@@ -10,6 +10,13 @@ namespace IntellectModels
         Registrator,
         RecognizeServer,
         Camera,
-        AnalyticLicense
+        AnalyticLicense,
+        License = AnalyticLicense,
+        DVR = Registrator,
+        Dvr = Registrator,
+        INTERNAL_DEVICE_UNKNOWN = Unknown,
+        INTERNAL_DEVICE_DVR = Registrator,
+        INTERNAL_DEVICE_NEURO = RecognizeServer,
+        INTERNAL_DEVICE_CAMERA = Camera
     }
 }

@@ -6,6 +6,9 @@ namespace IntellectModels
     public enum PackageType
     {
         Query,
-        Answer
+        Answer,
+        Cmd = Query,
+        Command = Query,
+        ServerResponse = Answer
     }
 }

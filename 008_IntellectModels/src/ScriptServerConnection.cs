@@ -7,6 +7,11 @@ namespace IntellectModels
 	{
 		Connected = 0,
 		Disconnected,
-		Unknown
+		Unknown,
+		Configured = Connected,
+		AccessGranted = Connected,
+		Memory = Disconnected,
+		AccessDenied = Disconnected,
+		NotMemory = Unknown
 	}
 }
