@@ -12,6 +12,7 @@ namespace IntellectMessages.Messages.Commands
         }
 
         public CommandsHelper.Drivers Driver { get; set; }
+        public CommandsHelper.MsgTypeAnswer TypeAnswer { get; set; }
         /// <summary>
         /// An unset value is false.
         /// </summary>

@@ -16,6 +16,7 @@ namespace IntellectMessages.Messages.Commands
         /// </summary>
         public bool Visible { get; set; }
         public CommandsHelper.Drivers Driver { get; set; }
+        public CommandsHelper.MsgTypeAnswer TypeAnswer { get; set; }
         public override CommandParamsDictionary<string, object> CommandParams => CommandsHelper.GetDictionaryParam(this);
     }
 }

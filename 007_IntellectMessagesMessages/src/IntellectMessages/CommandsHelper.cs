@@ -379,7 +379,9 @@ namespace IntellectMessages
         public enum MsgTypeAnswer
         {
             Async,
-            Sync
+            Sync,
+            // A reply carries the TypeAnswer of its request, so a reply to a Sync request is an Answer.
+            Answer = Sync
         }
 
         /// <summary>
@@ -394,7 +396,13 @@ namespace IntellectMessages
             /// <summary>
             /// Требует ответной команды
             /// </summary>
-            NeedResponse
+            NeedResponse,
+            // What the driver's command is for: a reply to the client, a server connected from or
+            // disconnected to the driver, a video window.
+            COMMAND,
+            FromDriver,
+            ToDriver,
+            RunWindowMediaPlayer
         }
 
 
