@@ -78,7 +78,7 @@ namespace Intellect
               return;
           }
         }
-        else if (msg.DataType == NetRequestType.OldCommand ||
+        else if (msg.DataType == NetRequestType.SetDevState ||
                  msg.DataType == NetRequestType.GetDevStateResponse)
         {
           // Дождемся инициализации устройств в драйвере

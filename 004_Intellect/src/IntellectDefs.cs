@@ -1,4 +1,3 @@
-using TelnoLioBastion;
 using System;
 
 namespace Intellect

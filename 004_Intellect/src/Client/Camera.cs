@@ -1,9 +1,10 @@
 using System;
-using TelnoLio.Addons.NDebug.Common;
+using ESProm.Addons.NDebug.Common;
 using Intellect.Common;
 using Intellect.LocalSettings;
 using Intellect.Messages;
 using Intellect.Models;
+using IntellectMessages;
 using IntellectMessages.Messages.Commands;
 using IntellectModels;
 

@@ -10,7 +10,7 @@ namespace Intellect.Client
 {
     public class Device
     {
-        public Device(DeviceModel model, Device parent, IntDrvClass root, bool createNestedDevice)
+        public Device(DeviceModel model, Device parent, IntDrvClass root, bool createNestedDevice = false)
         {
             SDN = model.SDN;
             Parent = parent;

@@ -12,7 +12,7 @@ using IntellectMessages.Messages.Commands;
 using Intellect.Common;
 using IntellectModels.ConfigModels;
 using Intellect.Transport;
-using static IntellectMessages.Messages.Commands.CommandsHelper;
+using static IntellectMessages.CommandsHelper;
 
 namespace Intellect.Client
 {

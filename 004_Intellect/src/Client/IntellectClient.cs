@@ -1,4 +1,3 @@
-using TelnoLioBastion;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -5,7 +5,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Intellect.Common;
-using Intellect.LocalSettings;
+using IntellectMessages.Messages;
 using Intellect.Messages;
 using Intellect.Models;
 using System.Net.Sockets;
@@ -193,7 +193,7 @@ namespace Intellect.Client
                     catch (Exception ex)
                     {
                         if (Messenger.EnabledDebugConsole)
-                            Utils.SendDebugMessage(ex.Message + ex.StackTrace + ex.InnerException, TelnoLio.Addons.NDebug.Common.NDebugColor.Red);
+                            Utils.SendDebugMessage(ex.Message + ex.StackTrace + ex.InnerException, ESProm.Addons.NDebug.Common.NDebugColor.Red);
                     }
                 }
                 // Reached both on cancellation and on an inactive device, so the socket is always
@@ -203,7 +203,7 @@ namespace Intellect.Client
             catch (Exception ex)
             {
                 if (Messenger.EnabledDebugConsole)
-                    Utils.SendDebugMessage(ex.Message + ex.StackTrace + ex.InnerException, TelnoLio.Addons.NDebug.Common.NDebugColor.Red);
+                    Utils.SendDebugMessage(ex.Message + ex.StackTrace + ex.InnerException, ESProm.Addons.NDebug.Common.NDebugColor.Red);
             }
         }
 
@@ -242,7 +242,7 @@ namespace Intellect.Client
             catch (Exception ex)
             {
                 if (Messenger.EnabledDebugConsole)
-                    Utils.SendDebugMessage(ex.Message + ex.StackTrace + ex.InnerException + "\n Cообщение:-" + data, TelnoLio.Addons.NDebug.Common.NDebugColor.Red);
+                    Utils.SendDebugMessage(ex.Message + ex.StackTrace + ex.InnerException + "\n Cообщение:-" + data, ESProm.Addons.NDebug.Common.NDebugColor.Red);
             }
         }
         
@@ -328,7 +328,7 @@ namespace Intellect.Client
                 catch (Exception ex)
                 {
                     if (Messenger.EnabledDebugConsole)
-                        Utils.SendDebugMessage(ex.Message + ex.StackTrace + ex.InnerException, TelnoLio.Addons.NDebug.Common.NDebugColor.Red);
+                        Utils.SendDebugMessage(ex.Message + ex.StackTrace + ex.InnerException, ESProm.Addons.NDebug.Common.NDebugColor.Red);
                 }
             }
         }

@@ -1,6 +1,4 @@
 using ESProm.Addons.NDebug.Common;
-using ESProm.CSBastion.Transport;
-using ESProm.IntellectPackage.Models;
 using Intellect.Common;
 using Intellect.Messages;
 using IntellectMessages.Messages.Commands;
@@ -119,7 +117,7 @@ namespace Intellect.Client
             {
                 var sender = Messenger.Sender;
                 var disCmd = new DisconnectCommand();
-                disCmd.CommandType = IntellectMessages.Messages.Commands.CommandsHelper.CommandType.ToDriver;
+                disCmd.CommandType = IntellectMessages.CommandsHelper.CommandType.ToDriver;
                 disCmd.RegistratorIP = HostName;
                 disCmd.Driver = DriverConst.DriverType;
                 sender.SendCommandAsync(disCmd);
@@ -681,7 +679,7 @@ namespace Intellect.Client
 
                             var sender = Messenger.Sender;
                             var connCmd = new ConnectCommand();
-                            connCmd.CommandType = IntellectMessages.Messages.Commands.CommandsHelper.CommandType.FromDriver;
+                            connCmd.CommandType = IntellectMessages.CommandsHelper.CommandType.FromDriver;
                             connCmd.RegistratorIP = HostName;
                             connCmd.Login = Login;
                             connCmd.Password = Password;

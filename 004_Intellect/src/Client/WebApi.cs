@@ -3,7 +3,6 @@ using System.IO;
 using System.Net;
 using Newtonsoft.Json;
 using System.Net.Http;
-using TelnoLioBastion;
 
 namespace Intellect.Client
 {
@@ -17,7 +16,7 @@ namespace Intellect.Client
         /// <summary>
         /// Returns true only when a response arrives; its body is read to the end and discarded.
         /// </summary>
-        public static bool PutServerRequest(string msgToSend, string login, string password, string method)
+        public static bool PutServerRequest(string msgToSend, string login, string password, string method = "GET")
         {
             if (msgToSend != null)
             {

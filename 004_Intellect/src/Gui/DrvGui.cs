@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
-using Jaldevan.Bastion.Com;
+using Fors.Bastion.Com;
 using Intellect.Client;
 using Intellect.Common;
 using IntellectModels;

@@ -12,7 +12,6 @@ using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using Device = Intellect.Client.Device;
 using ESProm.Bastion.IKDv2.Sources;
-using Fors.Bastion.Core;
 using Intellect.Transport;
 
 namespace Intellect.Messages

@@ -66,4 +66,22 @@ namespace Intellect.Messages
         Query = 0,
         Answer = 1,
     }
+
+    /// <summary>
+    /// Codes of the camera's analytic and archive messages, after the state codes 0-4.
+    /// </summary>
+    public enum CameraMessageCodes
+    {
+        VehicleEntry = 10,
+        VehicleOut,
+        VehicleNone,
+        OutMdLimitError,
+        NewObject,
+        TemperatureAlarm,
+        Blinding,
+        FrameSkip,
+        RecordArchiveError,
+        ArchiveUmount,
+        ArchiveDeletedEarly
+    }
 }

@@ -1,5 +1,4 @@
 using Intellect.Common;
-using Intellect.DeviceModels;
 using Fors.Bastion.Com;
 using IntellectModels;
 

@@ -1,6 +1,5 @@
 using ESProm.Addons.NDebug.Common;
 using ESProm.Bastion.IKDv2;
-using Fors.Bastion.Core;
 using IntellectMessages;
 using IntellectMessages.Messages;
 using IntellectMessages.Messages.Commands;
@@ -16,7 +15,7 @@ using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
-using static IntellectMessages.Messages.Commands.CommandsHelper;
+using static IntellectMessages.CommandsHelper;
 
 namespace Intellect.Transport
 {
@@ -159,6 +158,11 @@ namespace Intellect.Transport
             if (timeOutOccured)
                 throw new TimeoutException("Истекло время ожидания ответа от клиента");
             return null;
+        }
+
+        public T SendCommandSync<T>(InputCommandBase sendCmd, CancellationToken token = default, int timeout = 20000) where T : OutputCommandBase
+        {
+            return SendCommandSync(sendCmd, token, timeout) as T;
         }
 
         private void SetReceiveCmd(OutputCommandBase cmd, uint msgId)

@@ -1,8 +1,6 @@
-using TelnoLioBastion;
 using IntellectMessages.Messages;
 using IntellectMessages.Messages.Commands;
 using System.Threading;
-using ErrorCodes = TelnoLioBastion.ErrorCodes;
 
 namespace Intellect.Transport
 {

@@ -1,0 +1,191 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Xml.Linq;
+using BastionHost;
+using ESProm.Bastion.IKDv2;
+using Intellect.Common;
+using Intellect.Messages;
+using IntellectModels;
+using Newtonsoft.Json;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Intellect.Tests
+{
+    /// <summary>
+    /// The host stand-in with its device tree, the driver started in it, and what it printed.
+    /// </summary>
+    public class HostRun : IDisposable
+    {
+        static HostRun()
+        {
+            // The driver's window list and common data go to a folder of the tests.
+            var home = Path.Combine(Path.GetTempPath(), "Intellect.Tests");
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", home);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", home);
+        }
+
+        public readonly ConcurrentQueue<string> Log = new ConcurrentQueue<string>();
+        public readonly Bastion World;
+        public readonly Host Server, Workstation;
+
+        public HostRun(bool server)
+        {
+            World = new Bastion(XDocument.Load("DeviceTree.xml"), Log.Enqueue);
+            if (server) Server = World.Start(typeof(DriverClass).Assembly, true);
+            Workstation = World.Start(typeof(DriverClass).Assembly, false);
+        }
+
+        /// <summary>
+        /// The workstation's driver core, where a camera directive goes once its licence holds.
+        /// </summary>
+        public IntDrvClass WorkstationDriver => (IntDrvClass)typeof(DriverClient)
+            .GetField("_intDrvClass", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Workstation.Client);
+
+        public string[] Lines(string pattern) => Log.Where(x => Regex.IsMatch(x, pattern)).ToArray();
+
+        public bool WaitFor(string pattern, int timeoutMs = 15000)
+        {
+            for (var waited = 0; waited < timeoutMs; waited += 100, Thread.Sleep(100))
+                if (Lines(pattern).Any()) return true;
+            return false;
+        }
+
+        public uint LastList(uint licenceId) =>
+            uint.Parse(Regex.Match(Lines($@"^licence: list \d+: licence {licenceId},").Last(), @"list (\d+)").Groups[1].Value);
+
+        public void Dispose() => World.Stop();
+    }
+
+    public class ServerAndWorkstation : HostRun
+    {
+        public ServerAndWorkstation() : base(true) { }
+    }
+
+    public class HostTests : IClassFixture<ServerAndWorkstation>
+    {
+        private readonly HostRun _run;
+
+        public HostTests(ServerAndWorkstation run)
+        {
+            _run = run;
+        }
+
+        [Fact]
+        public void DeviceTreeIsLoadedAndItsLicenceListsAreRefused()
+        {
+            // Cameras go under the camera licence; only the analytics child of a camera with
+            // analytics on goes under the analytics licence.
+            Assert.Single(_run.Lines($@"^licence: list {_run.LastList(DriverConst.CamLicenseId)} \(3, 5\): refused"));
+            Assert.Single(_run.Lines($@"^licence: list {_run.LastList(DriverConst.AnalyticLicenseId)} \(4\): refused"));
+            Assert.False(_run.World.Find(3).IsLicensing);
+            Assert.True(_run.World.Find(7).IsLicensing);
+            Assert.Equal((int)IBDeviceStates.fault, _run.World.Find(3).State);
+            // Nothing listens at the recorder's address: the server reports the connection error.
+            Assert.True(_run.WaitFor(@"^server: event 2 Intellect server: code 5,"));
+        }
+
+        [Fact]
+        public void WaitRestoreAndReceiveLimitOnTheServerSide()
+        {
+            var oldList = _run.LastList(DriverConst.CamLicenseId);
+            _run.World.Wait();
+            Assert.True(_run.WaitFor(@"^server: event 2 Intellect server: code 1,"));
+
+            _run.World.Restore();
+            var camList = _run.LastList(DriverConst.CamLicenseId);
+            Assert.NotEqual(oldList, camList);
+            Assert.Single(_run.Lines($@"^licence: list {camList} \(3, 5\): refused"));
+
+            // Only a limit of the current camera licence list resets the icons.
+            var camera = _run.World.Find(3);
+            camera.State = DevIconState.Normal;
+            _run.World.ReceiveLimit(oldList, 0);
+            _run.World.ReceiveLimit(_run.LastList(DriverConst.AnalyticLicenseId), 0);
+            Assert.Equal(DevIconState.Normal, camera.State);
+            _run.World.ReceiveLimit(camList, 0);
+            Assert.Equal((int)IBDeviceStates.fault, camera.State);
+        }
+
+        [Fact]
+        public void ServerAndWorkstationExchangeNetMessages()
+        {
+            // The server answers a camera's state request with the camera's state, and a
+            // recorder's with nothing.
+            foreach (var sdn in new[] { 2, 3 })
+                _run.Workstation.BroadcastMessage(JsonConvert.SerializeObject(new NetMessage
+                    { MsgType = NetMsgType.Query, DataType = NetRequestType.GetDevStateRequest, Sdn = sdn, HostMsgId = 9000 + sdn }),
+                    DriverConst.DriverId, _run.Workstation.SocketNo, false);
+            Assert.True(_run.WaitFor($@"^server: net .*""HostMsgId"":9003,""Data"":""{(int)CameraState.Undefined}"""));
+            Assert.Empty(_run.Lines(@"^server: net .*""HostMsgId"":9002"));
+
+            // A camera state from the server reaches the workstation's driver; one for an SDN the
+            // workstation does not know is dropped.
+            var received = new BlockingCollection<string>();
+            ((DriverClass)_run.Workstation.DriverClass).ChangeCamState += (sender, data) => received.Add(data);
+            foreach (var sdn in new[] { 99, 3 })
+                _run.Server.BroadcastMessage(JsonConvert.SerializeObject(new NetMessage
+                    { MsgType = NetMsgType.Query, DataType = NetRequestType.SetDevState, Sdn = sdn, Data = "{\"Sdn\":" + sdn + "}" }),
+                    DriverConst.DriverId, _run.Server.SocketNo, false);
+            Assert.True(received.TryTake(out var state, 5000));
+            Assert.Equal("{\"Sdn\":3}", state);
+            Assert.False(received.TryTake(out _, 500));
+        }
+
+        [Fact]
+        public void DirectiveForAnUnlicensedCameraIsRefused()
+        {
+            var requests = _run.Lines(@"^workstation: net .*""DataType"":1,").Length;
+            _run.World.Control(_run.Workstation, (int)DirectiveCodes.d401_DeviceStart, 3, null);
+            _run.World.Control(_run.Workstation, (int)DirectiveCodes.d202_Play, 3, null);
+            Thread.Sleep(1000);
+            // Opening video would first ask the server for the camera's state.
+            Assert.Equal(requests, _run.Lines(@"^workstation: net .*""DataType"":1,").Length);
+        }
+    }
+
+    public class WindowsListTests
+    {
+        [Fact]
+        public void OpenWindowsAreRememberedAndRestoredOnTheWorkstation()
+        {
+            File.Delete(WindowsList.FilePath);
+            using (var run = new HostRun(false))
+            {
+                // Behind the licence check: opening asks the server for the camera's state, waits
+                // for no answer here, and remembers the window.
+                run.WorkstationDriver.ShowVideo(3, false);
+                Assert.Single(run.Lines(@"^workstation: net .*""DataType"":1,"));
+                Assert.True(run.WorkstationDriver.OpenWindows.Contains("127.0.0.1", 1, StoredWindowType.Live));
+            }
+            using (var run = new HostRun(false))
+            {
+                var windows = run.WorkstationDriver.OpenWindows;
+                Assert.True(windows.Contains("127.0.0.1", 1, StoredWindowType.Live));
+                Assert.False(windows.Contains("127.0.0.1", 1, StoredWindowType.Archive));
+            }
+        }
+
+        [Fact]
+        public void WindowsAreKeptOncePerCameraAndTypeAndDroppedWithTheirLastWindow()
+        {
+            var list = new WindowsList();
+            list.Add("10.0.0.1", 2, new StoredWindow { CameraIndex = 2, Type = StoredWindowType.Live, Left = 1 });
+            list.Add("10.0.0.1", 2, new StoredWindow { CameraIndex = 2, Type = StoredWindowType.Live, Left = 5 });
+            list.Add("10.0.0.1", 2, new StoredWindow { CameraIndex = 2, Type = StoredWindowType.Archive });
+            Assert.Equal(new[] { 5, 0 }, list.GetItems("10.0.0.1").Select(x => x.Left));
+
+            Assert.False(list.Remove("10.0.0.1", 3, StoredWindowType.Live));
+            Assert.True(list.Remove("10.0.0.1", 2, StoredWindowType.Live));
+            Assert.True(list.Remove("10.0.0.1", 2, StoredWindowType.Archive));
+            Assert.False(list.Remove("10.0.0.1"));
+            Assert.Empty(list.GetItems("10.0.0.1"));
+        }
+    }
+}
