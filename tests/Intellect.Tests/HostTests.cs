@@ -23,9 +23,13 @@ namespace Intellect.Tests
     /// </summary>
     public class HostRun : IDisposable
     {
-        static HostRun()
+        static HostRun() => UseTestHome();
+
+        /// <summary>
+        /// The driver's window list and common data go to a folder of the tests.
+        /// </summary>
+        public static void UseTestHome()
         {
-            // The driver's window list and common data go to a folder of the tests.
             var home = Path.Combine(Path.GetTempPath(), "Intellect.Tests");
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", home);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", home);
@@ -50,10 +54,10 @@ namespace Intellect.Tests
 
         public string[] Lines(string pattern) => Log.Where(x => Regex.IsMatch(x, pattern)).ToArray();
 
-        public bool WaitFor(string pattern, int timeoutMs = 15000)
+        public bool WaitFor(string pattern, int count = 1)
         {
-            for (var waited = 0; waited < timeoutMs; waited += 100, Thread.Sleep(100))
-                if (Lines(pattern).Any()) return true;
+            for (var waited = 0; waited < 15000; waited += 100, Thread.Sleep(100))
+                if (Lines(pattern).Length >= count) return true;
             return false;
         }
 
@@ -98,8 +102,11 @@ namespace Intellect.Tests
             _run.World.Wait();
             Assert.True(_run.WaitFor(@"^server: event 2 Intellect server: code 1,"));
 
+            var errors = _run.Lines(@"^server: event 2 Intellect server: code 5,").Length;
             _run.World.Restore();
             var camList = _run.LastList(DriverConst.CamLicenseId);
+            // The recorder's message resets the icons of its cameras; wait for it to pass.
+            Assert.True(_run.WaitFor(@"^server: event 2 Intellect server: code 5,", errors + 1));
             Assert.NotEqual(oldList, camList);
             Assert.Single(_run.Lines($@"^licence: list {camList} \(3, 5\): refused"));
 
@@ -152,6 +159,8 @@ namespace Intellect.Tests
 
     public class WindowsListTests
     {
+        static WindowsListTests() => HostRun.UseTestHome();
+
         [Fact]
         public void OpenWindowsAreRememberedAndRestoredOnTheWorkstation()
         {
