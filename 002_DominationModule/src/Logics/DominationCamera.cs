@@ -6,7 +6,6 @@ using NetVideo.Messaging;
 using Universal.BaseTypes.Common;
 using Universal.BaseTypes.Enums;
 using Universal.Common;
-using Universal.Common.Bindings.CameraBinding;
 using Universal.Common.Messages.Commands.Output;
 
 namespace Domination.Module.Logics {
