@@ -23,9 +23,9 @@ namespace Domination.Module
         /// </summary>
         private static readonly List<ArchiveSupported> _list = new List<ArchiveSupported>
         {
-            ArchiveSupported.DecoderByTime,
-            ArchiveSupported.DecoderByFrame,
-            ArchiveSupported.DecoderFast
+            ArchiveSupported.PlayFrw,
+            ArchiveSupported.PlayBack,
+            ArchiveSupported.Play
         };
 
         protected BaseDriverEntity()

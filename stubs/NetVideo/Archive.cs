@@ -28,6 +28,7 @@ namespace NetVideo.Archive
     {
         private readonly NetVideoServer _server;
         private readonly int _id;
+        private int _generation;
 
         internal NetVideoArchiveSubscription(NetVideoServer server)
         {
@@ -48,12 +49,16 @@ namespace NetVideo.Archive
             return new PlaybackSettings(_server.Channels.Count);
         }
 
-        /// <summary>Playback starts again at the settings' position; a pause stays.</summary>
-        public Task ApplyPlaybackSettingsAsync(PlaybackSettings settings, CancellationToken token)
+        /// <summary>
+        /// Playback starts again at the settings' position; a pause stays. Frames of the earlier
+        /// settings that are still on their way are dropped.
+        /// </summary>
+        public async Task ApplyPlaybackSettingsAsync(PlaybackSettings settings, CancellationToken token)
         {
             var speed = settings.Speed ?? PlaybackSettings.StreamSpeed.AllChannelsOnlyKeyFrames;
-            return _server.CallAsync(token, "play", _id, settings.Channels.Select(c => c.IsPlayRecord ? (byte)1 : (byte)0).ToArray(),
-                settings.Position, settings.Direction == ArchivePlayDirection.FrameBack, speed.Channel, speed.OnlyKeyFrames);
+            var reply = await _server.CallAsync(token, "play", _id, settings.Channels.Select(c => c.IsPlayRecord ? (byte)1 : (byte)0).ToArray(),
+                settings.Position, settings.Direction == ArchivePlayDirection.FrameBack, speed.Channel, speed.OnlyKeyFrames).ConfigureAwait(false);
+            _generation = (int)reply[0];
         }
 
         public void Pause() => _server.Call("archive-pause", _id);
@@ -67,7 +72,11 @@ namespace NetVideo.Archive
                 _server.Call("archive-close", _id);
         }
 
-        void IMediaSink.OnMedia(MediaPacket packet) => NewMedia?.Invoke(this, packet);
+        void IMediaSink.OnMedia(MediaPacket packet, int generation)
+        {
+            if (generation >= _generation)
+                NewMedia?.Invoke(this, packet);
+        }
 
         void IMediaSink.OnDisconnected()
         {

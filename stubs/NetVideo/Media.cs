@@ -99,7 +99,7 @@ namespace NetVideo
             IsConnected = false;
         }
 
-        void IMediaSink.OnMedia(MediaPacket packet) => NewMedia?.Invoke(this, packet);
+        void IMediaSink.OnMedia(MediaPacket packet, int generation) => NewMedia?.Invoke(this, packet);
 
         void IMediaSink.OnDisconnected() => IsConnected = false;
     }
@@ -110,7 +110,7 @@ namespace NetVideo.Messaging
     /// <summary>A request made while the connection to the server is gone.</summary>
     public class ServerDisconnectedException : Exception
     {
-        public ServerDisconnectedException() : base("The server is disconnected")
+        internal ServerDisconnectedException() : base("The server is disconnected")
         {
         }
     }

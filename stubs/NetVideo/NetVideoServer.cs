@@ -147,7 +147,7 @@ namespace NetVideo
                         case "media":
                             var image = new NetVideoImage((DateTime)message[2], (ImageCodecType)(int)message[3], (bool)message[4], (bool)message[5], (byte[])message[6]);
                             if (_sinks.TryGetValue((int)message[1], out var sink))
-                                events.Add(() => sink.OnMedia(image));
+                                events.Add(() => sink.OnMedia(image, (int)message[7]));
                             break;
                     }
                 }
@@ -211,7 +211,8 @@ namespace NetVideo
 
     internal interface IMediaSink
     {
-        void OnMedia(MediaPacket packet);
+        /// <summary>generation: the number of the playback request that the packet answers.</summary>
+        void OnMedia(MediaPacket packet, int generation);
         void OnDisconnected();
     }
 }
