@@ -25,6 +25,7 @@ namespace UniversalClient.Common
             builder.RegisterType<DecoderAdapter>().As<IDecoderAdapter>().SingleInstance();
             builder.RegisterType<ClientContext>().As<IClientContext>().SingleInstance();
 
+            builder.RegisterModule(new Domination.Module.Registration());
             builder.RegisterModule(new Intellect.Module.Registration());
 
             return builder.Build();
