@@ -10,7 +10,6 @@ using System.Windows.Input;
 using Universal.Common;
 using Universal.Common.ChannelScreens;
 using UniversalClient.Properties;
-
 using UniversalClient.VideoRenderer.ClientInstall.UserControls;
 using GalvoRia.Archive.FileSigner;
 using GalvoRia.Archive.GUI.TimeLine;
