@@ -799,8 +799,9 @@ namespace UniversalClient
 
         /// <summary>
         /// A closing live window hands its cell back to the window an alarm window displaced, frees
-        /// its cell and lets its camera forget it; either kind stops its video and reports the
-        /// close.
+        /// its cell and lets its camera forget it; an archive window the user closes lets its
+        /// camera forget it (a camera that closes its archive windows has disposed their children
+        /// first); either kind stops its video and reports the close.
         /// </summary>
         private void Window_Closing(object sender, CancelEventArgs e)
         {
@@ -817,6 +818,8 @@ namespace UniversalClient
                         camera.DisposeLiveWindow();
                     StopVideo();
                 }
+                else if (!ChildDisposed && Context != null)
+                    Context.DriversProvider.GetCameraByIndex(RegistratorIP, CameraIndex, DriverType)?.CloseArchive(false, this);
                 DisposeChilds();
             }
             catch (Exception ex)

@@ -32,6 +32,9 @@ namespace UniversalClient.Tests
                 Assert.Equal(PipeHost.HostPipeName, intellect.GetTransportName(true));
                 Assert.Equal(TransportType.Msmq, drivers.GetDriverEntity(DriverType.Domination).Transport);
                 Assert.Equal(TransportType.Msmq, drivers.GetDriverEntity(DriverType.GalvoRiaB).Transport);
+                // the recorders whose logins the motion report and the marker window read
+                Assert.IsAssignableFrom<IDriverEntityServerType>(drivers.GetDriverEntity(DriverType.SMOTRETCH));
+                Assert.Same(drivers.GetDriverEntity(DriverType.SMOTRETCH), drivers.GetDriverEntity(DriverType.reg));
                 Assert.Null(drivers.GetDriverEntity(DriverType.Trassir));
             }
         }

@@ -123,10 +123,11 @@ namespace UniversalClient.Implements
                 registrator = driverEntity.CreateRegistrator(info);
             }
             var isConnected = registrator.Connect();
-            // A GalvoRia server is also watched by its library's services, which fill what the
-            // archive window and its forms read (CtrlClient.Connected, ReaderChannel, GetFilled);
-            // App.ExitDriver stops them (CtrlClient.ExitService).
-            if (info.DriverType == DriverType.GalvoRia)
+            // A GalvoRia-B server, whose archive the archive window's forms read with GalvoRia's
+            // reader (DriverType.SMOTRETCH, reg), is also watched by that library's services, which
+            // fill what they read (CtrlClient.Connected, ReaderChannel, GetFilled); App.ExitDriver
+            // stops them (CtrlClient.ExitService).
+            if (info.DriverType == DriverType.GalvoRiaB)
             {
                 GalvoRiaNetInterface.LookForServer(info.Ip, info.Login, info.Password);
                 LookForReader.LookFor(ClientService.ipAddressToInt32(info.Ip), info.Login);

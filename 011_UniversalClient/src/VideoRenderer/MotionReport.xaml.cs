@@ -501,7 +501,7 @@ namespace UniversalClient.VideoRenderer
             ArchiveEventItem item = (ArchiveEventItem)EventList.SelectedItem;
             if (item != null && item.Marker != null)
             {
-                bool? dialogueVal = (new UniversalClient.VideoRenderer.SetMarker(item.Marker, item.serverIP) { Owner = this }).ShowDialog();
+                bool? dialogueVal = (new UniversalClient.VideoRenderer.SetMarker(item.Marker, item.serverIP, m_TimeLine.ClientContext) { Owner = this }).ShowDialog();
                 if (dialogueVal != null && (bool)dialogueVal)
                 {
                     App.Show(this, "Список закладок изменился будет обновлен", MessageBoxImage.Information);

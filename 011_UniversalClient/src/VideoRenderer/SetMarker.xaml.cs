@@ -46,9 +46,8 @@ namespace UniversalClient.VideoRenderer
             this.Context = context;
         }
 
-        public SetMarker(ArchiveMarker marker, int intIP) : this()
+        public SetMarker(ArchiveMarker marker, int intIP, IClientContext context) : this(marker, context)
         {
-            this.marker = marker;
             selectedID = marker.id_marker;
             selectedIP = intIP;
             selectedChannels = marker.nChannels;

@@ -4,15 +4,16 @@ namespace Universal.BaseTypes.Enums
     /// Video system a camera or recorder belongs to. Travels on the wire as the "Driver" integer,
     /// so the numbers follow the sending side's Drivers enum (GalvoRia 0 ... Intellect 4, Qnap 5).
     /// The Intellect driver is named BASTION by its module and IntellectPultControl by the MSMQ
-    /// queue list, and SMOTRETCH and reg are the GalvoRia recorders whose logins the motion report
-    /// and the marker window look up: one value each.
+    /// queue list, and SMOTRETCH and reg are the recorders whose logins the motion report and the
+    /// marker window look up for their GalvoRia archive readers: the GalvoRia-B servers, the
+    /// registered recorder driver of the GalvoRia family (GalvoRia itself has no module).
     /// </summary>
     public enum DriverType
     {
         None = -1,
         GalvoRia = 0,
-        SMOTRETCH = GalvoRia,
-        reg = GalvoRia,
+        SMOTRETCH = GalvoRiaB,
+        reg = GalvoRiaB,
         Domination = 1,
         AxxonNext = 2,
         Trassir = 3,

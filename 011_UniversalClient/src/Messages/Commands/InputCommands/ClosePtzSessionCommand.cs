@@ -1,6 +1,10 @@
+using System;
+using System.Diagnostics;
 using Universal.BaseTypes.Enums;
 using Universal.Common;
 using Universal.Common.Messages.Commands;
+using Universal.Common.Messages.Commands.Output;
+using UniversalClient.Implements;
 
 namespace UniversalClient.Messages.Commands.InputCommands
 {
@@ -46,6 +50,38 @@ namespace UniversalClient.Messages.Commands.InputCommands
         public MsgTypeAnswer TypeAnswer
         {
             get { return CommandParams.ValueOrDefault<MsgTypeAnswer>(CommandConst.TypeAnswer); }
+        }
+
+        /// <summary>
+        /// Ends the camera's PTZ session; a TwoWay request is answered with whether it was ended.
+        /// </summary>
+        public override void DoWork(Guid guid, uint id)
+        {
+            var success = false;
+            try
+            {
+                var camera = UseStringId
+                    ? Context.DriversProvider.GetCameraById(RegistratorIP, CameraId, DriverType)
+                    : Context.DriversProvider.GetCameraByIndex(RegistratorIP, CameraIndex, DriverType);
+                if (camera is IPtzCamera ptz)
+                {
+                    ptz.ClosePtzSession();
+                    success = true;
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.WriteEntry(ex.Message + "\r\n" + ex.StackTrace + "\r\n" + ex.InnerException, EventLogEntryType.Error);
+            }
+
+            if (TypeAnswer == MsgTypeAnswer.TwoWay)
+                Context?.Messager.SendCommand(new ResponseCommand
+                {
+                    Result = success,
+                    CommandType = MessageCommandType.Self,
+                    RegistratorIP = RegistratorIP,
+                    TypeAnswer = MsgTypeAnswer.TwoWay
+                }, guid, id, DriverType);
         }
     }
 }

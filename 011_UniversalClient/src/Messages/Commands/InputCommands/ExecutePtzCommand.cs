@@ -1,6 +1,10 @@
+using System;
+using System.Diagnostics;
 using Universal.BaseTypes.Enums;
 using Universal.Common;
 using Universal.Common.Messages.Commands;
+using Universal.Common.Messages.Commands.Output;
+using UniversalClient.Implements;
 
 namespace UniversalClient.Messages.Commands.InputCommands
 {
@@ -56,6 +60,39 @@ namespace UniversalClient.Messages.Commands.InputCommands
         public string CameraId
         {
             get { return CommandParams.ValueOrDefault<string>(CommandConst.CameraId); }
+        }
+
+        /// <summary>
+        /// Moves the camera if it has PTZ (the driver opens its session on the first move); a
+        /// TwoWay request is answered with whether the move was handed on.
+        /// </summary>
+        public override void DoWork(Guid guid, uint id)
+        {
+            var success = false;
+            try
+            {
+                var camera = UseStringId
+                    ? Context.DriversProvider.GetCameraById(RegistratorIP, CameraId, DriverType)
+                    : Context.DriversProvider.GetCameraByIndex(RegistratorIP, CameraIndex, DriverType);
+                if (camera is IPtzCamera ptz)
+                {
+                    ptz.ExecutePtzCommand(PtzControl, Speed);
+                    success = true;
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.WriteEntry(ex.Message + "\r\n" + ex.StackTrace + "\r\n" + ex.InnerException, EventLogEntryType.Error);
+            }
+
+            if (TypeAnswer == MsgTypeAnswer.TwoWay)
+                Context?.Messager.SendCommand(new ResponseCommand
+                {
+                    Result = success,
+                    CommandType = MessageCommandType.Self,
+                    RegistratorIP = RegistratorIP,
+                    TypeAnswer = MsgTypeAnswer.TwoWay
+                }, guid, id, DriverType);
         }
     }
 }

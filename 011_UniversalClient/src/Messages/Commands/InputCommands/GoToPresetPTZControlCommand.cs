@@ -1,14 +1,17 @@
+using System;
+using System.Diagnostics;
 using Universal.BaseTypes.Enums;
 using Universal.Common;
 using Universal.Common.Messages.Commands;
 using Universal.Common.Messages.Commands.Output;
+using UniversalClient.Implements;
 
 // ReSharper disable ParameterHidesMember
 
 namespace UniversalClient.Messages.Commands.InputCommands
 {
   /// <summary>
-  /// Only exposes the parameters of a go-to-preset command; this class has no DoWork of its own.
+  /// Turns a PTZ camera to one of its stored presets; nothing is answered.
   /// </summary>
   internal class GoToPresetPTZControlCommand : InputCommandBase
   {
@@ -44,5 +47,21 @@ namespace UniversalClient.Messages.Commands.InputCommands
     public string CameraId => CommandParams.ValueOrDefault<string>("CameraId");
 
     public DriverType DriverType => CommandParams["Driver"].GetParamValue<DriverType>();
+
+    public override void DoWork(Guid guid, uint id)
+    {
+      try
+      {
+        var camera = UseStringId
+          ? Context.DriversProvider.GetCameraById(RegistratorIP, CameraId, DriverType)
+          : Context.DriversProvider.GetCameraByIndex(RegistratorIP, CameraIndex, DriverType);
+        // A request without PresetNum throws at .Value and is only logged.
+        (camera as IPtzCamera)?.GoToPtzPreset(PresetNum.Value);
+      }
+      catch (Exception ex)
+      {
+        Logger.WriteEntry(ex.Message + "\r\n" + ex.StackTrace + "\r\n" + ex.InnerException, EventLogEntryType.Error);
+      }
+    }
   }
 }
