@@ -74,6 +74,10 @@ namespace UniversalClient.GUI.UserControls
         {
             this.InitializeComponent();
             setEnabledTimer.Tick += setEnabledTimer_Tick;
+            // The date is picked in dateTimeSelector1; the plain picker, which Apply reads, follows it.
+            dateTimeSelector1.SelectedDateChanged += dateTimeSelector_SelectedDateChanged;
+            dateTimeSelector1.CalendarOpened += dateTimeSelector_CalendarOpened;
+            dateTimeSelector1.CalendarClosed += dateTimeSelector1_CalendarClosed;
         }
 
         public IClientContext ClientContext { get; }
