@@ -146,6 +146,18 @@ namespace Intellect.Tests
         }
 
         [Fact]
+        public void UnreachableServersShowTheirFault()
+        {
+            // Nothing listens at either server's address: each reports the connection error, and
+            // its icon keeps the fault that the message gives.
+            Assert.True(_run.WaitFor(@"^server: event 2 Intellect server: code 5,"));
+            Assert.True(_run.WaitFor(@"^server: event 6 Recognition server: code 5,"));
+            Thread.Sleep(200);
+            Assert.Equal((int)IBDeviceStates.fault, _run.World.Find(2).State);
+            Assert.Equal((int)IBDeviceStates.fault, _run.World.Find(6).State);
+        }
+
+        [Fact]
         public void DirectiveForAnUnlicensedCameraIsRefused()
         {
             var requests = _run.Lines(@"^workstation: net .*""DataType"":1,").Length;

@@ -29,7 +29,7 @@ namespace Intellect.Client
         public static string GetServerVersion(string host, int port, string login, string password)
         {
             var data = WebApi.GetServerData($"http://{host}:{port}/web2/product/version", login, password);
-            var version = data.Substring(10).Trim();
+            var version = data?.Substring(10).Trim();
             return version; }
 
         public static string GetLastEventID(string host, int port, string login, string password)

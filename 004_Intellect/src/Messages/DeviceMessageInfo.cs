@@ -203,6 +203,7 @@ namespace Intellect.Messages
                     case CameraState.Alarm:
                         return MsgInfoList[12];
 
+                    case CameraState.SignalLost:
                     case CameraState.Error:
                         return MsgInfoList[13];
 
