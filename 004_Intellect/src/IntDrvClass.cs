@@ -79,8 +79,9 @@ namespace Intellect
             Socket = socket;
             _deviceMap = new Dictionary<int, Device>();
 
-            // The same binary runs as host or client. The role picks the pipe name, and only the
-            // client starts the GUI, the window list and the client check thread.
+            // The same binary runs as host or client. The role picks the pipe name and the client's
+            // arguments, and only the client starts the GUI and the window list; both keep the
+            // client connected through the check thread.
             var isHost = (_core as IBCore4).IsDriverHost();
             _clientHostProxy = new ClientHostProxy(isHost ? DriverConst.UniversalHostPipeName : DriverConst.UniversalClientPipeName, isHost);
             Messenger = new BastionMessenger(core, this, _clientHostProxy);
@@ -92,8 +93,8 @@ namespace Intellect
             {
                 _gui.Init();
                 OpenWindows.Load();
-                StartCheckClient();
             }
+            StartCheckClient();
         }
 
         /// <summary> Менеджер устройств Бастиона </summary>

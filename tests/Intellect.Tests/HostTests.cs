@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -10,6 +11,7 @@ using BastionHost;
 using ESProm.Bastion.IKDv2;
 using Intellect.Common;
 using Intellect.Messages;
+using Intellect.Transport;
 using IntellectModels;
 using Newtonsoft.Json;
 using Xunit;
@@ -51,6 +53,22 @@ namespace Intellect.Tests
         /// </summary>
         public IntDrvClass WorkstationDriver => (IntDrvClass)typeof(DriverClient)
             .GetField("_intDrvClass", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Workstation.Client);
+
+        public IntDrvClass ServerDriver => (IntDrvClass)typeof(DriverInstance)
+            .GetField("_intDrvClass", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Server.Instance);
+
+        /// <summary>
+        /// UniversalClient does not run under Mono: this process plays it, so the driver takes
+        /// this process for the client's and connects to the pipe the test listens on. The
+        /// driver's own look for the client, which finds none here, may still be running and
+        /// may clear it once.
+        /// </summary>
+        public static void PlayClient(IntDrvClass driver)
+        {
+            var hostProcess = typeof(ClientHostProxy).GetField("_hostProcess", BindingFlags.NonPublic | BindingFlags.Instance);
+            for (var waited = 0; !driver.Messenger.Sender.Connected && waited < 15000; waited += 100, Thread.Sleep(100))
+                hostProcess.SetValue(driver.Messenger.Sender, Process.GetCurrentProcess());
+        }
 
         public string[] Lines(string pattern) => Log.Where(x => Regex.IsMatch(x, pattern)).ToArray();
 
@@ -143,6 +161,20 @@ namespace Intellect.Tests
             Assert.True(received.TryTake(out var state, 5000));
             Assert.Equal("{\"Sdn\":3}", state);
             Assert.False(received.TryTake(out _, 500));
+        }
+
+        [Fact]
+        public void ServerSideSendsToTheClientOfTheDriverHost()
+        {
+            using (var client = new ClientEnd(DriverConst.UniversalHostPipeName))
+            {
+                HostRun.PlayClient(_run.ServerDriver);
+                Assert.True(client.Connected.Wait(15000));
+                // On Restore the recorder's device stops and the driver's device starts again.
+                _run.World.Restore();
+                Assert.Equal("127.0.0.1", Assert.IsType<UniversalClient.Messages.Commands.InputCommands.DisconnectCommand>(client.Next().Command).RegistratorIP);
+                Assert.Equal(DriverConst.SplSrcFilePath, Assert.IsType<UniversalClient.Messages.Commands.InputCommands.ApplyPolyscreenSettingsCommand>(client.Next().Command).SettingsFile);
+            }
         }
 
         [Fact]

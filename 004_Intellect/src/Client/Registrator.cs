@@ -216,9 +216,9 @@ namespace Intellect.Client
         public DriverDevice DriverDev => (DriverDevice)Parent;
 
         /// <summary>
-        /// Runs once per connection. LoadServerRoutine runs synchronously on the calling thread and
-        /// blocks until the cameras are loaded or the token is cancelled. Only after that does the
-        /// event-stream task start.
+        /// Runs once per connection. LoadServerRoutine runs on its own thread, which the caller
+        /// waits for until the cameras are loaded or the token is cancelled. Only after that does
+        /// the event-stream task start.
         /// </summary>
         private void StartServerCheck(CancellationToken token)
         {
@@ -231,7 +231,10 @@ namespace Intellect.Client
             // The event task has its own source, not linked to the communication token, so it
             // stops only through StopServerCheck.
             _evntCheckTcs = new CancellationTokenSource();
-            LoadServerRoutine(_serverCheckTcs);
+            var serverCheckTcs = _serverCheckTcs;
+            _loadServerInfoThread = new Thread(() => LoadServerRoutine(serverCheckTcs));
+            _loadServerInfoThread.Start();
+            _loadServerInfoThread.Join();
             
             _eventCheck = Task.Run(async () => await CheckEventsRoutine(_evntCheckTcs.Token), _evntCheckTcs.Token);
         }
@@ -949,9 +952,8 @@ namespace Intellect.Client
                 return;
             }
 
-            // The window restore runs only when a load thread exists and has finished;
-            // _loadServerInfoThread is never assigned here, so while it stays null this returns
-            // early.
+            // While the load thread runs, it restores the windows itself once the client is up;
+            // the restore here is for a client that starts after the load.
             if (_loadServerInfoThread == null || _loadServerInfoThread.IsAlive)
             {
                 return;

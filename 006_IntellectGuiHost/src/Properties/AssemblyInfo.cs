@@ -1,3 +1,4 @@
 using System.Runtime.CompilerServices;
 
 [assembly: InternalsVisibleTo("IntellectGuiHost.Tests")]
+[assembly: InternalsVisibleTo("Intellect.Tests")]

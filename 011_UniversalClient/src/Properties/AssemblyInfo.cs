@@ -1,3 +1,4 @@
 using System.Runtime.CompilerServices;
 
 [assembly: InternalsVisibleTo("UniversalClient.Tests")]
+[assembly: InternalsVisibleTo("Intellect.Tests")]
