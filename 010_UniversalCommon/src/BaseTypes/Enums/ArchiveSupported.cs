@@ -15,11 +15,6 @@ namespace Universal.BaseTypes.Enums
         MotionReport,
         ZoomInOut,
         TimeLineHidden,
-        TimeCalendar,
-        TIME,
-        MAURY,
-        DecoderByTime,
-        DecoderByFrame,
-        DecoderFast
+        TimeCalendar
     }
 }
