@@ -10,14 +10,7 @@ namespace UniversalClient.Common
     {
         internal enum ShowWindowCommands
         {
-            Hide = 0,
-            Normal = 1,
-            ShowMinimized = 2,
-            Maximize = 3,
-            ShowNoActivate = 4,
-            Show = 5,
-            Minimize = 6,
-            Restore = 9
+            Show = 5
         }
 
         internal enum WM
@@ -36,8 +29,7 @@ namespace UniversalClient.Common
         [Flags]
         internal enum SWP
         {
-            NOSIZE = 0x0001,
-            NOMOVE = 0x0002
+            NOSIZE = 0x0001
         }
 
         [StructLayout(LayoutKind.Sequential)]
