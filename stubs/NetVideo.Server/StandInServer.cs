@@ -40,19 +40,6 @@ namespace NetVideo.Server
             get { lock (_log) return _log.ToList(); }
         }
 
-        /// <summary>Waits until Log holds entry.</summary>
-        public bool WaitFor(string entry, int milliseconds = 5000)
-        {
-            lock (_log)
-            {
-                var end = DateTime.UtcNow.AddMilliseconds(milliseconds);
-                while (!_log.Contains(entry))
-                    if (!Monitor.Wait(_log, Math.Max(0, (int)(end - DateTime.UtcNow).TotalMilliseconds)))
-                        return _log.Contains(entry);
-                return true;
-            }
-        }
-
         public void SetChannelState(int channel, bool enabled, bool signalLost)
         {
             _settings.Channels[channel].Enabled = enabled;
@@ -249,10 +236,7 @@ namespace NetVideo.Server
         private void Write(IEnumerable<object> entry)
         {
             lock (_log)
-            {
                 _log.Add(string.Join(" ", entry));
-                Monitor.PulseAll(_log);
-            }
         }
 
         /// <summary>A frame's bytes: its channel and number.</summary>
