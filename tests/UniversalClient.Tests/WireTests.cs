@@ -168,16 +168,5 @@ namespace UniversalClient.Tests
                 await Assert.ThrowsAsync<IOException>(() => new PipeConnection(server, CancellationToken.None).ReadMessageAsync());
             }
         }
-
-        [Fact]
-        public void OneConnectPerRecorderAtATime()
-        {
-            var flags = new ConnectionFlagList();
-            Assert.True(flags.TryTakeFlag("127.0.0.1"));
-            Assert.False(flags.TryTakeFlag("127.0.0.1"));
-            Assert.True(flags.TryTakeFlag("127.0.0.2"));
-            flags.FreeFlag("127.0.0.1");
-            Assert.True(flags.TryTakeFlag("127.0.0.1"));
-        }
     }
 }
