@@ -86,8 +86,9 @@ namespace Intellect.Module
 
         public string GetTransportName(bool isDriverHost)
         {
-            // The pipes the client listens on (PipeHost.HostPipeName and ClientPipeName).
-            return isDriverHost ? "UniversalClientHost.Pipe" : "UniversalClient.Pipe";
+            // The MSMQ queue name is used only outside the driver host; inside it there is no
+            // transport name.
+            return !isDriverHost ? MsmqClientName : null;
         }
 
         public BaseChannelScreen CreateChannelScreen(IChannelInfo ci, int channelIndex)

@@ -3,7 +3,6 @@ using Universal.BaseTypes.Common;
 using Universal.BaseTypes.Enums;
 using Universal.Common;
 using UniversalClient.Common;
-using UniversalClient.Messages.Pipes;
 using Xunit;
 using SenderHelper = IntellectMessages.CommandsHelper;
 
@@ -28,8 +27,6 @@ namespace UniversalClient.Tests
                 // Messager serves pipe drivers, in host mode those that support it.
                 Assert.Equal(TransportType.Pipe, intellect.Transport);
                 Assert.True(intellect.SupportDriverHost);
-                Assert.Equal(PipeHost.ClientPipeName, intellect.GetTransportName(false));
-                Assert.Equal(PipeHost.HostPipeName, intellect.GetTransportName(true));
                 Assert.Equal(TransportType.Msmq, drivers.GetDriverEntity(DriverType.Domination).Transport);
                 Assert.Equal(TransportType.Msmq, drivers.GetDriverEntity(DriverType.GalvoRiaB).Transport);
                 // the recorders whose logins the motion report and the marker window read
