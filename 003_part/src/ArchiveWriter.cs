@@ -15,7 +15,6 @@ namespace ExportArchive
     /// </summary>
     public unsafe class ArchiveWriter
     {
-        private const uint ASF_FORMAT = 0;
         private const uint AVI_FORMAT = 1;
         // A HIK header names no frame rate.
         private const uint DEFAULT_FRAME_RATE = 25;

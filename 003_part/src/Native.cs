@@ -13,20 +13,13 @@ internal partial class Module1
 	internal static extern unsafe int swprintf_s(char* buffer, uint sizeOfBuffer, char* format);
 }
 
-// Windows SDK COM interfaces, handled only through pointers.
+// Windows SDK COM interfaces and the GUID, handled only through pointers.
 internal struct IUnknown { }
 internal struct IWMWriter { }
 internal struct IWMProfileManager { }
 internal struct IAVIFile { }
 internal struct IAVIStream { }
-
-internal struct _GUID
-{
-	internal uint Data1;
-	internal ushort Data2;
-	internal ushort Data3;
-	internal unsafe fixed byte Data4[8];
-}
+internal struct _GUID { }
 
 internal struct tagRECT
 {
@@ -109,19 +102,17 @@ internal struct ExtendedWriter
 	[FieldOffset(20)] internal uint FrameHeight;
 	// The wide-character file name that InitializeExtendedWriter allocates.
 	[FieldOffset(44)] internal int FileName;
-	[FieldOffset(48)] internal int FrameIndex;
 	// Nonzero once the file header has come and the output streams are open.
 	[FieldOffset(52)] internal sbyte Opened;
 }
 
+// Module1 keeps the audio stream at +60 and the audio sample position at +516.
 [StructLayout(LayoutKind.Explicit, Size = 520)]
 internal struct AVI_ExtendedWriter
 {
 	[FieldOffset(0)] internal ExtendedWriter Base;
 	[FieldOffset(56)] internal int File;
-	[FieldOffset(60)] internal int AudioStream;
 	[FieldOffset(64)] internal int VideoStream;
-	[FieldOffset(516)] internal int AudioPosition;
 }
 
 [StructLayout(LayoutKind.Explicit, Size = 64)]
@@ -132,8 +123,8 @@ internal struct ASF_ExtendedWriter
 	[FieldOffset(60)] internal int ProfileManager;
 }
 
-// One sample for WriteAviFrame: the data, its time in 100 ns units and whether it is a key frame
-// or audio.
+// One sample for WriteAviFrame: the data, its time in 100 ns units and whether it is a key frame;
+// a nonzero byte at +25 would make it audio.
 [StructLayout(LayoutKind.Explicit, Size = 32)]
 internal struct FRAME_PARAMETERS
 {
@@ -141,13 +132,11 @@ internal struct FRAME_PARAMETERS
 	[FieldOffset(4)] internal int DataSize;
 	[FieldOffset(16)] internal long FrameTime;
 	[FieldOffset(24)] internal bool KeyFrame;
-	[FieldOffset(25)] internal bool Audio;
 }
 
-// The head of a frame: a tick count at +4 and a time in sixtieths of a second at +8.
+// The head of a frame, read by FrameTimeTo100ns: a tick count at +4 and a time in sixtieths of a
+// second at +8.
 [StructLayout(LayoutKind.Explicit, Size = 12)]
 internal struct HIK_FRAME_HEADER
 {
-	[FieldOffset(4)] internal uint TickCount;
-	[FieldOffset(8)] internal uint Sixtieths;
 }
