@@ -26,21 +26,8 @@ namespace IntellectMessages
             {
                 var key = (TKey)Convert.ChangeType(reader.GetAttribute("Key"), typeof(TKey), CultureInfo.InvariantCulture);
                 var typeName = reader.GetAttribute("Type");
-                object value = null;
-
-                if (reader.IsEmptyElement)
-                {
-                    if (typeName != null)
-                        value = FromText(string.Empty, Type.GetType(typeName, true));
-                    reader.Read();
-                }
-                else
-                {
-                    var text = reader.ReadElementContentAsString();
-                    value = typeName == null ? null : FromText(text, Type.GetType(typeName, true));
-                }
-
-                this[key] = (TValue)value;
+                var text = reader.ReadElementContentAsString();
+                this[key] = (TValue)(typeName == null ? null : FromText(text, Type.GetType(typeName, true)));
             }
 
             reader.ReadEndElement();
@@ -75,14 +62,8 @@ namespace IntellectMessages
 
         private static object FromText(string text, Type type)
         {
-            if (type == typeof(string))
-                return text;
             if (type == typeof(DateTime))
                 return DateTime.Parse(text, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
-            if (type == typeof(Guid))
-                return Guid.Parse(text);
-            if (type == typeof(TimeSpan))
-                return TimeSpan.Parse(text, CultureInfo.InvariantCulture);
             return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
         }
     }
