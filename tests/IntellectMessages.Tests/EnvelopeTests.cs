@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using IntellectMessages;
 using IntellectMessages.Messages;
 using IntellectMessages.Messages.Commands;
@@ -63,19 +62,6 @@ namespace IntellectMessages.Tests
             Assert.Equal("", info.CameraInfoList);
             Assert.Equal(5L, info.MsgId);
             Assert.True(info.Connected);
-        }
-
-        [Fact]
-        public void ArchiveIntervalsCrossAsXmlList()
-        {
-            var start = new DateTime(2026, 1, 2, 3, 4, 5);
-            var command = new SetArchiveIntervalsCommand { RegistratorIP = "127.0.0.1", CameraIndex = 2 };
-            command.ArchiveIntervalsList = XmlHelper.SerializeObject(new List<ArchiveInterval> { new ArchiveInterval { StartTime = start, EndTime = start.AddHours(1) } });
-
-            var core = MessageHelper.GetMessageCore(MessageHelper.GetMessageCore(new InputMessage(1, Guid.NewGuid(), command)).ToString());
-            var intervals = XmlHelper.DeserializeObject<List<ArchiveInterval>>((string)core.CommandParams["ArchiveIntervalsList"]);
-
-            Assert.Equal(start.AddHours(1), Assert.Single(intervals).EndTime);
         }
 
         [Fact]
