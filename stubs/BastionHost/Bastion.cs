@@ -116,6 +116,8 @@ namespace BastionHost
                 host.Client?.DestroyDone();
                 host.DriverClass.DoneDriverClass();
             }
+            // The net's thread ends with the hosts, so the process leaves none of it running.
+            lock (Hosts) _net.CompleteAdding();
         }
 
         /// <summary>
@@ -126,7 +128,7 @@ namespace BastionHost
         {
             Print(from.Name, "net " + data);
             lock (Hosts)
-                foreach (var host in Hosts.Where(x => toSelf || x != from))
+                foreach (var host in Hosts.Where(x => (toSelf || x != from) && !_net.IsAddingCompleted))
                     _net.Add(() => host.DriverClass?.ReceiveNetString(data, from.SocketNo));
         }
 

@@ -142,7 +142,7 @@ namespace IntellectServer
 
         private void Accept(HttpListener listener)
         {
-            while (listener.IsListening)
+            while (_listener == listener)
                 try
                 {
                     var context = listener.GetContext();
