@@ -318,7 +318,11 @@ namespace BastionHost
         public UnknownList Children { get; } = new UnknownList();
         internal bool Listed { get; set; }
 
-        public bool IsLicensing => !Listed;
+        /// <summary>
+        /// A camera (type 1) or an analytics child (type 37) takes a licence, which this server never
+        /// grants, listed or not.
+        /// </summary>
+        public bool IsLicensing => !Listed && DevType != (int)IBDeviceTypes.Camera && DevType != 37;
         public bool IsServerConnected => _world.Server != null;
 
         public int State

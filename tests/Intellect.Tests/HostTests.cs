@@ -41,9 +41,14 @@ namespace Intellect.Tests
         public readonly Bastion World;
         public readonly Host Server, Workstation;
 
-        public HostRun(bool server)
+        /// <summary>
+        /// Each line the host prints, on the thread that prints it.
+        /// </summary>
+        public event Action<string> Printed;
+
+        public HostRun(bool server, XDocument tree = null)
         {
-            World = new Bastion(XDocument.Load("DeviceTree.xml"), Log.Enqueue);
+            World = new Bastion(tree ?? XDocument.Load("DeviceTree.xml"), line => { Log.Enqueue(line); Printed?.Invoke(line); });
             if (server) Server = World.Start(typeof(DriverClass).Assembly, true);
             Workstation = World.Start(typeof(DriverClass).Assembly, false);
         }
@@ -107,7 +112,6 @@ namespace Intellect.Tests
             Assert.Single(_run.Lines($@"^licence: list {_run.LastList(DriverConst.CamLicenseId)} \(3, 5\): refused"));
             Assert.Single(_run.Lines($@"^licence: list {_run.LastList(DriverConst.AnalyticLicenseId)} \(4\): refused"));
             Assert.False(_run.World.Find(3).IsLicensing);
-            Assert.True(_run.World.Find(7).IsLicensing);
             Assert.Equal((int)IBDeviceStates.fault, _run.World.Find(3).State);
             // Nothing listens at the recorder's address: the server reports the connection error.
             Assert.True(_run.WaitFor(@"^server: event 2 Intellect server: code 5,"));
@@ -201,6 +205,30 @@ namespace Intellect.Tests
         }
     }
 
+    public class InactiveRecorderTests
+    {
+        [Fact]
+        public void CamerasOfAnInactiveRecorderTakeNoDirective()
+        {
+            // The driver lists no camera of an inactive recorder for a licence; the licence
+            // server refuses them all the same, and the video server gets no request.
+            var tree = XDocument.Load("DeviceTree.xml");
+            var recorder = tree.Descendants("device").First(x => (string)x.Attribute("InternalType") == "2");
+            recorder.SetAttributeValue("active", false);
+            var video = new IntellectServer.VideoServer((int)recorder.Attribute("Port"), (int)recorder.Attribute("HttpServerPort"),
+                (int)recorder.Attribute("HttpScriptPort"), (string)recorder.Attribute("Login"), (string)recorder.Attribute("Password"));
+            video.Start();
+            using (var run = new HostRun(true, tree))
+            {
+                run.World.Control(run.Server, (int)DirectiveCodes.d501_VideoRecordStart, 3, null);
+                run.World.Control(run.Server, (int)DirectiveCodes.d830_RecordVideoFragment, 3, null);
+                Thread.Sleep(1000);
+            }
+            video.Stop();
+            Assert.Empty(video.Received);
+        }
+    }
+
     public class WindowsListTests
     {
         static WindowsListTests() => HostRun.UseTestHome();
@@ -222,6 +250,27 @@ namespace Intellect.Tests
                 var windows = run.WorkstationDriver.OpenWindows;
                 Assert.True(windows.Contains("127.0.0.1", 1, StoredWindowType.Live));
                 Assert.False(windows.Contains("127.0.0.1", 1, StoredWindowType.Archive));
+            }
+        }
+
+        [Fact]
+        public void AnAnswerBeforeTheSendReturnsDecidesTheWindow()
+        {
+            File.Delete(WindowsList.FilePath);
+            using (var run = new HostRun(false))
+            {
+                // The server side answers the state request before the workstation's send returns:
+                // the camera is inactive, and no window opens.
+                run.Printed += line =>
+                {
+                    if (!Regex.IsMatch(line, @"^workstation: net .*""DataType"":1,")) return;
+                    var query = JsonConvert.DeserializeObject<NetMessage>(line.Substring(17));
+                    run.Workstation.DriverClass.ReceiveNetString(JsonConvert.SerializeObject(new NetMessage
+                        { MsgType = NetMsgType.Answer, DataType = NetRequestType.GetDevStateResponse, HostMsgId = query.HostMsgId,
+                          Data = ((int)CameraState.Inactive).ToString() }), 0);
+                };
+                run.WorkstationDriver.ShowVideo(3, false);
+                Assert.False(run.WorkstationDriver.OpenWindows.Contains("127.0.0.1", 1, StoredWindowType.Live));
             }
         }
 

@@ -111,9 +111,9 @@ namespace Intellect.Messages
         /// The returned id travels as HostMsgId, and ProcessServerResponse matches the reply back
         /// to its awaiter by it.
         /// </summary>
-        internal int SendNetMessage(NetRequestType msgType, int sdn, string data)
+        internal int SendNetMessage(NetRequestType msgType, int sdn, string data, int requestId = 0)
         {
-            var _requestId = ++_netMsgId;
+            var _requestId = requestId > 0 ? requestId : ++_netMsgId;
             var msg = new NetMessage
             {
                 MsgType = NetMsgType.Query,
@@ -161,8 +161,11 @@ namespace Intellect.Messages
             // Any other payload, including the empty default, gives -1.
             if (!int.TryParse(aData, out int sdn))
                 sdn = -1;
-            int _requestId = SendNetMessage(msgType, sdn, aData);
-            var result = await this.GetResponceAsync(_requestId, aResponceTimeout);
+            // The awaiter is registered before the request goes out, so a quick reply finds it.
+            int _requestId = ++_netMsgId;
+            var responce = this.GetResponceAsync(_requestId, aResponceTimeout);
+            SendNetMessage(msgType, sdn, aData, _requestId);
+            var result = await responce;
 
             return result;
         }
