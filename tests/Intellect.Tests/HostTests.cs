@@ -215,8 +215,7 @@ namespace Intellect.Tests
             var tree = XDocument.Load("DeviceTree.xml");
             var recorder = tree.Descendants("device").First(x => (string)x.Attribute("InternalType") == "2");
             recorder.SetAttributeValue("active", false);
-            var video = new IntellectServer.VideoServer((int)recorder.Attribute("Port"), (int)recorder.Attribute("HttpServerPort"),
-                (int)recorder.Attribute("HttpScriptPort"), (string)recorder.Attribute("Login"), (string)recorder.Attribute("Password"));
+            var video = MonitoredRun.VideoServerOf(recorder);
             video.Start();
             using (var run = new HostRun(true, tree))
             {

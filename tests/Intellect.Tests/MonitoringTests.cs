@@ -73,8 +73,8 @@ namespace Intellect.Tests
         {
             var devices = XDocument.Load("DeviceTree.xml").Descendants("device").ToList();
             var recorder = devices.First(x => (string)x.Attribute("InternalType") == "2");
-            Video = new VideoServer((int)recorder.Attribute("Port"), (int)recorder.Attribute("HttpServerPort"), (int)recorder.Attribute("HttpScriptPort"),
-                (string)recorder.Attribute("Login"), (string)recorder.Attribute("Password")) { PageSize = 1 };
+            Video = VideoServerOf(recorder);
+            Video.PageSize = 1;
             Video.Cameras.Add(new IntellectServer.Camera { Id = 1, Name = "Gate", Telemetry = "7", Armed = true });
             Video.Cameras.Add(new IntellectServer.Camera { Id = 2, Name = "Yard", Connected = false });
             Video.Macros[1] = "Open the gate";
@@ -91,6 +91,13 @@ namespace Intellect.Tests
             typeof(BastionMessenger).GetField("<Sender>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(messenger, Client);
             ((DriverClass)Run.Workstation.DriverClass).ReloadConfig(1);
         }
+
+        /// <summary>
+        /// The video server at the ports and login that the tree's recorder names.
+        /// </summary>
+        public static VideoServer VideoServerOf(XElement recorder) =>
+            new VideoServer((int)recorder.Attribute("Port"), (int)recorder.Attribute("HttpServerPort"), (int)recorder.Attribute("HttpScriptPort"),
+                (string)recorder.Attribute("Login"), (string)recorder.Attribute("Password"));
 
         public IntDrvClass ServerDriver => (IntDrvClass)typeof(DriverInstance)
             .GetField("_intDrvClass", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Run.Server.Instance);
