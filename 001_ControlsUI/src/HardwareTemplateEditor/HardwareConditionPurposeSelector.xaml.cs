@@ -8,6 +8,7 @@ using GalvoRia.Common.Enums;
 using GalvoRia.Common.Enums.Extensions;
 using ControlsUI.Properties;
 using System.Windows.Interop;
+using System.Runtime.InteropServices;
 
 namespace ControlsUI.HardwareTemplateEditor
 {
@@ -21,14 +22,28 @@ namespace ControlsUI.HardwareTemplateEditor
         private Dictionary<int, string> pinInNames = new Dictionary<int, string>();
         private Dictionary<int, string> pinOutNames = new Dictionary<int, string>();
 
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         /// <summary>
         /// Builds default pin lists of 5 inputs and 16 outputs, keyed by pin number from 1.
         /// </summary>
         public HardwareConditionPurposeSelector()
         {
             InitializeComponent();
-            imgDelete.Source = Imaging.CreateBitmapSourceFromHBitmap(ControlsUI.Properties.Resources.DeleteRow.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty,
-            BitmapSizeOptions.FromEmptyOptions());
+            using (var deleteRowBitmap = ControlsUI.Properties.Resources.DeleteRow)
+            {
+                IntPtr hBitmap = deleteRowBitmap.GetHbitmap();
+                try
+                {
+                    imgDelete.Source = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty,
+                    BitmapSizeOptions.FromEmptyOptions());
+                }
+                finally
+                {
+                    DeleteObject(hBitmap);
+                }
+            }
             for (int i = 1; i <= 5; i++)
             {
                 pinInNames.Add(i, string.Format("Вход №{0}", i));
@@ -55,8 +70,8 @@ namespace ControlsUI.HardwareTemplateEditor
 
         /// <summary>
         /// Replaces the default pin lists only when the given ones are non-empty. The lists are
-        /// swapped after this() has already bound the default input names, so the new names appear
-        /// only after the pin type changes again.
+        /// swapped after this() has already bound the default input names, so the input names are
+        /// bound again here.
         /// </summary>
         public HardwareConditionPurposeSelector(Dictionary<int, string> pinIn, Dictionary<int, string> pinOut)
             : this()
@@ -64,6 +79,11 @@ namespace ControlsUI.HardwareTemplateEditor
             if (pinIn != null && pinIn.Count > 0)
             {
                 pinInNames = pinIn;
+                if (SelectedHardwarePinType == HardwarePinType.InPin)
+                {
+                    cbPinName.ItemsSource = pinInNames;
+                    cbPinName.SelectedIndex = 0;
+                }
             }
 
             if (pinOut != null && pinOut.Count > 0)
