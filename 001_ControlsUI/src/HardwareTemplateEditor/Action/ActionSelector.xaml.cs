@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;
 using System.Windows.Media.Imaging;
+using System.Runtime.InteropServices;
 using GalvoRia.Common.Enums;
 
 namespace ControlsUI.HardwareTemplateEditor.Action
@@ -20,10 +21,21 @@ namespace ControlsUI.HardwareTemplateEditor.Action
         /// </summary>
         HardwareActionSelector hardwareActionValue;
 
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         public ActionSelector(Dictionary<int, string> pinIn, Dictionary<int, string> pinOut)
         {
             InitializeComponent();
-            imgDelete.Source = Imaging.CreateBitmapSourceFromHBitmap(ControlsUI.Properties.Resources.DeleteRow.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            IntPtr hBitmap = ControlsUI.Properties.Resources.DeleteRow.GetHbitmap();
+            try
+            {
+                imgDelete.Source = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            }
+            finally
+            {
+                DeleteObject(hBitmap);
+            }
 
             hardwareActionValue = new HardwareActionSelector(pinIn, pinOut) { Name = "hardwareActionValue", Visibility = Visibility.Collapsed };
             hardwareActionValue.ActionSelectionChanged += new SelectionChangedEventHandler(actionValue_SelectionChanged);
