@@ -24,7 +24,7 @@ namespace Domination.Module.Logics
 
         public DateTime PositionCompute(IRenderControl render, long dtFrame, DateTime currentPosition, ref DateTime startTime)
         {
-            return DominationServer.GetRegistrator(render.ArchChannel.RealTimeChannel.CI.ChannelIP, _driverEntity).ArchiveStream.Position;
+            return DominationServer.GetRegistrator(render.ArchChannel.RealTimeChannel.CI.ChannelIP, _driverEntity)?.ArchiveStream?.Position ?? currentPosition;
         }
 
         public void OnStartArchiveInPolyscreen(IRenderControl render)
