@@ -236,15 +236,12 @@ namespace Domination.Module.Logics {
         public override void CloseArchiveAll(bool rememberWindows) {
             base.CloseArchiveAll(rememberWindows);
 
-            // Only the camera whose channel currently owns the shared window closes it. The check
-            // runs outside the lock and is not repeated inside it.
-            if (Server.ArchiveWindow == null
-                || Server.ArchiveWindow.CameraIndex != Channel.ChannelID) {
-                return;
-            }
-
             lock (Server.ArchiveLockObj) {
                 var awnd = Server.ArchiveWindow;
+                // Only the camera whose channel currently owns the shared window closes it.
+                if (awnd == null || awnd.CameraIndex != Channel.ChannelID) {
+                    return;
+                }
                 // The shared reference is cleared before the window is closed, so other cameras
                 // stop seeing a window that is being torn down.
                 Server.ArchiveWindow = null;
