@@ -583,9 +583,9 @@ namespace Domination.Module.Logics {
                         && int.TryParse(Regex.Match(macro.Name, @"^[0-9]+").Value, out var id)) {
                         var evt = eventsCollection.UserEvents?.FirstOrDefault(e => macro.ID == e.MacrosID);
 
-                        if(evt != null) {
-                            // Add throws on a duplicate id, e.g. two macros named "5 A" and "5 B",
-                            // and that abandons building the rest of the map.
+                        if(evt != null && !_automationMap.ContainsKey(id)) {
+                            // On a duplicate id, e.g. two macros named "5 A" and "5 B",
+                            // the first mapped event is kept.
                             _automationMap.Add(id, evt);
                         }
                     }
