@@ -203,12 +203,18 @@ internal partial class Module1
 	   *(int*)((nint)s + 4) = 0;
 	   *(int*)((nint)s + 48) = 0;
 	   *(sbyte*)((nint)s + 52) = 0;
-	   // 520 bytes hold 260 wide characters, the limit passed to swprintf_s below.
+	   // 520 bytes hold 260 wide characters, the limit used by the copy below.
 	   void* ptr = NewArray(520u);
 	   *(int*)((nint)s + 44) = (int)ptr;
-	   // The save name is passed as the format string, so any percent signs in it are treated as
-	   // format codes.
-	   swprintf_s((char*)ptr, 260u, SaveFileName);
+	   // The save name is copied as plain text, so percent signs in it are kept as they are.
+	   char* dest = (char*)ptr;
+	   int i = 0;
+	   while (i < 259 && SaveFileName[i] != '\0')
+	   {
+	      dest[i] = SaveFileName[i];
+	      i++;
+	   }
+	   dest[i] = '\0';
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]

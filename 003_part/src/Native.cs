@@ -1,17 +1,8 @@
 using System;
 using System.Runtime.InteropServices;
-using System.Security;
 
 // Native types that Module1 names, at the global level where Module1 stands. The structs are the
 // 32-bit layouts: pointers and COM handles are kept in 32-bit ints, as Module1 reads them.
-
-internal partial class Module1
-{
-	// The C runtime's swprintf_s (msvcrt.dll), called with the format string alone.
-	[DllImport("msvcrt.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "swprintf_s", SetLastError = true)]
-	[SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe int swprintf_s(char* buffer, uint sizeOfBuffer, char* format);
-}
 
 // Windows SDK COM interfaces and the GUID, handled only through pointers.
 internal struct IUnknown { }
