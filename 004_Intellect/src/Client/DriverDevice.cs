@@ -239,15 +239,23 @@ namespace Intellect.Client
                 var listRegistrators = this.NestedDeviceList.Where(x=>x is Registrator && x.IsActive).Cast<Registrator>();
                 foreach (var registrator in listRegistrators)
                 {
-                    registrator.OnClientStarted(token);
+                    try
+                    {
+                        registrator.OnClientStarted(token);
+                    }
+                    catch (Exception e) when (!(e is OperationCanceledException))
+                    {
+                        Utils.SendDebugMessage($"{e.Message}\n{e.StackTrace}\n{e.InnerException}");
+                    }
                 }
             }
             catch(OperationCanceledException)
             {
                 throw;
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Utils.SendDebugMessage($"{e.Message}\n{e.StackTrace}\n{e.InnerException}");
             }
         }
 
