@@ -18,6 +18,8 @@ namespace Intellect.Client
 
         private readonly object _syncObject = new object();
 
+        private int _version;
+
         public IntervalTimerExtand(OnTime onTimeDelegate)
         {
             _onTime = onTimeDelegate;
@@ -41,6 +43,7 @@ namespace Intellect.Client
             }
 
             State = state;
+            _version++;
             _timer = new Timer(TimerCallBack, null, interval, MAX_PERIOD);
             IsRunning = true;
         }
@@ -52,6 +55,7 @@ namespace Intellect.Client
                 if (IsRunning)
                 {
                     State = state;
+                    _version++;
                     _timer?.Change(interval, MAX_PERIOD);
                 }
                 else
@@ -61,6 +65,12 @@ namespace Intellect.Client
 
         private void TimerCallBack(object obj)
         {
+            int version;
+            lock (_syncObject)
+            {
+                version = _version;
+            }
+
             try
             {
                 _onTime?.Invoke(State);
@@ -71,7 +81,11 @@ namespace Intellect.Client
             }
             finally
             {
-                Stop();
+                lock (_syncObject)
+                {
+                    if (version == _version)
+                        Stop();
+                }
             }
         }
 
