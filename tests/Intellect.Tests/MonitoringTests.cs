@@ -293,6 +293,9 @@ namespace Intellect.Tests
 
             Assert.True(MonitoredRun.Until(() => _m.Plates.Clients >= 2));
             _m.Plates.SendRaw("<?xml version=\"1.0\"?><CAR_PLATE direction=\"in\" cam-id=\"one\" plate=\"X000XX00\"></CAR_PLATE>");
+            // An empty line ends a read; the next reader, a second later, reads the same connection.
+            _m.Plates.SendRaw("");
+            Thread.Sleep(1500);
             _m.Plates.SendPlate(1, "in", "C789EF77", DateTime.Now);
             Assert.True(_run.WaitFor(@"Camera 1 Зафиксирован въезд транспортного средства № C789EF77$"));
             Assert.Empty(_run.Lines(@"№ X000XX00$"));

@@ -166,7 +166,11 @@ namespace Intellect.Client
                 {
                     try
                     {
-                        if (!IsActive) return;
+                        if (!IsActive)
+                        {
+                            Disconnect(false);
+                            break;
+                        }
 
                         if (State != RegistratorState.Work)
                         {
@@ -256,8 +260,8 @@ namespace Intellect.Client
             if (_tcpClient == null) return;
             try
             {
-                using (var stream = _tcpClient.GetStream())
-                using (var sReader = new StreamReader(stream, Encoding.UTF8))
+                var stream = _tcpClient.GetStream();
+                using (var sReader = new StreamReader(stream, Encoding.UTF8, false, 1024, true))
                 {
                     var sb = new StringBuilder();
 
