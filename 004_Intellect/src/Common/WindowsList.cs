@@ -158,11 +158,15 @@ namespace Intellect.Common
 				using (StreamWriter sw = new StreamWriter(FilePath))
 				{
 					var js = new JsonSerializer();
-					// The map is serialized without taking the lock.
-					js.Serialize(sw, new WindowsData()
+					// The map is serialized while holding its lock.
+					var windowsMap = _windowsMap;
+					lock (windowsMap)
 					{
-						WindowsMap = _windowsMap
-					});
+						js.Serialize(sw, new WindowsData()
+						{
+							WindowsMap = windowsMap
+						});
+					}
 				}
 
 				return true;
