@@ -32,7 +32,7 @@ namespace Intellect
       {
         // The whole Implemented Categories key is removed; if it is missing, the exception is
         // ignored.
-        Registry.ClassesRoot.DeleteSubKey("CLSID\\" + t.GUID.ToString("B") + "\\Implemented Categories");
+        Registry.ClassesRoot.DeleteSubKeyTree("CLSID\\" + t.GUID.ToString("B") + "\\Implemented Categories");
       }
       catch
       {
