@@ -83,7 +83,7 @@ namespace Intellect.LocalSettings
                 {
                     // Unknown members raise an error, so a file with extra fields falls back to
                     // the defaults instead of partly loading.
-                    driverSettings = JsonConvert.DeserializeObject<DriverSettings>(settings, new JsonSerializerSettings { MissingMemberHandling = MissingMemberHandling.Error });
+                    driverSettings = JsonConvert.DeserializeObject<DriverSettings>(settings, new JsonSerializerSettings { MissingMemberHandling = MissingMemberHandling.Error }) ?? driverSettings;
                 }
                 catch (Exception)
                 {
