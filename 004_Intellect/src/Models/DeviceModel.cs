@@ -198,7 +198,7 @@ namespace Intellect.Models
         public virtual void Dispose()
         {
             // Disposes the subtree depth-first; this node's core device is left as it is.
-            NestedDeviceList?.ForEach(x => x.Dispose());
+            NestedDeviceList?.ForEach(x => x?.Dispose());
             _core = null;
         }
     }
