@@ -39,9 +39,11 @@ namespace IntellectGuiHost.Config.Models
 
         public void LoadLastSavedData()
         {
-            // The working list is replaced by the saved list itself, not a copy, and it is null if
+            // The working list is replaced by a copy of the saved list, and it is null if
             // nothing has been saved yet.
-            _workDeviceList = _savedDeviceList;
+            _workDeviceList = _savedDeviceList?
+                .Select(x => DeviceModelFactory.Create((DriverInfoModel)DeviceInfoFactory.Create(x), _proxySdk))
+                .ToList();
         }
 
         /// <summary>
