@@ -78,6 +78,20 @@ namespace IntellectGuiHost.Tests
         }
 
         [Fact]
+        public async Task ARecordTimeOutsideTheChoicesIsReplacedByTheOnePicked()
+        {
+            var driver = DriverWithRecorder();
+            var model = new ConfigModel(driver);
+            var camera = (CameraViewModel)(await LoadTree(model)).NestedDeviceList.First().NestedDeviceList.Single();
+            Assert.Null(camera.ArchiveRecordTime);
+
+            camera.ArchiveRecordTime = CameraViewModel.DurationRecordTime[5];
+            await model.SaveDataAsync(CancellationToken.None);
+
+            Assert.Equal(300, JsonConvert.DeserializeObject<ConfigInfoModel>(driver.ConfigJson).DriverInfoModels[0].Nested[0].Nested[0].ArchiveRecordTime);
+        }
+
+        [Fact]
         public async Task CamerasWithoutAnalyticLicenceGetOneOnce()
         {
             var driver = DriverWithRecorder();

@@ -67,8 +67,8 @@ namespace IntellectGuiHost.Config.ViewModels
             set
             {
                 // Reads the getter, not the field, so the cached preset is resolved before
-                // comparing; a null preset here would throw.
-                if (ArchiveRecordTime.CompareTo(value) == 0)
+                // comparing; a null preset never matches, so the value is taken.
+                if (ArchiveRecordTime?.CompareTo(value) == 0)
                     return;
 
                 _archiveRecordTime = value;
