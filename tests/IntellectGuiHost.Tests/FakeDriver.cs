@@ -27,6 +27,10 @@ namespace IntellectGuiHost.Tests
         public RecognizeServerInfo RecognizeServer;
         public readonly List<Message> Sent = new List<Message>();
         public readonly List<string> Ptz = new List<string>();
+        /// <summary>
+        /// How long the driver takes to take a move other than a stop, in milliseconds.
+        /// </summary>
+        public int MoveTime;
 
         public ConfigInfoModel GetConfig(CancellationToken token, bool local) => JsonConvert.DeserializeObject<ConfigInfoModel>(ConfigJson);
 
@@ -42,6 +46,7 @@ namespace IntellectGuiHost.Tests
 
         public bool PtzExecuteCommand(PtzCommand cmd, int speed, GuiCamInfo camera)
         {
+            if (cmd != PtzCommand.PelcocStopMove) Thread.Sleep(MoveTime);
             lock (Ptz) Ptz.Add($"{cmd} {speed} {camera.Sdn}");
             return true;
         }

@@ -31,6 +31,19 @@ namespace IntellectGuiHost.Tests
             Assert.False(vm.IsPtzEnabled);
         }
 
+        [Fact]
+        public async Task AStopRightAfterAMoveReachesTheDriverAfterIt()
+        {
+            var driver = new FakeDriver { MoveTime = 300 };
+            var vm = new PtzViewModel(new GuiCamInfo("Камера 1", 0) { Sdn = 42, IsPtz = true }, driver) { Speed = 55 };
+
+            vm.RunPtzCommand(PtzCommand.PelcocMoveLeft);
+            vm.RunPtzCommand(PtzCommand.PelcocStopMove);
+            await FakeDriver.Until(() => driver.Ptz.Count == 2);
+
+            Assert.Equal(new[] { $"{PtzCommand.PelcocMoveLeft} 55 42", $"{PtzCommand.PelcocStopMove} 55 42" }, driver.Ptz);
+        }
+
         private static async Task<Tuple<NamedPipeServerStream, NamedPipeClientStream>> PipePair()
         {
             var name = "IntellectGuiHost.Tests." + Guid.NewGuid().ToString("N");

@@ -91,14 +91,19 @@ namespace IntellectGuiHost.Ptz
         }
 
         /// <summary>
-        /// Each press or release starts its own task, so a stop might reach the host before the
-        /// move it follows.
+        /// Each press or release is queued behind the previous one, so a stop reaches the host
+        /// after the move it follows.
         /// </summary>
         public async void RunPtzCommand(PtzCommand cmd)
         {
             try
             {
-                await Task.Run(() => _sdk.PtzExecuteCommand(cmd, Speed, _camera));
+                Task task;
+                lock (_ptzLock)
+                {
+                    task = _ptzTask = _ptzTask.ContinueWith(_ => _sdk.PtzExecuteCommand(cmd, Speed, _camera), TaskScheduler.Default);
+                }
+                await task;
             }
             catch (Exception)
             {
@@ -135,5 +140,7 @@ namespace IntellectGuiHost.Ptz
         public ObservableCollection<int> PresetsList => _presetsList ?? (_presetsList = new ObservableCollection<int>(Enumerable.Range(1, 256)));
         private GuiCamInfo _camera;
         private IClientProxySdk _sdk;
+        private readonly object _ptzLock = new object();
+        private Task _ptzTask = Task.FromResult(0);
     }
 }
