@@ -130,7 +130,8 @@ namespace IntellectGuiHost.Transport
             {
                 if (_connections?.Count < 1)
                 {
-                    throw new InvalidOperationException("Отсутствуют подключения к хосту. Отправка сообщения не возможна");
+                    Logger.WriteEntry("Отсутствуют подключения к хосту. Отправка сообщения не возможна", LoggerMsgLevel.Debug);
+                    return;
                 }
                 foreach (var con in _connections)
                 {
