@@ -14,7 +14,7 @@ namespace IntellectGuiHost.Transport
         private readonly PipeSecurity _acl;
         public PipeListner()
         {
-            var propertyOwner = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
+            var propertyOwner = WindowsIdentity.GetCurrent().User;
             _acl = new PipeSecurity();
             PipeAccessRule admin = new PipeAccessRule(propertyOwner, PipeAccessRights.FullControl, AccessControlType.Allow);
             _acl.AddAccessRule(admin);
