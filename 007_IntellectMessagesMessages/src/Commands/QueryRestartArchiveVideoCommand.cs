@@ -27,10 +27,9 @@ namespace IntellectMessages.Messages.Commands
         public string StreamID { get { return CommandsHelper.GetParamValue<string>(CommandParams["StreamID"]); } }
 
         /// <summary>
-        /// The read is as non-nullable DateTime, so a bad value gives DateTime.MinValue wrapped as
-        /// non-null instead of null.
+        /// The read is as nullable DateTime, so a bad value gives null.
         /// </summary>
-        public DateTime? StartTime { get { return CommandsHelper.GetParamValue<DateTime>(CommandParams["StartTime"]); } }
+        public DateTime? StartTime { get { return CommandsHelper.GetParamValue<DateTime?>(CommandParams["StartTime"]); } }
 
         /// <summary>
         /// A null WindowIndex means the value was absent or not an int.

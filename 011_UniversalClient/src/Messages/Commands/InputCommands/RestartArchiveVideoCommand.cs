@@ -38,7 +38,7 @@ namespace UniversalClient.Messages.Commands.InputCommands
         /// value throws there and is only logged.
         /// </summary>
         public int? WindowIndex => CommandsHelper.GetParamValue<int?>(CommandParams["WindowIndex"]);
-        public DateTime? StartTime => CommandsHelper.GetParamValue<DateTime>(CommandParams["StartTime"]);
+        public DateTime? StartTime => CommandsHelper.GetParamValue<DateTime?>(CommandParams["StartTime"]);
         /// <summary>
         /// When UseStringId is false, this index is used and defaults to -1 if the key is absent.
         /// </summary>
