@@ -66,10 +66,9 @@ namespace Mib.Model
 
             for (int i = 0; i < linesAfterMibDefinition.Length; i++)
             {
-                // "--" starts a comment that runs to the end of the line, even inside quoted text.
-                index = linesAfterMibDefinition[i].IndexOf("--");
-                if (index != -1) //COMMENT DETECTED
-                    linesAfterMibDefinition[i] = linesAfterMibDefinition[i].Remove(index);
+                // "--" outside quoted text starts a comment that runs to the end of the line.
+                bool inQuote = false;
+                linesAfterMibDefinition[i] = MibObjectType.RemoveComment(linesAfterMibDefinition[i], ref inQuote);
                 
                 // The key is the first word on the line; lines starting with anything else are
                 // skipped.

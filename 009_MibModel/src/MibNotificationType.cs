@@ -45,9 +45,8 @@ namespace Mib.Model
             mibLineParts = mibLineParts.Select(c => c.Trim()).ToArray();
             for (var j = 0; j < mibLineParts.Length; j++)
             {
-                var commentStart = IndexOfComment(mibLineParts[j]);
-                if (commentStart != -1)
-                    mibLineParts[j] = mibLineParts[j].Remove(commentStart);
+                var inQuote = false;
+                mibLineParts[j] = MibObjectType.RemoveComment(mibLineParts[j], ref inQuote);
 
                 // The property keyword is the text before the first space; a line holding only the
                 // keyword, such as DESCRIPTION, is matched whole.
@@ -267,24 +266,6 @@ namespace Mib.Model
         {
             var notificationType = new MibNotificationType(mibNotificationType, parentIdentifiers);
             return notificationType;
-        }
-
-        /// <summary>
-        /// Finds the start of a single-line comment that is not inside quoted text.
-        /// </summary>
-        /// <param name="line">The line to search.</param>
-        /// <returns>The index of the comment start, or -1 if there is none.</returns>
-        private static int IndexOfComment(string line)
-        {
-            var inQuote = false;
-            for (var i = 0; i < line.Length; i++)
-            {
-                if (line[i] == '"')
-                    inQuote = !inQuote;
-                else if (!inQuote && string.CompareOrdinal(line, i, SmiKeywords.SINGLE_LINE_COMMENT, 0, SmiKeywords.SINGLE_LINE_COMMENT.Length) == 0)
-                    return i;
-            }
-            return -1;
         }
     }
 }

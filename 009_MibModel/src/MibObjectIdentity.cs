@@ -37,9 +37,8 @@ namespace Mib.Model
             mibLineParts = mibLineParts.Select(c => c.Trim()).ToArray();
             for (var j = 0; j < mibLineParts.Length; j++)
             {
-                var commentStart = mibLineParts[j].IndexOf(SmiKeywords.SINGLE_LINE_COMMENT);
-                if (commentStart != -1)
-                    mibLineParts[j] = mibLineParts[j].Remove(commentStart);
+                var inQuote = false;
+                mibLineParts[j] = MibObjectType.RemoveComment(mibLineParts[j], ref inQuote);
 
                 var split = mibLineParts[j].IndexOf(SmiKeywords.SPACE);
                 var propertyName = string.Empty;

@@ -48,13 +48,15 @@ namespace Mib.Model
             block = block.Substring(start + "OBJECT-TYPE".Length).TrimStart(SmiKeywords.StartEndTrim);
 
             string[] blocks = block.Split(new string[] { Environment.NewLine }, StringSplitOptions.None).Select(c => c.Trim()).ToArray();
+
+            // Trailing "--" comments are cut off every line before any section is read, so a
+            // comment never ends up in a value; a "--" inside quoted text is kept.
+            bool inQuote = false;
+            for (int j = 0; j < blocks.Length; j++)
+                blocks[j] = RemoveComment(blocks[j], ref inQuote);
+
             for(int i = 0; i < blocks.Length; i++)
             {
-                // Trailing "--" comments are cut off each line before the section name is read, so
-                // a comment never ends up in a value.
-                start = blocks[i].IndexOf("--");
-                if (start != -1)
-                    blocks[i] = blocks[i].Remove(start);
 
                 start = blocks[i].IndexOf(" ");
 
@@ -83,7 +85,7 @@ namespace Mib.Model
                         // with one of PropertyNames. Those names carry a trailing space, so a
                         // keyword only matches when a value follows it on the same line.
                         while (i < blocks.Length && !PropertyNames.Any(c => blocks[i].StartsWith(c)))
-                            synBlock.AppendLine(blocks[i++]);
+                            synBlock.AppendLine().Append(blocks[i++]);
 
                         // The loop stops on the next section's line; stepping back lets the for
                         // loop's own increment land on that line so it is still parsed.
@@ -382,6 +384,21 @@ namespace Mib.Model
         /// <param name="parentIdentifiers">List of parent identifiers.</param>
         /// <returns>MibObjectType instance.</returns>
         public static MibObjectType FromString(string mibObjectTypeBlock, IEnumerable<MibObjectIdentifier> parentIdentifiers) { return new MibObjectType(mibObjectTypeBlock, parentIdentifiers); }
+
+        /// <summary>
+        /// Cuts a trailing "--" comment off a line, ignoring "--" inside quoted text.
+        /// </summary>
+        internal static string RemoveComment(string line, ref bool inQuote)
+        {
+            for (int k = 0; k < line.Length; k++)
+            {
+                if (line[k] == '"')
+                    inQuote = !inQuote;
+                else if (!inQuote && line[k] == '-' && k + 1 < line.Length && line[k + 1] == '-')
+                    return line.Remove(k);
+            }
+            return line;
+        }
 
         #endregion
     }

@@ -176,19 +176,17 @@ namespace Mib.Model
         {
             string lineRead = string.Empty;
             int commentIndex = -1;
+            // A "--" inside quoted text, which may span lines, is kept.
+            bool inQuote = false;
 
             while (reader.Peek() > -1 && (lineRead = reader.ReadLine().Trim()) != "END")
             {
-                if (lineRead.StartsWith("--")) //ignore comment
+                if (!inQuote && lineRead.StartsWith("--")) //ignore comment
                 {
                     continue;
                 }
 
-                commentIndex = lineRead.IndexOf("--");
-                if (commentIndex != -1)
-                {
-                    lineRead = lineRead.Substring(0, commentIndex); //strip out comment ex: CompValConstants  ::= 2   -- valueOf  compType Fan
-                }
+                lineRead = MibObjectType.RemoveComment(lineRead, ref inQuote); //strip out comment ex: CompValConstants  ::= 2   -- valueOf  compType Fan
 
                 var block_end = MibObjectsName.FirstOrDefault(c => lineRead.Contains(c));
 
