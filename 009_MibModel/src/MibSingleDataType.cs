@@ -41,13 +41,13 @@ namespace Mib.Model
             Type = mibLine.Substring(0, typeStart).Trim();
             // Brackets, the word SIZE and spaces are removed, leaving for example 0..255.
             mibLine = mibLine.Substring(typeStart).Replace(SmiKeywords.ROUND_BRACKET_START, string.Empty).Replace(SmiKeywords.ROUND_BRACKET_STOP, string.Empty).Replace(SIZE, string.Empty).Replace(SmiKeywords.SPACE, string.Empty);
-            // Splitting on dots with empty entries removed turns 0..255 into 0 and 255; a single
-            // value such as 8 sets only MinSize.
-            var sizeParts = mibLine.Split(new[] { "." }, StringSplitOptions.RemoveEmptyEntries);
+            // Splitting on dots and bars with empty entries removed turns 0..255 into 0 and 255,
+            // 0..255|300 into 0 and 300; a single value such as 8 sets only MinSize.
+            var sizeParts = mibLine.Split(new[] { ".", "|" }, StringSplitOptions.RemoveEmptyEntries);
             if (sizeParts.Length > 0)
                 MinSize = int.Parse(sizeParts[0]);
             if (sizeParts.Length > 1)
-                MaxSize = int.Parse(sizeParts[1]);
+                MaxSize = int.Parse(sizeParts[sizeParts.Length - 1]);
         }
 
         /// <summary>

@@ -47,14 +47,15 @@ namespace Mib.Model
                     // removed, e.g. "OCTET STRING (SIZE (0..255))" leaves "0..255".
                     block = block.Substring(0, block.LastIndexOf(")")).Replace("(", string.Empty).Replace(")", string.Empty).Replace("SIZE", string.Empty).Replace(" ", string.Empty);
 
-                    // Splitting on "." with empty parts dropped turns "0..255" into MinSize 0 and
-                    // MaxSize 255; a single value such as "(SIZE (4))" sets only MinSize.
-                    var tmp = block.Split(new string[] { "." }, StringSplitOptions.RemoveEmptyEntries);
+                    // Splitting on "." and "|" with empty parts dropped turns "0..255" into MinSize 0
+                    // and MaxSize 255, "0..255|300" into 0 and 300; a single value such as
+                    // "(SIZE (4))" sets only MinSize.
+                    var tmp = block.Split(new string[] { ".", "|" }, StringSplitOptions.RemoveEmptyEntries);
                     if (tmp.Length > 0)
                         MinSize = Int32.Parse(tmp[0]);
 
                     if (tmp.Length > 1)
-                        MaxSize = Int32.Parse(tmp[1]);
+                        MaxSize = Int32.Parse(tmp[tmp.Length - 1]);
                 }   
             }
             else

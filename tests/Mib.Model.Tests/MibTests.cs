@@ -61,6 +61,23 @@ namespace Mib.Model.Tests
         }
 
         [Fact]
+        public void DashesInQuotedTextAndSizeAlternativesAreRead()
+        {
+            var text = File.ReadAllText(SampleFile).Replace("(0..100)", "(0 | 10..100)").Replace("(SIZE (0..32))", "(SIZE (0..8 | 32))")
+                .Replace("\"State of the unit.\"", "\"State -- up or down.\"").Replace("\"The state of the unit changed.\"", "\"The state changed -- see sampleState.\"");
+
+            var mib = RootMib.FromString(text);
+
+            Assert.Equal(Tree(RootMib.FromMibFileInfo(new FileInfo(SampleFile))), Tree(mib));
+            var level = Assert.Single(mib.DataTypes);
+            Assert.Equal(new int?[] { 0, 100 }, new[] { level.MinSize, level.MaxSize });
+            var name = (MibObjectType)mib.ObjectIdentifierList[2];
+            Assert.Equal(new int?[] { 0, 32 }, new[] { name.Syntax.MinSize, name.Syntax.MaxSize });
+            Assert.Equal("State -- up or down.", ((MibObjectType)mib.ObjectIdentifierList[3]).Description.Trim());
+            Assert.Equal("sampleState", Assert.Single(((MibNotificationType)mib.ObjectIdentifierList[4]).Objects).Name);
+        }
+
+        [Fact]
         public void WrittenMibReadsBackIntoTheSameTree()
         {
             var mib = RootMib.FromMibFileInfo(new FileInfo(SampleFile));
