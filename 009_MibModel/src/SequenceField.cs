@@ -10,7 +10,7 @@ namespace Mib.Model
         }
 
         /// <summary>
-        /// Splits one SEQUENCE entry such as "ifIndex InterfaceIndex" at its first space into Name
+        /// Splits one SEQUENCE entry such as "ifIndex InterfaceIndex" at its first space or tab into Name
         /// and Type, after trimming and removing any trailing comment.
         /// </summary>
         private SequenceField(string sequenceItemBlock)
@@ -23,9 +23,9 @@ namespace Mib.Model
                 srl_ = srl_.Remove(commentIndex);
             }
 
-            var space = srl_.IndexOf(" ");
+            var space = srl_.IndexOfAny(new[] { ' ', '\t' });
 
-            // An entry with no space gives an index of -1, and Substring throws.
+            // An entry with no space or tab gives an index of -1, and Substring throws.
             Name = srl_.Substring(0, space).Trim();
             Type = srl_.Substring(space).Trim();
 
