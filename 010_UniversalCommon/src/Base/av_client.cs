@@ -102,9 +102,12 @@ namespace Universal.Common.Base
         private static int WriteFrameCallbackFunction(int rt_stream, IntPtr pSample, int size, int flags)
         {
             IBaseParser parser = null;
-            if (parsers.ContainsKey(rt_stream))
+            lock (parsers)
             {
-                parser = parsers[rt_stream];
+                if (parsers.ContainsKey(rt_stream))
+                {
+                    parser = parsers[rt_stream];
+                }
             }
             if (parser == null)
                 return -1;
