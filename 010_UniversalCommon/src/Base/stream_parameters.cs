@@ -7,9 +7,9 @@ namespace Universal.Common.Base {
     /// </summary>
     [Serializable]
     public struct stream_parameters {
-        [XmlAttribute]
+        [XmlElement]
         public video_parameters video_param;
-        [XmlAttribute]
+        [XmlElement]
         public audio_parameters audio_param;
 
     }
