@@ -519,7 +519,7 @@ namespace Universal.Common
 
             var archiveChannel = archiveWindow?.Render.ArchChannel;
             var response = archiveChannel?.RestartArchiveStream(info);
-            if (!response.Value)
+            if (response != true)
             {
                 avc_dec.ResetWindow((uint)windowInx);
                 avc_dec.SetNoArchiveText("Нет записи");
