@@ -67,6 +67,9 @@ namespace Universal.Common.ChannelScreens
             this.Alarmed = source.Alarmed;
             this.IsVnNumber = source.IsVnNumber;
             this.Driver = source.Driver;
+            this.CamName = source.CamName;
+            this.RecognizeChannel = source.RecognizeChannel;
+            this.VnnServiceIp = source.VnnServiceIp;
         }
 
         public string CameraName
