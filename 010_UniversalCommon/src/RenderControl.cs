@@ -743,7 +743,7 @@ namespace Universal.Common
 
                             ReaderChannel mr;
                             lock (MultyReaders)
-                                mr = MultyReaders[check.Value];
+                                if (!MultyReaders.TryGetValue(check.Value, out mr)) continue;
 
                             try
                             {
@@ -771,7 +771,7 @@ namespace Universal.Common
 
                             ReaderChannel mr;
                             lock (MultyReaders)
-                                mr = MultyReaders[check.Value];
+                                if (!MultyReaders.TryGetValue(check.Value, out mr)) continue;
 
                             try
                             {
@@ -1410,38 +1410,44 @@ namespace Universal.Common
             // cleared on every return path. _isArchiveRun is rechecked between steps so a stop
             // request cancels the start.
             IsArchiveRunning = true;
-            GetArhiveChannels();
+            try
+            {
+                GetArhiveChannels();
 
-            if (!_isArchiveRun)
+                if (!_isArchiveRun)
+                {
+                    IsArchiveRunning = false;
+                    return;
+                }
+                
+                if (ArchiveAgent.UseTuneMulyReaderOnRun) TuneMultyReaders();
+                if (!_isArchiveRun)
+                {
+                    IsArchiveRunning = false;
+                    return;
+                }
+                
+                for (int screenInx = 0; screenInx < CameraCount; screenInx++)
+                {
+                    ZoomCoef[screenInx] = 0;
+                    int chInx = avc_dec.FrameLink[WindowInx, screenInx];
+                    if (chInx >= 0) m_ArchChannels[chInx].Play(screenInx);
+                }
+                if (!_isArchiveRun)
+                {
+                    IsArchiveRunning = false;
+                    return;
+                }
+                
+                m_currentState = CurrentState.Play;
+                ArchiveAgent?.OnStartingMultyReaders(this, dtStart, Sequal);
+                avc_dec.SetArchiveState(WindowInx, (int) m_currentState);
+                _arbiterEvent.Set();
+            }
+            finally
             {
                 IsArchiveRunning = false;
-                return;
             }
-            
-            if (ArchiveAgent.UseTuneMulyReaderOnRun) TuneMultyReaders();
-            if (!_isArchiveRun)
-            {
-                IsArchiveRunning = false;
-                return;
-            }
-            
-            for (int screenInx = 0; screenInx < CameraCount; screenInx++)
-            {
-                ZoomCoef[screenInx] = 0;
-                int chInx = avc_dec.FrameLink[WindowInx, screenInx];
-                if (chInx >= 0) m_ArchChannels[chInx].Play(screenInx);
-            }
-            if (!_isArchiveRun)
-            {
-                IsArchiveRunning = false;
-                return;
-            }
-            
-            m_currentState = CurrentState.Play;
-            ArchiveAgent?.OnStartingMultyReaders(this, dtStart, Sequal);
-            avc_dec.SetArchiveState(WindowInx, (int) m_currentState);
-            _arbiterEvent.Set();
-            IsArchiveRunning = false;
         }
 
         public void StartPlayMultyReaders(DateTime dtStart, bool sequal)
@@ -1773,6 +1779,11 @@ namespace Universal.Common
             Parent.MouseWheel -= OnMouseWheel;
             Parent.PreviewMouseMove -= OnMouseMove;
             Parent.PreviewMouseUp -= MouseUp;
+
+            IsArchiveTabExpanded = false;
+            Thread arbiter = m_ArbiterThread;
+            _arbiterEvent.Set();
+            if (arbiter != null && !arbiter.Join(2000)) arbiter.Abort();
 
             StopVideo();
             ClearArchChannels();
