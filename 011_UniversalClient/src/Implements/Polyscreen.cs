@@ -238,11 +238,15 @@ namespace UniversalClient.Implements
 
                             lock (this._polyscreen)
                             {
-                                var window = this._polyscreen[cameraCode] as Window;
-                                window.Width = this._windWidth;
-                                window.Height = this._windHeight;
-                                window.Top = this._windTop + row*this._windHeight;
-                                window.Left = this._windLeft + col*this._windWidth;
+                                IVideoWindow videoWindow;
+                                var window = (this._polyscreen.TryGetValue(cameraCode, out videoWindow) ? videoWindow : null) as Window;
+                                if (window != null)
+                                {
+                                    window.Width = this._windWidth;
+                                    window.Height = this._windHeight;
+                                    window.Top = this._windTop + row*this._windHeight;
+                                    window.Left = this._windLeft + col*this._windWidth;
+                                }
                             }
                         }
                     }
@@ -565,7 +569,11 @@ namespace UniversalClient.Implements
                     // A null cell is left after a reset in manual mode, so the grid is rebuilt
                     // before use.
                     if (_polyscreenCells[row, col] == null)
+                    {
+                        this._prevCountRows = this._rows;
+                        this._prevCountColumns = this._columns;
                         this.CalcParams();
+                    }
 
                     if (_polyscreenCells[row, col].isEmpty)
                     {
@@ -588,8 +596,8 @@ namespace UniversalClient.Implements
 
             lock (this._polyscreen)
             {
-                // First throws when the dictionary is empty.
-                var oldest = this._polyscreen.OrderBy(z => z.Value.StartDateTime).First();
+                // First throws when no entry holds a window.
+                var oldest = this._polyscreen.Where(z => z.Value != null).OrderBy(z => z.Value.StartDateTime).First();
 
                 var oldWind = oldest.Value;
                 width = (oldWind as Window).Width;
