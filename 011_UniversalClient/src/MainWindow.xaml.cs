@@ -383,9 +383,9 @@ namespace UniversalClient
                 // tray. It really closes only after TerminateProgram clears _run.
                 e.Cancel = _run;
                 OnStateChanged(this, EventArgs.Empty);
-                // The icon is hidden even when the close was cancelled. The OnIsVisibleChanged
-                // handler then shows it again when the hide above changes visibility.
-                _notifyIcon.Visible = false;
+                // The icon is hidden only when the close goes ahead. When it is cancelled, the
+                // OnIsVisibleChanged handler shows it as the hide above changes visibility.
+                if (!e.Cancel) _notifyIcon.Visible = false;
             }
             catch (Exception ex)
             {
