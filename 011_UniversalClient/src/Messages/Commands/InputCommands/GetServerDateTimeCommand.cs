@@ -38,9 +38,9 @@ namespace UniversalClient.Messages.Commands.InputCommands
       var dateTimeStamp = DateTime.MinValue;
       IRegistrator registrator = null;
       // The driver entity is cast with "as", so a driver that is not a server type leaves it null
-      // and the next line throws.
+      // and the reply carries MinValue.
       var driverEntity = Context.DriversProvider.GetDriverEntity(Driver) as IDriverEntityServerType;
-      if (driverEntity.Registrators.TryGetEntity(RegistratorIP, out registrator))
+      if (driverEntity != null && driverEntity.Registrators.TryGetEntity(RegistratorIP, out registrator))
       {
         registratorDateTime = registrator.DateTime;
         dateTimeStamp = registrator.DateTimeStamp;
