@@ -274,9 +274,16 @@ namespace UniversalClient.Messages.MessageProcess
             {
                 MessageQueue queue = (MessageQueue)sender;
                 Message message = queue.EndReceive(e.AsyncResult);
-                if (m_Singleton.InputMessageEvent != null)
+                try
                 {
-                    (m_Singleton.InputMessageEvent.GetInvocationList().ToList()).ForEach(c => ((InputMessageDelegate)c).BeginInvoke(MessageHelper.GetInputMessage(MessageHelper.GetMessageCore(message.Body.ToString()), App.ClientContext), null, null));
+                    if (m_Singleton.InputMessageEvent != null)
+                    {
+                        (m_Singleton.InputMessageEvent.GetInvocationList().ToList()).ForEach(c => ((InputMessageDelegate)c).BeginInvoke(MessageHelper.GetInputMessage(MessageHelper.GetMessageCore(message.Body.ToString()), App.ClientContext), null, null));
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Logger.WriteEntry(ex.Message + "\r\n" + ex.StackTrace + "\r\n" + ex.InnerException, Level.Critical);
                 }
                 message.Dispose();
                 queue.BeginReceive();
