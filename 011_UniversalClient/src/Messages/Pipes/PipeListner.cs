@@ -21,7 +21,8 @@ namespace UniversalClient.Messages.Pipes
             PipeName = pipeName;
             var id = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
             _acl = new PipeSecurity();
-            _acl.AddAccessRule(new PipeAccessRule(id, PipeAccessRights.FullControl, AccessControlType.Allow));
+            _acl.AddAccessRule(new PipeAccessRule(id, PipeAccessRights.ReadWrite, AccessControlType.Allow));
+            _acl.AddAccessRule(new PipeAccessRule(WindowsIdentity.GetCurrent().User, PipeAccessRights.FullControl, AccessControlType.Allow));
         }
 
         internal async Task<NamedPipeServerStream> WaitForConnectAsync(CancellationToken token)
