@@ -441,6 +441,7 @@ namespace UniversalClient.TimeLine
         private void DownloadThread()
         {
             bool btn = false;
+            bool downloaded = false;
 
             try
             {
@@ -579,6 +580,7 @@ namespace UniversalClient.TimeLine
                     // forced to its maximum because the per-mill steps may not have reached it.
                     if (Frame.Length == 1)
                     {
+                        downloaded = true;
                         callUpdateDownloadProgressBar(PROGRESS_BAR_MAX_VALUE);
                         break;
                     }
@@ -655,10 +657,11 @@ namespace UniversalClient.TimeLine
 
                 callUpdateShowInDirBtn(true);
                 // btn is set to false only on the error path when the button was already disabled;
-                // if it stays false and a certificate was chosen, the saved file is signed into a
+                // if it stays false, the archive was read to its end marker and a certificate was
+                // chosen, the saved file is signed into a
                 // sibling file named with ".sig" added. This runs on the UI thread because it may
                 // show a message box.
-                Dispatcher.Invoke(() => {   if(btn == false && certificate != null)
+                Dispatcher.Invoke(() => {   if(btn == false && downloaded && certificate != null)
                                             {
                                                 try
                                                 {                                                    
