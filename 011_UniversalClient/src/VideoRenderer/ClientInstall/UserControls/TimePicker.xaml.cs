@@ -127,6 +127,10 @@ namespace UniversalClient.VideoRenderer.ClientInstall.UserControls
 			// Exactly one field has focus here, either from the check above or from Focus()
 			// succeeding, so element [0] exists when the button is pressed.
 			TextBox textBox = controlStack.Children.OfType<TextBox>().Where(x => x.IsFocused).ToArray()[0];
+			if(textBox.Text.Length == 0)
+			{
+				textBox.Text = string.Format("{0:D2}", 0);
+			}
 			if(textBox.Name == "HourText")
 			{
 				// Wraps upward from 23 to 00.
@@ -149,6 +153,10 @@ namespace UniversalClient.VideoRenderer.ClientInstall.UserControls
 				}
 			}
 			TextBox textBox = controlStack.Children.OfType<TextBox>().Where(x => x.IsFocused).ToArray()[0];
+			if(textBox.Text.Length == 0)
+			{
+				textBox.Text = string.Format("{0:D2}", 0);
+			}
 			if(textBox.Name == "HourText")
 			{
 				textBox.Text = (Convert.ToInt32(textBox.Text) - 1) < 0 ? string.Format("{0:D2}", 23) : string.Format("{0:D2}", Convert.ToInt32(textBox.Text) - 1);
