@@ -60,13 +60,15 @@ namespace UniversalClient.VideoRenderer
                 // The camera index is zero-based and shown one-based, so index 0 reads as "1 ...".
                 string cameraName = CtrlClient.Connected(ch.intIP) ? ch.CameraName : ch.cameraIndex + 1 + " Камера недоступна";
                 int i = 0;
+                string key = null;
                 // Display names must be unique dictionary keys. On a clash the name is retried
                 // with a counter, so a second "IP/Door" becomes "IP/Door(1)", then "IP/Door(2)".
                 while (true)
                 {
                     try
                     {
-                        CamersItems.Add(string.Format("{0}/{1}", ch.IP, i == 0 ? cameraName : cameraName + "(" + i + ")"), ch);
+                        key = string.Format("{0}/{1}", ch.IP, i == 0 ? cameraName : cameraName + "(" + i + ")");
+                        CamersItems.Add(key, ch);
                         break;
                     }
                     catch (ArgumentException) { i++; }
@@ -75,7 +77,7 @@ namespace UniversalClient.VideoRenderer
                 // so the save loop can remove bookmarks from them.
                 if (!ServersList.Contains(ch.intIP)) ServersList.Add(ch.intIP);
                 if (ch.intIP == selectedIP && selectedChannels.Contains((byte)ch.cameraIndex))
-                    SelectedCamersItems.Add(string.Format("{0}/{1}", ch.IP, cameraName), ch);
+                    SelectedCamersItems.Add(key, ch);
             }
             CamerasComboBox.ItemsSource = CamersItems;
             // The save handler reads this same dictionary as the user's selection.
