@@ -687,6 +687,9 @@ namespace UniversalClient
 
             StartDateTime = DateTime.Now;
             WorkPeriod = workPeriod;
+
+            ChannelContainer.Instance.OneSecondEvent -= Instance_OneSecondEvent;
+            ChannelContainer.Instance.OneSecondEvent += Instance_OneSecondEvent;
         }
 
         public void SetVisibleChildsWindows(bool visible)
