@@ -61,7 +61,10 @@ namespace GalvoRia.Archive.FileSigner
         {
             // Reads from the current position, so a stream already read to the end yields no data
             // unless rewound first.
-            return (VerifyFileSign(new BinaryReader(_fileStream).ReadBytes((int)_fileStream.Length),
+            var fileData = new BinaryReader(_fileStream).ReadBytes((int)_fileStream.Length);
+            // Rewinds so the same stream can be read again, for example by a later signing.
+            _fileStream.Seek(0, SeekOrigin.Begin);
+            return (VerifyFileSign(fileData,
                 File.ReadAllBytes(signatureFilePath), _cert));
         }
 
