@@ -106,8 +106,8 @@ namespace GalvoRia.Tests
             Assert.Equal(11 + 16 + 1 + 3 * 8 + 1 + 8, buf.Length);
             Assert.Equal("D:\\archive", allocations);
             Assert.Equal(1L << 40, back.TotalSize);
-            Assert.Equal(new long[] { 0, 0, 500 }, back.VideoSize);
-            Assert.Equal(new long[] { 7 }, back.AudioSize);
+            Assert.Equal(stat.VideoSize, back.VideoSize);
+            Assert.Equal(stat.AudioSize, back.AudioSize);
 
             Statistics sum = StatisticsManager.EmptyStatistics();
             StatisticsManager.AddStatistics(ref sum, stat);

@@ -121,9 +121,9 @@ namespace GalvoRia.Archive.BaseTypes
 
                     // The arrays only grow. A longer existing array keeps its values past cnt from
                     // before the read.
-                    if (stat.VideoSize == null || stat.VideoSize.Length < cnt)
+                    if (stat.VideoSize == null || stat.VideoSize.Length < Math.Max((int)cnt, 64))
                     {
-                        Array.Resize(ref stat.VideoSize, cnt);
+                        Array.Resize(ref stat.VideoSize, Math.Max((int)cnt, 64));
                     }
 
                     for (int i = 0; i < cnt; i++)
@@ -131,9 +131,9 @@ namespace GalvoRia.Archive.BaseTypes
                         stat.VideoSize[i] = br.ReadInt64();
                     }
                     cnt = br.ReadByte();
-                    if (stat.AudioSize == null || stat.AudioSize.Length < cnt)
+                    if (stat.AudioSize == null || stat.AudioSize.Length < Math.Max((int)cnt, 64))
                     {
-                        Array.Resize(ref stat.AudioSize, cnt);
+                        Array.Resize(ref stat.AudioSize, Math.Max((int)cnt, 64));
                     }
 
                     for (int i = 0; i < cnt; i++)
