@@ -6,6 +6,7 @@ using System.Security.Cryptography;
 using GalvoRia.BaseClient;
 using GalvoRia.Realtime.BaseTypes;
 using GalvoRia.Realtime.BaseTypes.Enums;
+using GalvoRia.Realtime.BaseTypes.Structs;
 using GalvoRia.Users.BaseTypes;
 using Xunit;
 
@@ -54,6 +55,18 @@ namespace GalvoRia.Tests
             w.Write(2); w.Write("a"); w.Write("b");
             Assert.Equal(new[] { "a", "b" }, ClientService.ByteArrayToStringArray(ms.ToArray()));
             Assert.Null(ClientService.ByteArrayToStringArray(BitConverter.GetBytes(9)));
+        }
+
+        [Fact]
+        public void ARelayListWithABrokenServerRecordIsRefusedWhole()
+        {
+            var broken = new ServerConfig { InputFormat = InputFormat.GALVORIA, Version = 30, ServerName = "a", ChannelCount = 1000, RealTimeState = new byte[] { 9, 9, 9, 9 } };
+            var whole = new ServerConfig { InputFormat = InputFormat.GALVORIA, Version = 30, ServerName = "b", ChannelCount = 2, RealTimeState = new byte[2] };
+            byte[] buf = new RetranslatorConfig { Version = 1, ServerCount = 2, IPaddress = new[] { 11, 12 }, ServerConfig = new[] { broken, whole } }.ToByteArray();
+
+            Assert.Throws<InvalidDataException>(() => new RetranslatorConfig(buf));
+            // A single server's record that is cut short still reads as an unknown server.
+            Assert.Equal(InputFormat.UNKNOWN, new ServerConfig(new byte[] { 2, 30 }).InputFormat);
         }
 
         [Fact]

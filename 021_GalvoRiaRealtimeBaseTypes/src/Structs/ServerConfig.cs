@@ -36,16 +36,19 @@ namespace GalvoRia.Realtime.BaseTypes.Structs
                 Version = reader.ReadByte();
                 ServerName = reader.ReadString();
                 ChannelCount = reader.ReadInt32();
-                // The length check only runs on seekable streams; on others ReadBytes may return
-                // fewer bytes than ChannelCount.
+                // The length check only runs on seekable streams; on others a short read of the
+                // state bytes throws below.
                 if (ChannelCount < 0 ||
                     (reader.BaseStream.CanSeek && ChannelCount > reader.BaseStream.Length - reader.BaseStream.Position))
                     throw new InvalidDataException();
                 RealTimeState = reader.ReadBytes(ChannelCount);
+                if (RealTimeState.Length != ChannelCount)
+                    throw new EndOfStreamException();
             }
             catch
             {
                 this = DefaultServerConfig;
+                throw;
             }
         }
 
@@ -64,7 +67,14 @@ namespace GalvoRia.Realtime.BaseTypes.Structs
                 using (MemoryStream MemoryStream = new MemoryStream(buf))
                 {
                     BinaryReader reader = new BinaryReader(MemoryStream);
-                    this = new ServerConfig(reader);
+                    try
+                    {
+                        this = new ServerConfig(reader);
+                    }
+                    catch
+                    {
+                        this = DefaultServerConfig;
+                    }
                 }
         }
 
