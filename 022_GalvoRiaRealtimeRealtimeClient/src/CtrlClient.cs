@@ -324,6 +324,10 @@ namespace GalvoRia.Realtime.RealtimeClient
                     {
                         using (var tcpClient = ClientService.ConnectClient(ipAddress, 4500))
                         {
+                            if (tcpClient == null)
+                            {
+                                return -1;
+                            }
                             ControlHeader header;
                             byte[] response = SimpleRequest(tcpClient.GetStream(), 22, 0xFFFF, ClientService.StringToByteArray(login), out header);
                             version = LookForService.CheckVersion(ipAddress, response, isNeedSaveVersion);

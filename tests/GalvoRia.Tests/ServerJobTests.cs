@@ -158,6 +158,8 @@ namespace GalvoRia.Tests
         {
             Isolated(() =>
             {
+                // With no server, the version asked with a login is -1.
+                Assert.Equal(-1, CtrlClient.GetRegistratorVersion(Local, "admin", AdminPassword));
                 using (GalvoRiaServer stand = Started())
                 {
                     var notices = new Notices();
