@@ -20,8 +20,7 @@ namespace GalvoRia.Realtime.RealtimeClient
     {
         public delegate void OnChangeServerStateDelegate(int IP, Boolean Connected);
         /// <summary>
-        /// Static, so every instance shares one event; disposing any instance sets it to null for
-        /// all of them.
+        /// Static, so every instance shares one event; it lives as long as the process.
         /// </summary>
         public static AutoResetEvent ChangeServerState = new AutoResetEvent(false);
         private static Dictionary<int, GalvoRiaNetInterface> NetInterfaces = new Dictionary<int, GalvoRiaNetInterface>();
@@ -131,13 +130,10 @@ namespace GalvoRia.Realtime.RealtimeClient
         #region IDisposable Members
 
         /// <summary>
-        /// Disposing the shared static event affects every instance; a second Dispose call would
-        /// dereference null.
+        /// Leaves the shared static event alone, since other instances still use it.
         /// </summary>
         public void Dispose()
         {
-            ChangeServerState.Dispose();
-            ChangeServerState = null;
         }
 
         #endregion
