@@ -454,7 +454,7 @@ namespace GalvoRia.Realtime.RealtimeClient
                     if (!ValidHeader(responseHeader) || responseHeader.size > 0 && (buffer = ClientService.ReadData(clientStream, responseHeader.size)) == null)
                     {
                         Connected = false;
-                        continue;
+                        break;
                     }
 
                     // A message for a server with no unit is read and then discarded.
@@ -603,7 +603,7 @@ namespace GalvoRia.Realtime.RealtimeClient
 
                 if(!isStopped)
                 {
-                    foreach (ServerUnit serverUnit in ServerUnits.Values)
+                    foreach (ServerUnit serverUnit in ServerList)
                     {
                         serverUnit.RealTimeControl.OnPeriodicalCall();
                     }
