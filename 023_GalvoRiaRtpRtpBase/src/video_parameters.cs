@@ -79,9 +79,9 @@ namespace GalvoRia.Rtp.RtpBase {
         [Serializable()]
         public struct stream_parameters
         {
-            [XmlAttribute()]
+            [XmlElement()]
             public video_parameters video_param;
-            [XmlAttribute()]
+            [XmlElement()]
             public audio_parameters audio_param;
         };
     }
