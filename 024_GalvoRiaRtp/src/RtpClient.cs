@@ -129,7 +129,10 @@ namespace GalvoRia.Rtp
             // Runs on a native thread; a missing or null parser returns -1 to the library instead
             // of throwing.
             IBaseParser parser = null;
-            if (parsers.ContainsKey(rt_stream)) parser = parsers[rt_stream];
+            lock (parsers)
+            {
+                if (parsers.ContainsKey(rt_stream)) parser = parsers[rt_stream];
+            }
             if (parser == null) return -1;
             //---------------
             try
