@@ -365,7 +365,7 @@ namespace GalvoRia.Users.BaseTypes
 			int nRangeStart = -1;
 			int nRangeEnd = -2;
 
-			for (int i = 0; i < MAX_PRIVILEGE_LENGTH; ++i)
+			for (int i = 0; i < MAX_CHANNEL_COUNT; ++i)
 			{
 				if(PrivilegeAvailable(i, Privilege))
 				{

@@ -73,6 +73,7 @@ namespace GalvoRia.Tests
             var stand = new GalvoRiaServer("Тест", 2);
             var admin = new UserData("admin", AdminPassword, "Иван", "Петрович", "Сидоров", UserGroup.Administrator, "<config/>");
             admin.SetPrivilege(1, UserPrivilege.PTZControl, true);
+            admin.SetPrivilege(20, UserPrivilege.PTZControl, true);
             stand.Users.CreateUserData(admin);
             stand.Users.CreateUserData(new UserData("operator", PasswordHelper.ConvertPassword("operator"), "Анна", "", "Орлова", UserGroup.User, null));
             stand.Record(0, Day.AddHours(10), Day.AddHours(10).AddMinutes(2));
@@ -130,7 +131,7 @@ namespace GalvoRia.Tests
                     Dictionary<UserPrivilege, long[]> rights;
                     Assert.True(AuthentificationHelper.Authorize("127.0.0.1", "admin", AdminPassword, true, false, out group, out fn, out sn, out ln, out config, out rights));
                     Assert.Equal(UserGroup.Administrator, group);
-                    Assert.Equal("2", UserData.PrivilegeToString(rights[UserPrivilege.PTZControl]));
+                    Assert.Equal("2,21", UserData.PrivilegeToString(rights[UserPrivilege.PTZControl]));
                     string fio = null;
                     AuthentificationHelper.DefineFIO("127.0.0.1", "admin", AdminPassword, ref fio);
                     Assert.Equal("Сидоров Иван Петрович", fio);
