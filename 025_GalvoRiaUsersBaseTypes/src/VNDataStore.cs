@@ -201,7 +201,7 @@ namespace GalvoRia.Users.BaseTypes
 			}
 			else
 			{
-				if (!other.PolyscreenShapes.Equals(PolyscreenShapes))
+				if (PolyscreenShapes == null || !other.PolyscreenShapes.SequenceEqual(PolyscreenShapes))
 					return false;
 			}
 
