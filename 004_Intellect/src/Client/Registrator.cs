@@ -231,8 +231,10 @@ namespace Intellect.Client
             // The event task has its own source, not linked to the communication token, so it
             // stops only through StopServerCheck.
             _evntCheckTcs = new CancellationTokenSource();
-            var serverCheckTcs = _serverCheckTcs;
-            _loadServerInfoThread = new Thread(() => LoadServerRoutine(serverCheckTcs));
+            // The thread takes the token, not its source, which StopServerCheck may already have
+            // disposed when the thread starts.
+            var serverCheckToken = _serverCheckTcs.Token;
+            _loadServerInfoThread = new Thread(() => LoadServerRoutine(serverCheckToken));
             _loadServerInfoThread.Start();
             _loadServerInfoThread.Join();
             
@@ -755,10 +757,8 @@ namespace Intellect.Client
             _communicationTcs = null;
         }
 
-        private void LoadServerRoutine(CancellationTokenSource sts)
+        private void LoadServerRoutine(CancellationToken token)
         {
-            var token = sts.Token;
-
             while (!token.IsCancellationRequested)
             {
                 try
