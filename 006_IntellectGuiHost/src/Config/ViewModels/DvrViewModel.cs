@@ -29,7 +29,7 @@ namespace IntellectGuiHost.Config.ViewModels
         private RelayCommand<object> _addAvailableCamsCommand;
         private RelayCommand<object> _removeUsedCamsCommand;
 
-        private ObservableCollection<AvailableCameraViewModel> _сamsAvailable;
+        private ObservableCollection<AvailableCameraViewModel> _camsAvailable;
         private readonly DvrModel _model;
         private readonly Dictionary<string, GuiCamInfo> _camsDvrMap = new Dictionary<string, GuiCamInfo>();
         private string _port;
@@ -279,10 +279,10 @@ namespace IntellectGuiHost.Config.ViewModels
             // When no list has been assigned, a new empty collection is returned on each read, so
             // items added to it are lost; CamsAvailable must be assigned before items are added to
             // it.
-            get { return _сamsAvailable ?? new ObservableCollection<AvailableCameraViewModel>(); }
+            get { return _camsAvailable ?? new ObservableCollection<AvailableCameraViewModel>(); }
             set
             {
-                _сamsAvailable = value;
+                _camsAvailable = value;
                 OnPropertyChanged("CamsAvailable");
             }
         }

@@ -28,7 +28,7 @@ namespace IntellectGuiHost.Config.ViewModels
         /// </summary>
         long _checkConnectedId;
         bool _hasValidateError;
-        RelayCommand _disconnectDvrCommand;
+        RelayCommand _disconnectServerCommand;
         RelayCommand _checkServerConnectedCommand;
         private string _port;
 
@@ -305,8 +305,8 @@ namespace IntellectGuiHost.Config.ViewModels
         {
             get
             {
-                return _disconnectDvrCommand ??
-                       (_disconnectDvrCommand = new RelayCommand(() => { ServerSetConnected(false); },
+                return _disconnectServerCommand ??
+                       (_disconnectServerCommand = new RelayCommand(() => { ServerSetConnected(false); },
                            CanSetDisconnected));
             }
         }
