@@ -159,7 +159,7 @@ namespace IntellectGuiHost.Config
         /// Sends and waits for one reply. An Error reply throws with its Data text. Any reply type
         /// other than typeReceive throws too. Otherwise Data is deserialized into T.
         /// </summary>
-        private T GetDataRemote<T>(Message msg, GuiMessageType typeReceive, CancellationToken token, int waitTime = 300000)
+        private T GetDataRemote<T>(Message msg, GuiMessageType typeReceive, CancellationToken token, int waitTime = WAIT_TIME)
         {
             var result = _host.SendMessage(msg, waitTime, token);
             if (result.Type == GuiMessageType.Error)
@@ -171,7 +171,7 @@ namespace IntellectGuiHost.Config
             return JsonConvert.DeserializeObject<T>(result.Data);
         }
 
-        private Message GetRemoteMessage(Message msg, GuiMessageType typeReceive, CancellationToken token, int waitTime = 300000)
+        private Message GetRemoteMessage(Message msg, GuiMessageType typeReceive, CancellationToken token, int waitTime = WAIT_TIME)
         {
             var result = _host.SendMessage(msg, waitTime, token);
             if (result.Type == GuiMessageType.Error)

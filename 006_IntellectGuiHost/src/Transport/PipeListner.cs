@@ -4,12 +4,13 @@ using System.Security.AccessControl;
 using System.Security.Principal;
 using System.Threading;
 using System.Threading.Tasks;
+using IntellectModels;
 
 namespace IntellectGuiHost.Transport
 {
     internal class PipeListner
     {
-        private const string PipeName = "GUI.IntellectPipe";
+        private const string PipeName = CommonConst.IntellectGuiPipeName;
 
         private readonly PipeSecurity _acl;
         public PipeListner()

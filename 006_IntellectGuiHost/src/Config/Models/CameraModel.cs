@@ -57,7 +57,7 @@ namespace IntellectGuiHost.Config.Models
         public override bool HasNestedDevice => false;
         protected override int GetTypeCodeForNestedDevice()
         {
-            return 37;
+            return DevTypeCode.Virtual1;
         }
 
         /// <summary>

@@ -141,7 +141,7 @@ namespace IntellectGuiHost.Config.Models
 
         protected override int GetTypeCodeForNestedDevice()
         {
-            return 26; // код регистратора
+            return DevTypeCode.Server; // код регистратора
         }
 
         public override InternalDevType GetInternalDevType()

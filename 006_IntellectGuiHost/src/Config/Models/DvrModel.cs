@@ -92,7 +92,7 @@ namespace IntellectGuiHost.Config.Models
 
         protected override int GetTypeCodeForNestedDevice()
         {
-            return 1; // код универсальной камеры
+            return DevTypeCode.Camera; // код универсальной камеры
         }
 
         public override InternalDevType GetInternalDevType()
