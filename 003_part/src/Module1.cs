@@ -8,27 +8,27 @@ internal partial class Module1
 	[DllImport("msvcrt.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "malloc", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe void* @new(uint p0);
+	internal static extern unsafe void* @new(uint size);
 
 	[DllImport("wmvcore.dll", CallingConvention = CallingConvention.StdCall, EntryPoint = "WMCreateWriter", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe int WMCreateWriter(IUnknown* p0, IWMWriter** p1);
+	internal static extern unsafe int WMCreateWriter(IUnknown* pUnkCert, IWMWriter** ppWriter);
 
 	[DllImport("wmvcore.dll", CallingConvention = CallingConvention.StdCall, EntryPoint = "WMCreateProfileManager", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe int WMCreateProfileManager(IWMProfileManager** p0);
+	internal static extern unsafe int WMCreateProfileManager(IWMProfileManager** ppProfileManager);
 
 	[DllImport("user32.dll", CallingConvention = CallingConvention.StdCall, EntryPoint = "SetRect", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe int SetRect(tagRECT* p0, int p1, int p2, int p3, int p4);
+	internal static extern unsafe int SetRect(tagRECT* lprc, int xLeft, int yTop, int xRight, int yBottom);
 
 	[DllImport("msvcrt.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "free", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe void free(void* p0);
+	internal static extern unsafe void free(void* memblock);
 
 	[DllImport("avifil32.dll", CallingConvention = CallingConvention.StdCall, EntryPoint = "AVIFileInit", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
@@ -38,59 +38,59 @@ internal partial class Module1
 	[DllImport("avifil32.dll", CallingConvention = CallingConvention.StdCall, EntryPoint = "AVIStreamWrite", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe int AVIStreamWrite(IAVIStream* p0, int p1, int p2, void* p3, int p4, uint p5, int* p6, int* p7);
+	internal static extern unsafe int AVIStreamWrite(IAVIStream* pavi, int lStart, int lSamples, void* lpBuffer, int cbBuffer, uint dwFlags, int* plSampWritten, int* plBytesWritten);
 
 	[DllImport("avifil32.dll", CallingConvention = CallingConvention.StdCall, EntryPoint = "AVIFileRelease", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe uint AVIFileRelease(IAVIFile* p0);
+	internal static extern unsafe uint AVIFileRelease(IAVIFile* pfile);
 
 	[DllImport("avifil32.dll", CallingConvention = CallingConvention.StdCall, EntryPoint = "AVIStreamRelease", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe uint AVIStreamRelease(IAVIStream* p0);
+	internal static extern unsafe uint AVIStreamRelease(IAVIStream* pavi);
 
 	[DllImport("avifil32.dll", CallingConvention = CallingConvention.StdCall, EntryPoint = "AVIStreamSetFormat", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe int AVIStreamSetFormat(IAVIStream* p0, int p1, void* p2, int p3);
+	internal static extern unsafe int AVIStreamSetFormat(IAVIStream* pavi, int lPos, void* lpFormat, int cbFormat);
 
 	[DllImport("avifil32.dll", CallingConvention = CallingConvention.StdCall, EntryPoint = "AVIFileCreateStreamW", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe int AVIFileCreateStreamW(IAVIFile* p0, IAVIStream** p1, _AVISTREAMINFOW* p2);
+	internal static extern unsafe int AVIFileCreateStreamW(IAVIFile* pfile, IAVIStream** ppavi, _AVISTREAMINFOW* psi);
 
 	[DllImport("avifil32.dll", CallingConvention = CallingConvention.StdCall, EntryPoint = "AVIFileOpenW", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe int AVIFileOpenW(IAVIFile** p0, char* p1, uint p2, _GUID* p3);
+	internal static extern unsafe int AVIFileOpenW(IAVIFile** ppfile, char* szFile, uint uMode, _GUID* lpHandler);
 
 	[DllImport("msvcrt.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "free", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe void delete(void* p0);
+	internal static extern unsafe void delete(void* memblock);
 
 	[DllImport("msvcrt.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint = "malloc", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern unsafe void* NewArray(uint p0);
+	internal static extern unsafe void* NewArray(uint size);
 
 	[DllImport("kernel32.dll", CallingConvention = CallingConvention.StdCall, EntryPoint = "Sleep", SetLastError = true)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern void Sleep(uint p0);
+	internal static extern void Sleep(uint dwMilliseconds);
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool CloseExtendedWriter(ExtendedWriter* s)
+	internal unsafe static bool CloseExtendedWriter(ExtendedWriter* writer)
 	{
-	   free((void*)(*(int*)((nint)s + 44)));
+	   free((void*)(*(int*)((nint)writer + 44)));
 	   return true;
 	}
 
-	internal unsafe static void InitializeAsfWriter(ASF_ExtendedWriter* s)
+	internal unsafe static void InitializeAsfWriter(ASF_ExtendedWriter* writer)
 	{
-	   *(int*)((nint)s + 56) = 0;
-	   *(int*)((nint)s + 60) = 0;
+	   *(int*)((nint)writer + 56) = 0;
+	   *(int*)((nint)writer + 60) = 0;
 	}
 
 	internal static int main()
@@ -98,39 +98,39 @@ internal partial class Module1
 	   return 0;
 	}
 
-	internal unsafe static void InitializeAviWriter(AVI_ExtendedWriter* s)
+	internal unsafe static void InitializeAviWriter(AVI_ExtendedWriter* writer)
 	{
-	   *(int*)((nint)s + 64) = 0;
-	   *(int*)((nint)s + 60) = 0;
-	   *(int*)((nint)s + 56) = 0;
+	   *(int*)((nint)writer + 64) = 0;
+	   *(int*)((nint)writer + 60) = 0;
+	   *(int*)((nint)writer + 56) = 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool CloseAviWriter(AVI_ExtendedWriter* s)
+	internal unsafe static bool CloseAviWriter(AVI_ExtendedWriter* writer)
 	{
-	   uint stream = (uint)(*(int*)((nint)s + 64));
-	   // The streams and file are released only when the video stream at s+64 exists; fields are
+	   uint stream = (uint)(*(int*)((nint)writer + 64));
+	   // The streams and file are released only when the video stream at writer+64 exists; fields are
 	   // zeroed afterwards so a second close does not release them twice.
 	   if (stream != 0)
 	   {
 	      AVIStreamRelease((IAVIStream*)stream);
-	      *(int*)((nint)s + 64) = 0;
-	      stream = (uint)(*(int*)((nint)s + 60));
+	      *(int*)((nint)writer + 64) = 0;
+	      stream = (uint)(*(int*)((nint)writer + 60));
 	      if (stream != 0)
 	      {
 	         AVIStreamRelease((IAVIStream*)stream);
-	         *(int*)((nint)s + 60) = 0;
+	         *(int*)((nint)writer + 60) = 0;
 	      }
-	      AVIFileRelease((IAVIFile*)(*(int*)((nint)s + 56)));
-	      *(int*)((nint)s + 56) = 0;
+	      AVIFileRelease((IAVIFile*)(*(int*)((nint)writer + 56)));
+	      *(int*)((nint)writer + 56) = 0;
 	   }
 	   // The file name buffer set up by InitializeExtendedWriter is freed on every close, so a
 	   // writer must be closed only once.
-	   free((void*)(*(int*)((nint)s + 44)));
+	   free((void*)(*(int*)((nint)writer + 44)));
 	   return true;
 	}
 
-	internal unsafe static int WriteAviFrame(AVI_ExtendedWriter* s, FRAME_PARAMETERS* fp)
+	internal unsafe static int WriteAviFrame(AVI_ExtendedWriter* writer, FRAME_PARAMETERS* frame)
 	{
 	    int result;
 	    int targetFrame;
@@ -138,15 +138,15 @@ internal partial class Module1
 	    int currentFrame;
 	    uint frameRate;
 	    uint sampleCount;
-	    // A nonzero byte at fp+24 selects the video path below; a nonzero byte at fp+25 selects
-	    // the audio path, which writes to the stream at s+60.
-	    if (*(byte*)((nint)fp + 25) == 0)
+	    // A nonzero byte at frame+24 selects the video path below; a nonzero byte at frame+25 selects
+	    // the audio path, which writes to the stream at writer+60.
+	    if (*(byte*)((nint)frame + 25) == 0)
 	    {
-	        frameRate = (uint)(*(int*)((nint)s + 12));
+	        frameRate = (uint)(*(int*)((nint)writer + 12));
 	        // Frame time in 100 ns units times the stream rate, divided by 10,000,000, gives the
 	        // frame index: at 25 fps, 20,000,000 (2 s) maps to frame 50.
-	        targetFrame = (int)((ulong)(*(long*)((nint)fp + 16) * (long)(ulong)frameRate) / 10000000uL);
-	        currentFrame = *(int*)((nint)s + 48);
+	        targetFrame = (int)((ulong)(*(long*)((nint)frame + 16) * (long)(ulong)frameRate) / 10000000uL);
+	        currentFrame = *(int*)((nint)writer + 48);
 	        if (currentFrame < targetFrame)
 	        {
 	            // Gaps are filled with at most five seconds of empty frames; at 25 fps and target
@@ -154,60 +154,60 @@ internal partial class Module1
 	            minimumFrame = targetFrame - (int)frameRate * 5;
 	            if (currentFrame < minimumFrame)
 	            {
-	                *(int*)((nint)s + 48) = minimumFrame;
+	                *(int*)((nint)writer + 48) = minimumFrame;
 	            }
-	            if (*(int*)((nint)s + 48) < targetFrame)
+	            if (*(int*)((nint)writer + 48) < targetFrame)
 	            {
-	                AVI_ExtendedWriter* videoStream = (AVI_ExtendedWriter*)((nint)s + 64);
+	                AVI_ExtendedWriter* videoStream = (AVI_ExtendedWriter*)((nint)writer + 64);
 	                do
 	                {
 	                    // A null buffer of length zero writes an empty sample, so the player holds
 	                    // the previous picture across the gap.
-	                    if (AVIStreamWrite((IAVIStream*)(*(int*)videoStream), *(int*)((nint)s + 48), 1, null, 0, 0u, null, null) < 0)
+	                    if (AVIStreamWrite((IAVIStream*)(*(int*)videoStream), *(int*)((nint)writer + 48), 1, null, 0, 0u, null, null) < 0)
 	                    {
 	                        // This value is E_FAIL; the counter keeps the index of the slot that
 	                        // failed.
 	                        return -2147467259;
 	                    }
-	                    *(int*)((nint)s + 48) = *(int*)((nint)s + 48) + 1;
+	                    *(int*)((nint)writer + 48) = *(int*)((nint)writer + 48) + 1;
 	                }
-	                while (*(int*)((nint)s + 48) < targetFrame);
+	                while (*(int*)((nint)writer + 48) < targetFrame);
 	            }
 	        }
-	        // Flag 16 marks the sample as a key frame when the byte at fp+24 is nonzero; a frame
+	        // Flag 16 marks the sample as a key frame when the byte at frame+24 is nonzero; a frame
 	        // whose target is not past the counter is still written at the counter's slot.
-	        result = AVIStreamWrite((IAVIStream*)(*(int*)((nint)s + 64)), *(int*)((nint)s + 48), 1, (void*)(*(int*)fp), *(int*)((nint)fp + 4), (*(byte*)((nint)fp + 24) == 0) ? 0u : 16u, null, null);
+	        result = AVIStreamWrite((IAVIStream*)(*(int*)((nint)writer + 64)), *(int*)((nint)writer + 48), 1, (void*)(*(int*)frame), *(int*)((nint)frame + 4), (*(byte*)((nint)frame + 24) == 0) ? 0u : 16u, null, null);
 	        // The counter advances only on success, so a failed write is retried at the same
 	        // index.
 	        if (result >= 0)
 	        {
-	            *(int*)((nint)s + 48) = *(int*)((nint)s + 48) + 1;
+	            *(int*)((nint)writer + 48) = *(int*)((nint)writer + 48) + 1;
 	        }
 	        return result;
 	    }
-	    sampleCount = (uint)(*(int*)((nint)fp + 4));
-	    // Audio is written at the running sample position at s+516, with the byte count used as
+	    sampleCount = (uint)(*(int*)((nint)frame + 4));
+	    // Audio is written at the running sample position at writer+516, with the byte count used as
 	    // the sample count, and every chunk is flagged as a key frame.
-	    result = AVIStreamWrite((IAVIStream*)(*(int*)((nint)s + 60)), *(int*)((nint)s + 516), (int)sampleCount, (void*)(*(int*)fp), (int)sampleCount, 16u, null, null);
+	    result = AVIStreamWrite((IAVIStream*)(*(int*)((nint)writer + 60)), *(int*)((nint)writer + 516), (int)sampleCount, (void*)(*(int*)frame), (int)sampleCount, 16u, null, null);
 	    if (result >= 0)
 	    {
-	       *(int*)((nint)s + 516) = *(int*)((nint)s + 516) + (int)sampleCount;
+	       *(int*)((nint)writer + 516) = *(int*)((nint)writer + 516) + (int)sampleCount;
 	       return result;
 	    }
 	    return result;
 	}
 
-	internal unsafe static void InitializeExtendedWriter(ExtendedWriter* s, char* SaveFileName)
+	internal unsafe static void InitializeExtendedWriter(ExtendedWriter* writer, char* SaveFileName)
 	{
-	   *(short*)((nint)s + 26) = 0;
-	   *(int*)((nint)s + 4) = 0;
-	   *(int*)((nint)s + 48) = 0;
-	   *(sbyte*)((nint)s + 52) = 0;
+	   *(short*)((nint)writer + 26) = 0;
+	   *(int*)((nint)writer + 4) = 0;
+	   *(int*)((nint)writer + 48) = 0;
+	   *(sbyte*)((nint)writer + 52) = 0;
 	   // 520 bytes hold 260 wide characters, the limit used by the copy below.
-	   void* ptr = NewArray(520u);
-	   *(int*)((nint)s + 44) = (int)ptr;
+	   void* fileName = NewArray(520u);
+	   *(int*)((nint)writer + 44) = (int)fileName;
 	   // The save name is copied as plain text, so percent signs in it are kept as they are.
-	   char* dest = (char*)ptr;
+	   char* dest = (char*)fileName;
 	   int i = 0;
 	   while (i < 259 && SaveFileName[i] != '\0')
 	   {
