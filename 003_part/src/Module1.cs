@@ -137,7 +137,7 @@ internal partial class Module1
 	    int minimumFrame;
 	    int currentFrame;
 	    uint frameRate;
-	    uint sampleCount;
+	    int sampleCount;
 	    // A nonzero byte at frame+24 selects the video path below; a nonzero byte at frame+25 selects
 	    // the audio path, which writes to the stream at writer+60.
 	    if (*(byte*)((nint)frame + 25) == 0)
@@ -145,7 +145,7 @@ internal partial class Module1
 	        frameRate = (uint)(*(int*)((nint)writer + 12));
 	        // Frame time in 100 ns units times the stream rate, divided by 10,000,000, gives the
 	        // frame index: at 25 fps, 20,000,000 (2 s) maps to frame 50.
-	        targetFrame = (int)((ulong)(*(long*)((nint)frame + 16) * (long)(ulong)frameRate) / 10000000uL);
+	        targetFrame = (int)((ulong)(*(long*)((nint)frame + 16) * (long)frameRate) / 10000000uL);
 	        currentFrame = *(int*)((nint)writer + 48);
 	        if (currentFrame < targetFrame)
 	        {
@@ -158,12 +158,12 @@ internal partial class Module1
 	            }
 	            if (*(int*)((nint)writer + 48) < targetFrame)
 	            {
-	                AVI_ExtendedWriter* videoStream = (AVI_ExtendedWriter*)((nint)writer + 64);
+	                int* videoStream = (int*)((nint)writer + 64);
 	                do
 	                {
 	                    // A null buffer of length zero writes an empty sample, so the player holds
 	                    // the previous picture across the gap.
-	                    if (AVIStreamWrite((IAVIStream*)(*(int*)videoStream), *(int*)((nint)writer + 48), 1, null, 0, 0u, null, null) < 0)
+	                    if (AVIStreamWrite((IAVIStream*)(*videoStream), *(int*)((nint)writer + 48), 1, null, 0, 0u, null, null) < 0)
 	                    {
 	                        // This value is E_FAIL; the counter keeps the index of the slot that
 	                        // failed.
@@ -185,13 +185,13 @@ internal partial class Module1
 	        }
 	        return result;
 	    }
-	    sampleCount = (uint)(*(int*)((nint)frame + 4));
+	    sampleCount = *(int*)((nint)frame + 4);
 	    // Audio is written at the running sample position at writer+516, with the byte count used as
 	    // the sample count, and every chunk is flagged as a key frame.
-	    result = AVIStreamWrite((IAVIStream*)(*(int*)((nint)writer + 60)), *(int*)((nint)writer + 516), (int)sampleCount, (void*)(*(int*)frame), (int)sampleCount, 16u, null, null);
+	    result = AVIStreamWrite((IAVIStream*)(*(int*)((nint)writer + 60)), *(int*)((nint)writer + 516), sampleCount, (void*)(*(int*)frame), sampleCount, 16u, null, null);
 	    if (result >= 0)
 	    {
-	       *(int*)((nint)writer + 516) = *(int*)((nint)writer + 516) + (int)sampleCount;
+	       *(int*)((nint)writer + 516) = *(int*)((nint)writer + 516) + sampleCount;
 	       return result;
 	    }
 	    return result;
@@ -224,7 +224,7 @@ internal partial class Module1
 	   // output parameters are left untouched when it does not match.
 	   if (DataSize >= 40 && *(int*)Data == 1212894537)
 	   {
-	      *(bool*)IP_camera = *(byte*)((nint)Data + 7) != 0;
+	      *IP_camera = *(byte*)((nint)Data + 7) != 0;
 	      *AudioSampleRate = *(int*)((nint)Data + 12);
 	      *(int*)AudioCodecID = *(int*)((nint)Data + 8);
 	      *(int*)VideoCodecID = *(int*)((nint)Data + 16);
