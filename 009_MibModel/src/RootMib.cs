@@ -609,7 +609,7 @@ namespace Mib.Model
                         };
                         mib.ObjectIdentifierList.Add(obj);
                         if (oidDictionary != null)
-                            oidDictionary.Add("1.3.6.1.4.1" + obj.Oid, new DictionaryEntry(member, sampleObject));
+                            oidDictionary.Add(Base.ModuleIdentity.RootOid + obj.Oid, new DictionaryEntry(member, sampleObject));
                     }
                 }
             }
@@ -670,7 +670,7 @@ namespace Mib.Model
                         };
                         list.Add(obj);
                         if (oidDictionary != null)
-                            oidDictionary.Add("1.3.6.1.4.1" + obj.Oid, new DictionaryEntry(member, curentObject));
+                            oidDictionary.Add(Base.ModuleIdentity.RootOid + obj.Oid, new DictionaryEntry(member, curentObject));
                     }
                     if (attribute is SmiObjectIdentity)
                     {
