@@ -96,9 +96,9 @@ namespace Intellect
     {
       Boolean isFirst = true;
       
-        Int32 maxFragmentNumber = 0;
-        Int32 maxFileNumber = 0;
-        Int32 maxDayNumber = 0;
+        Int32 oldestDay = 0;
+        Int32 oldestMonth = 0;
+        Int32 oldestYear = 0;
       
       String[] files = Directory.GetFiles(DirPath);
       
@@ -110,43 +110,43 @@ namespace Intellect
         Int32 logIndex = file.LastIndexOf(".log");
         if (dayIndex != -1 && logIndex != -1)
         {
-          String[] daySplitted = file.Substring(dayIndex + 1, logIndex - dayIndex - 1).Split('.');
-          Int32 currentDayNumber = -1;
-          Int32 currentFileNumber = -1;
-          Int32 currentFragmentNumber = -1;
+          String[] dateParts = file.Substring(dayIndex + 1, logIndex - dayIndex - 1).Split('.');
+          Int32 year = -1;
+          Int32 month = -1;
+          Int32 day = -1;
           // A name with fewer than three dot-separated parts makes the index throw; the exception
           // reaches WriteEntry's catch.
-          if (Int32.TryParse(daySplitted[0], out currentDayNumber) &&
-              Int32.TryParse(daySplitted[1], out currentFileNumber) &&
-              Int32.TryParse(daySplitted[2], out currentFragmentNumber))
+          if (Int32.TryParse(dateParts[0], out year) &&
+              Int32.TryParse(dateParts[1], out month) &&
+              Int32.TryParse(dateParts[2], out day))
           {
             if (isFirst)
             {
               isFirst = false;
-              maxDayNumber = currentDayNumber;
-              maxFileNumber = currentFileNumber;
-              maxFragmentNumber = currentFragmentNumber;
+              oldestYear = year;
+              oldestMonth = month;
+              oldestDay = day;
             }
             else
             {
-              if (currentDayNumber < maxDayNumber)
+              if (year < oldestYear)
               {
-                maxDayNumber = currentDayNumber;
-                maxFileNumber = currentFileNumber;
-                maxFragmentNumber = currentFragmentNumber;
+                oldestYear = year;
+                oldestMonth = month;
+                oldestDay = day;
               }
-              if (currentDayNumber == maxDayNumber)
+              if (year == oldestYear)
               {
-                if (currentFileNumber < maxFileNumber)
+                if (month < oldestMonth)
                 {
-                  maxFileNumber = currentFileNumber;
-                  maxFragmentNumber = currentFragmentNumber;
+                  oldestMonth = month;
+                  oldestDay = day;
                 }
-                if (currentFileNumber == maxFileNumber)
+                if (month == oldestMonth)
                 {
-                  if (currentFragmentNumber < maxFragmentNumber)
+                  if (day < oldestDay)
                   {
-                    maxFragmentNumber = currentFragmentNumber;
+                    oldestDay = day;
                   }
                 }
               }
@@ -158,7 +158,7 @@ namespace Intellect
       // same widths as FileName.
       if (!isFirst && files.Length > 1)
       {
-        String fileName = Dvr + "_" + maxDayNumber.ToString("0000") + "." + maxFileNumber.ToString("00") + "." + maxFragmentNumber.ToString("00") + ".log";
+        String fileName = Dvr + "_" + oldestYear.ToString("0000") + "." + oldestMonth.ToString("00") + "." + oldestDay.ToString("00") + ".log";
         if (File.Exists(Path.Combine(DirPath, fileName)))
         {
           try
