@@ -463,8 +463,8 @@ namespace Intellect
             // ReSharper disable once ConvertIfStatementToReturnStatement
             if (device != null)
                 return (int)(device.DevState);
-            // A missing device reports 2. Other codes come from the DevState enum cast.
-            return 2;
+            // A missing device reports Not. Other codes come from the DevState enum cast.
+            return (int)DeviceState.Not;
         }
 
 

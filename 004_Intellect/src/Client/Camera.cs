@@ -306,15 +306,13 @@ namespace Intellect.Client
             // marks it as granted. Each change is reported only on the switch, not on every call.
             if (Dvr is Registrator DVR && DVR.WebCon != ScriptServerConnection.AccessDenied && !result)
             {
-                var s8 = RegistratorState.AccessDenied;
-                (Parent as Registrator).TakeWeb1State(s8);
+                (Parent as Registrator).TakeWeb1State(RegistratorState.AccessDenied);
                 (Parent as Registrator).WebCon = ScriptServerConnection.AccessDenied;
             }
 
             if (Dvr is Registrator DV && DV.WebCon != ScriptServerConnection.AccessGranted && result)
             {
-                var s8 = RegistratorState.AccessAllowed;
-                (Parent as Registrator).TakeWeb1State(s8);
+                (Parent as Registrator).TakeWeb1State(RegistratorState.AccessAllowed);
                 (Parent as Registrator).WebCon = ScriptServerConnection.AccessGranted;
             }
         }
@@ -329,15 +327,13 @@ namespace Intellect.Client
 
             if (Dvr is Registrator DVR && DVR.WebCon != ScriptServerConnection.AccessDenied && !result)
             {
-                var s8 = RegistratorState.AccessDenied;
-                (Parent as Registrator).TakeWeb1State(s8);
+                (Parent as Registrator).TakeWeb1State(RegistratorState.AccessDenied);
                 (Parent as Registrator).WebCon = ScriptServerConnection.AccessDenied;
             }
             
             if (Dvr is Registrator DV && DV.WebCon != ScriptServerConnection.AccessGranted && result)
             {
-                var s8 = RegistratorState.AccessAllowed;
-                (Parent as Registrator).TakeWeb1State(s8);
+                (Parent as Registrator).TakeWeb1State(RegistratorState.AccessAllowed);
                 (Parent as Registrator).WebCon = ScriptServerConnection.AccessGranted;
             }
         }

@@ -141,7 +141,7 @@ namespace Intellect.Common
 				List<StoredWindow> list = null;
 				return !_windowsMap.TryGetValue(ip, out list)
 					? (IEnumerable<StoredWindow>) Enumerable.Empty<StoredWindow>()
-					: new List<StoredWindow>((IEnumerable<StoredWindow>) list);
+					: new List<StoredWindow>(list);
 			}
 		}
 
