@@ -665,9 +665,9 @@ namespace Universal.Common
                     int waitTimeout;
 
                     // Составить два списка: на паузе и воспроизводимые
-                    int[] ci = ChannelsKeys;
+                    int[] readerIps = ChannelsKeys;
                     int connectedCount = 0;
-                    foreach (int ip in ci)
+                    foreach (int ip in readerIps)
                     {
                         try
                         {

@@ -10,35 +10,35 @@ namespace Universal.Common.Base
     /// </summary>
     public class EntityMap<TKey, TValue>
     {
-        private readonly Dictionary<TKey, TValue> _devices = new Dictionary<TKey, TValue>();
+        private readonly Dictionary<TKey, TValue> _entities = new Dictionary<TKey, TValue>();
 
         public bool ContainsKey(TKey key)
         {
-            lock (_devices)
+            lock (_entities)
             {
-                return _devices.ContainsKey(key);
+                return _entities.ContainsKey(key);
             }
         }
 
         /// <summary>
         /// Read without the lock, unlike every other member.
         /// </summary>
-        public int Count => _devices.Count;
+        public int Count => _entities.Count;
 
         public IEnumerable<TValue> GetValues()
         {
-            lock (_devices)
+            lock (_entities)
             {
                 // Returns a copy so the caller can enumerate while other threads change the map.
-                return _devices.Values.ToList();
+                return _entities.Values.ToList();
             }
         }
 
         public IEnumerable<TKey> GetKeys()
         {
-            lock (_devices)
+            lock (_entities)
             {
-                return _devices.Keys.ToList();
+                return _entities.Keys.ToList();
             }
         }
 
@@ -47,51 +47,51 @@ namespace Universal.Common.Base
         /// </summary>
         public void AddEntity(TKey key, TValue value)
         {
-            lock (_devices)
+            lock (_entities)
             {
-                if (!_devices.ContainsKey(key))
+                if (!_entities.ContainsKey(key))
                 {
-                    _devices.Add(key, value);
+                    _entities.Add(key, value);
                 }
                 else
                 {
-                    _devices[key] = value;
+                    _entities[key] = value;
                 }
             }
         }
 
         public TValue GetEntity(TKey key)
         {
-            lock (_devices)
+            lock (_entities)
             {
                 // Returns default(TValue) for a missing key, so null cannot be told apart from a
                 // stored null.
-                return _devices.TryGetValue(key, out TValue _value) ? _value : (default);
+                return _entities.TryGetValue(key, out TValue _value) ? _value : (default);
             }
         }
 
         public bool TryGetEntity(TKey key, out TValue value)
         {
-            lock (_devices)
+            lock (_entities)
             {
-                return _devices.TryGetValue(key, out value);
+                return _entities.TryGetValue(key, out value);
             }
         }
 
         public bool Remove(TKey key)
         {
-            lock (_devices)
+            lock (_entities)
             {
                 // Returns true even when the key was not present.
-                return !_devices.ContainsKey(key) || _devices.Remove(key);
+                return !_entities.ContainsKey(key) || _entities.Remove(key);
             }
         }
 
         public void Clear()
         {
-            lock (_devices)
+            lock (_entities)
             {
-                _devices.Clear();
+                _entities.Clear();
             }
         }
     }

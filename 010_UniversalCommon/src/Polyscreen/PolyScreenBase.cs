@@ -687,28 +687,27 @@ namespace Universal.Common.Polyscreen
     /// </summary>
     public static bool PrepareGeometry()
     {
-      // Despite its name, this holds the number of layouts, not cameras. It sizes the per-layout
-      // arrays.
-      int TotalCamerasNumber = TotalPolyScreenDescriptorCount;
+      // The number of layouts. It sizes the per-layout arrays.
+      int layoutCount = TotalPolyScreenDescriptorCount;
 
       int cTotalUnits = 0;
       int cUnit = 0;
 
-      int[] FrameCount = new int[TotalCamerasNumber];
-      int[] Tmp1 = new int[TotalCamerasNumber];
-      int[] Tmp2 = new int[TotalCamerasNumber];
+      int[] FrameCount = new int[layoutCount];
+      int[] gridWidths = new int[layoutCount];
+      int[] gridHeights = new int[layoutCount];
 
-      for (int i = 0; i < TotalCamerasNumber; i++)
+      for (int i = 0; i < layoutCount; i++)
       {
         PolyScreenDescriptor psd = GetPolyScreenDescriptorByIndex(i);
         // The total number of cells across all layouts sizes Raw. For example, the 1-camera and
         // 4-camera layouts alone contribute 5 cells, which take 20 ints.
         cTotalUnits += psd.FrameCount;
         FrameCount[i] = psd.FrameCount;
-        // Tmp1 and Tmp2 carry each layout's grid width and height, in cells, in the same order as
-        // FrameCount.
-        Tmp1[i] = psd.SquarerX;
-        Tmp2[i] = psd.SquarerY;
+        // gridWidths and gridHeights carry each layout's grid width and height, in cells, in the
+        // same order as FrameCount.
+        gridWidths[i] = psd.SquarerX;
+        gridHeights[i] = psd.SquarerY;
       }
 
       int[] Raw;
@@ -716,7 +715,7 @@ namespace Universal.Common.Polyscreen
       // per-layout header, so the decoder must find each layout's slice through the FrameCount
       // array. For example, layout 1 starts at int 4, after the single cell of layout 0.
       Raw = new int[cTotalUnits * 4];
-      for (int i = 0; i < TotalCamerasNumber; i++)
+      for (int i = 0; i < layoutCount; i++)
       {
         PolyScreenDescriptor psd = GetPolyScreenDescriptorByIndex(i);
         // Only the first FrameCount units of each layout are sent. A descriptor with fewer Units
@@ -735,7 +734,7 @@ namespace Universal.Common.Polyscreen
       // must match the lengths of the arrays passed with it.
       bool f = avc_dec.InitializeGraphics(2592, 1944, avc_dec.PRESENTS_PER_SECOND, 16,
                                  (uint)TotalPolyScreenDescriptorCount,
-                                 FrameCount, Tmp1, Tmp2,
+                                 FrameCount, gridWidths, gridHeights,
                                  Raw);
 
       // Only a successful initialization releases the threads waiting in GetPolyScreenTypeByNode.

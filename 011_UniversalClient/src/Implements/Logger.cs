@@ -117,17 +117,16 @@ namespace UniversalClient.Implements
         }
 
         /// <summary>
-        /// Parses names of the form year.month.day to find the oldest log. DaySave holds the year,
-        /// MonthSave the month and YearSave the day. A name with fewer than three dot parts throws,
-        /// and that error ends up in WriteEntry's empty catch.
+        /// Parses names of the form year.month.day to find the oldest log. A name with fewer than
+        /// three dot parts throws, and that error ends up in WriteEntry's empty catch.
         /// </summary>
         public static void ReleaseDiskSpace()
         {
             // смотрим какой файл самый старый по имени, кроме текущего
             bool isFirst = true;
-            int DaySave = 0;
-            int MonthSave = 0;
-            int YearSave = 0;
+            int oldestYear = 0;
+            int oldestMonth = 0;
+            int oldestDay = 0;
             // Перебираем файлы в папке с именами
 
             string[] Files = Directory.GetFiles(exePath + "\\UniversalClientLogs\\");
@@ -157,31 +156,31 @@ namespace UniversalClient.Implements
                             if (isFirst)
                             {
                                 isFirst = false;
-                                DaySave = YearCurr;
-                                MonthSave = MonthCurr;
-                                YearSave = DayCurr;
+                                oldestYear = YearCurr;
+                                oldestMonth = MonthCurr;
+                                oldestDay = DayCurr;
                             }
                             else
                             {
-                                if (YearCurr < DaySave)
+                                if (YearCurr < oldestYear)
                                 {
-                                    DaySave = YearCurr;
-                                    MonthSave = MonthCurr;
-                                    YearSave = DayCurr;
+                                    oldestYear = YearCurr;
+                                    oldestMonth = MonthCurr;
+                                    oldestDay = DayCurr;
                                 }
 
-                                if (YearCurr == DaySave)
+                                if (YearCurr == oldestYear)
                                 {
-                                    if (MonthCurr < MonthSave)
+                                    if (MonthCurr < oldestMonth)
                                     {
-                                        MonthSave = MonthCurr;
-                                        YearSave = DayCurr;
+                                        oldestMonth = MonthCurr;
+                                        oldestDay = DayCurr;
                                     }
-                                    if (MonthCurr == MonthSave)
+                                    if (MonthCurr == oldestMonth)
                                     {
-                                        if (DayCurr < YearSave)
+                                        if (DayCurr < oldestDay)
                                         {
-                                            YearSave = DayCurr;
+                                            oldestDay = DayCurr;
                                         }
                                     }
                                 }
@@ -195,7 +194,7 @@ namespace UniversalClient.Implements
             // second case the built name is 0.0.0, which is then checked for existence.
             if (isFirst || Files.Length > 1)
             {
-                string NameFileDel = DaySave.ToString() + "." + MonthSave.ToString() + "." + YearSave.ToString() + ".UniversalClient.log";
+                string NameFileDel = oldestYear.ToString() + "." + oldestMonth.ToString() + "." + oldestDay.ToString() + ".UniversalClient.log";
 
                 if (File.Exists(exePath + "\\UniversalClientLogs\\" + NameFileDel))
                 {
