@@ -85,7 +85,7 @@ namespace UniversalClient
                 // renderer are never set up.
                 if (!IsConfigFileExist())
                 {
-                    Logger.WriteEntry("Отсутствует файл конфигурации UniversalClient.exe.config", 1);
+                    Logger.WriteEntry("Отсутствует файл конфигурации UniversalClient.exe.config", Level.Critical);
                     return;
                 }
 
@@ -99,12 +99,12 @@ namespace UniversalClient
                 RemotingConfiguration.Configure(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile, false);
                 if (!avc_dec.InitGraphics())
                 {
-                    Logger.WriteEntry("Ошибка инициализации рендера!", 1);
+                    Logger.WriteEntry("Ошибка инициализации рендера!", Level.Critical);
                 }
             }
             catch (DllNotFoundException exception)
             {
-                Logger.WriteEntry(exception.Message + exception.StackTrace + exception.InnerException, 1);
+                Logger.WriteEntry(exception.Message + exception.StackTrace + exception.InnerException, Level.Critical);
                 // A TopMost owner form keeps the error above other windows, since this process may
                 // have no visible window of its own.
                 System.Windows.Forms.MessageBox.Show(new System.Windows.Forms.Form() { TopMost = true }, "Ошибка инициализации рендера!" +
@@ -112,19 +112,19 @@ namespace UniversalClient
             }
             catch (Exception m_e)
             {
-                Logger.WriteEntry(m_e.Message + m_e.InnerException + m_e.StackTrace, 1);
+                Logger.WriteEntry(m_e.Message + m_e.InnerException + m_e.StackTrace, Level.Critical);
             }
         }
 
         private void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
-            Logger.WriteEntry("Ошибка драйвера\r\n" + e.ExceptionObject.ToString(), 1);
+            Logger.WriteEntry("Ошибка драйвера\r\n" + e.ExceptionObject.ToString(), Level.Critical);
         }
 
 
         private void Current_DispatcherUnhandledException(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e)
         {
-            Logger.WriteEntry($"Ошибка драйвера\r\n{e.Exception.Message}\r\n{e.Exception.StackTrace}\r\n{e.Exception.InnerException}", 1);
+            Logger.WriteEntry($"Ошибка драйвера\r\n{e.Exception.Message}\r\n{e.Exception.StackTrace}\r\n{e.Exception.InnerException}", Level.Critical);
         }
 
         private bool IsConfigFileExist()
@@ -165,7 +165,7 @@ namespace UniversalClient
             }
             catch (Exception m_e)
             {
-                Logger.WriteEntry(m_e.Message + m_e.StackTrace + m_e.InnerException, 1);
+                Logger.WriteEntry(m_e.Message + m_e.StackTrace + m_e.InnerException, Level.Critical);
             }
 
             // Any failure to create or wait on the mutex is treated as "already running".
@@ -211,7 +211,7 @@ namespace UniversalClient
             }
             catch (Exception e)
             {
-                Logger.WriteEntry(e.Message + "\r\n" + e.StackTrace + "\r\n" + e.InnerException, 1);
+                Logger.WriteEntry(e.Message + "\r\n" + e.StackTrace + "\r\n" + e.InnerException, Level.Critical);
             }
 
             Current.Shutdown();
@@ -290,7 +290,7 @@ namespace UniversalClient
 
         public static int GetVideoSurfaseFormat()
         {
-            int format = 1;
+            int format = VideoSurfaceFormat.Yv12;
 
             try
             {
@@ -308,7 +308,7 @@ namespace UniversalClient
             }
             catch (Exception m_e)
             {
-                Logger.WriteEntry(m_e.Message + m_e.StackTrace + m_e.InnerException, 1);
+                Logger.WriteEntry(m_e.Message + m_e.StackTrace + m_e.InnerException, Level.Critical);
             }
 
             return format;

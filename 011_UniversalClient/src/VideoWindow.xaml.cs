@@ -174,7 +174,7 @@ namespace UniversalClient
         public VideoWindow(string registratorIp, IClientContext context, int cameraIndex, int channelIndex, TimeSpan? workPeriod, string login, string password, bool aspectRatio, uint width, uint height, DriverType driverType)
             : this()
         {
-            Render = new RenderControl(new Border(), context, width, height, channelIndex, false, true, driverType) as IRenderControl;
+            Render = new RenderControl(new Border(), context, width, height, channelIndex, false, true, driverType);
 
             MainPanel.Children.Add(Render.Parent);
             MainPanel.MouseLeftButtonDown += RenderPanel_MouseLeftButtonDown;
@@ -222,7 +222,7 @@ namespace UniversalClient
 
             // Width and Height are read before any layout or parameters are applied, so the render
             // is created with the window's initial size.
-            Render = new RenderControl(new Border(), context, (uint)Width, (uint)Height, -1, false, true, driverType) as IRenderControl;
+            Render = new RenderControl(new Border(), context, (uint)Width, (uint)Height, -1, false, true, driverType);
             ArhivePanel = new ArhiveTabContentUserControl(context, (RenderControl) Render, true, driverType);
             ArhivePanel.RenderPanel.MouseLeftButtonDown += RenderPanel_MouseLeftButtonDown;
 
@@ -233,8 +233,8 @@ namespace UniversalClient
 
             // Archive windows hold the timeline panel, so their minimum size for the aspect-ratio
             // hook is ten times larger than for live windows.
-            _minHeight = 600;
-            _minWidth = 840;
+            _minHeight = CommonHelper.ArchiveWindowHeight;
+            _minWidth = CommonHelper.ArchiveWindowWidth;
 
             AspectRatio = aspectRatio;
         }

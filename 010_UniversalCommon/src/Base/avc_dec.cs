@@ -286,7 +286,7 @@ namespace Universal.Common.Base
         /// </summary>
         private static void CheckStreamLimit()
         {
-            if (CurrentStreamNumber == 128)
+            if (CurrentStreamNumber == MAX_STREAM_NUMBER)
                 MessageBox.Show("Достигнуто максимальное количество уникальных каналов в конфигурации. Максимальное количество 128", "", MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.OK);
         }
         public const int MAX_STREAM_NUMBER = 128;

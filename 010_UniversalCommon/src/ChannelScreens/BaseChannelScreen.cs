@@ -11,6 +11,7 @@ using GalvoRia.Realtime.RealtimeClient.Enums;
 using GalvoRia.Realtime.RealtimeClient.Structs;
 using Universal.Common.ChannelScreens;
 using Universal.BaseTypes.Common;
+using GalvoRia.Realtime.BaseTypes;
 using GalvoRia.Realtime.BaseTypes.Structs;
 using GalvoRia.Rtp;
 
@@ -274,22 +275,22 @@ namespace Universal.Common.ChannelScreens
             // State bits: 0 sub-stream, 2 free live access, 3 audio input, 4 PTZ, 6 emergency
             // mode, 7 free archive access. For example, state 0x09 gives sub-stream and audio with
             // nothing else.
-            m_SupportsSubChannel = (state & (1 << 0)) != 0;
-            m_InputsAudio = (state & (1 << 3)) != 0;
-            m_IsPTZ = (state & (1 << 4)) != 0;
-            m_FreeLiveAccess = (state & (1 << 2)) != 0;
+            m_SupportsSubChannel = (state & RealTime.SUPPORTS_SUBCHANNEL) != 0;
+            m_InputsAudio = (state & RealTime.INPUTS_AUDIO) != 0;
+            m_IsPTZ = (state & RealTime.IS_PTZ) != 0;
+            m_FreeLiveAccess = (state & RealTime.FREE_LIVE_ACCESS) != 0;
             // Live access is pushed to the channel only while running, because rt_stream is
             // meaningless otherwise.
             if (m_bRun)
                 CI.LiveSetAccess(m_FreeLiveAccess, rt_stream);
-            m_FreeArchiveAccess = (state & (1 << 7)) != 0;
+            m_FreeArchiveAccess = (state & RealTime.FREE_ARCHIVE_ACCESS) != 0;
 
             // The effective flags are recomputed here, so the requested sub-stream or audio is
             // used only when the channel supports it.
             m_GetSubStream = m_SupportsSubChannel && m_SubStream;
             m_GetAudio = m_InputsAudio && m_PlayAudio;
 
-            m_EmergencyMode = (state & (1 << 6)) != 0;
+            m_EmergencyMode = (state & RealTime.EMERGENCY_MODE) != 0;
         }
 
         /// <summary>

@@ -280,7 +280,7 @@ namespace UniversalClient.Implements
 	                                }
 	                                catch (Exception ex)
 	                                {
-	                                    Logger.WriteEntry(ex.Message + ex.StackTrace + ex.InnerException, 1);
+	                                    Logger.WriteEntry(ex.Message + ex.StackTrace + ex.InnerException, Level.Critical);
 	                                }
 	                            }));
 	                        }
@@ -435,7 +435,7 @@ namespace UniversalClient.Implements
                 }
             }
             catch(Exception ex) {
-                Logger.WriteEntry(ex.Message + "\n" + ex.StackTrace, 1);
+                Logger.WriteEntry(ex.Message + "\n" + ex.StackTrace, Level.Critical);
             }
         }
 
@@ -804,7 +804,7 @@ namespace UniversalClient.Implements
             }
             catch (Exception ex)
             {
-                Logger.WriteEntry(ex.Message + ex.StackTrace + ex.InnerException, 1);
+                Logger.WriteEntry(ex.Message + ex.StackTrace + ex.InnerException, Level.Critical);
             }
         }
 
@@ -833,7 +833,7 @@ namespace UniversalClient.Implements
                 }
                 catch (Exception ex)
                 {
-                    Logger.WriteEntry(ex.Message + "\r\n" + ex.StackTrace + "\r\n" + ex.InnerException, 1);
+                    Logger.WriteEntry(ex.Message + "\r\n" + ex.StackTrace + "\r\n" + ex.InnerException, Level.Critical);
                 }
                 finally
                 {
@@ -860,7 +860,7 @@ namespace UniversalClient.Implements
                 }
                 catch (Exception ex)
                 {
-                    Logger.WriteEntry(ex.Message + "\r\n" + ex.StackTrace + "\r\n" + ex.InnerException, 1);
+                    Logger.WriteEntry(ex.Message + "\r\n" + ex.StackTrace + "\r\n" + ex.InnerException, Level.Critical);
                 }
                 finally
                 {

@@ -35,7 +35,7 @@ namespace UniversalClient.NewDriver
             }
             catch (Exception ex)
             {
-                Logger.WriteEntry(ex.Message + ex.StackTrace + ex.InnerException, 1);
+                Logger.WriteEntry(ex.Message + ex.StackTrace + ex.InnerException, Level.Critical);
             }
         }
 
@@ -62,7 +62,7 @@ namespace UniversalClient.NewDriver
                 }
                 catch (Exception ex)
                 {
-                    Logger.WriteEntry(ex.Message + "\r\n" + ex.StackTrace + "\r\n" + ex.InnerException, 1);
+                    Logger.WriteEntry(ex.Message + "\r\n" + ex.StackTrace + "\r\n" + ex.InnerException, Level.Critical);
                 }
                 finally
                 {                    
@@ -93,7 +93,7 @@ namespace UniversalClient.NewDriver
                 }
                 catch (Exception ex)
                 {
-                    Logger.WriteEntry(ex.Message + "\r\n" + ex.StackTrace + "\r\n" + ex.InnerException, 1);
+                    Logger.WriteEntry(ex.Message + "\r\n" + ex.StackTrace + "\r\n" + ex.InnerException, Level.Critical);
                 }
                 finally
                 {
@@ -115,7 +115,7 @@ namespace UniversalClient.NewDriver
             }
             catch (Exception ex)
             {
-                Logger.WriteEntry(ex.Message + ex.StackTrace, 1);
+                Logger.WriteEntry(ex.Message + ex.StackTrace, Level.Critical);
                 return false;
             }
         }

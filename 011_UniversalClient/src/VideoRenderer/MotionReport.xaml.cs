@@ -389,7 +389,7 @@ namespace UniversalClient.VideoRenderer
                                 ArchiveEvent ev = Events[i2];
                                 // An event with state 253 ends the list. Only the i2 events before
                                 // it are shown.
-                                if ((int)ev.State == 253)
+                                if (ev.State == EventTag.InvalidEvent)
                                 {
                                     SadMessage("Слишком много событий в архиве за данный период на сервере " + ip + ", выведены первые " +
                                         i2 + " событий. Уменьшите период и повторите запрос");

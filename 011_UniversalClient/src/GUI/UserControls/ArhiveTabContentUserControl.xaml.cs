@@ -410,10 +410,10 @@ namespace UniversalClient.GUI.UserControls
 
             if (!_enabled)
             {
-                var emptyArch = m_Render.CheckSynchro();
+                var synchroActive = m_Render.CheckSynchro();
                 // The wait is 30 s when CheckSynchro returns true, otherwise 3 s. After that, the
                 // tick calls m_Render_OnNeedPause with fromTimer set.
-                setEnabledTimer.Interval = TimeSpan.FromSeconds(emptyArch ? 30 : 3);
+                setEnabledTimer.Interval = TimeSpan.FromSeconds(synchroActive ? 30 : 3);
                 setEnabledTimer.Start();
             }
         }
@@ -669,7 +669,7 @@ namespace UniversalClient.GUI.UserControls
         {
             // The pause button is chosen by direction. PauseBtn belongs to backward playback and
             // PauseBtn2 to forward.
-            object sender = m_Backward ? (object)PauseBtn : (object)PauseBtn2;
+            object sender = m_Backward ? PauseBtn : PauseBtn2;
             ChangePauseState(sender, onlyVisual);
         }
 

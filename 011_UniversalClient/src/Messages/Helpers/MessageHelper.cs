@@ -27,7 +27,7 @@ namespace UniversalClient.Messages.Helpers
                 RequestGUID = message.RequestGUID,
                 RequestID = message.RequestID,
                 CommandName = message.Command.Commands.ToString(),
-                CommandParams = (CommandParamsDictionary<string, object>)message.Command.CommandParams
+                CommandParams = message.Command.CommandParams
             };
             return messageCore;
         }
@@ -52,7 +52,7 @@ namespace UniversalClient.Messages.Helpers
 
         public static InputMessage GetInputMessage(MessageCore message, IClientContext context)
         {
-            return new InputMessage(message.ID, message.GUID, CommandsHelperLocal.GetInputCommand(message.CommandName, (CommandParamsDictionary<string,object>)message.CommandParams, context) as InputCommandBase);
+            return new InputMessage(message.ID, message.GUID, CommandsHelperLocal.GetInputCommand(message.CommandName, message.CommandParams, context) as InputCommandBase);
         }
 
         internal static readonly XmlSerializer XmlMessageCoreSerializer = XmlSerializer.FromTypes(new[] { typeof(MessageCore)})[0];

@@ -687,7 +687,7 @@ namespace UniversalClient.Messages.Pipes
 
                 var core = MessageHelper.GetMessageCore(message);
 
-                (InputMessageEvent as Delegate)
+                InputMessageEvent
                     ?.GetInvocationList()
                     .ToList()
                     .ForEach(c =>
@@ -719,7 +719,7 @@ namespace UniversalClient.Messages.Pipes
                 }
                 catch (Exception ex)
                 {
-                    Implements.Logger.WriteEntry(ex.Message + ex.StackTrace + ex.InnerException, 1);
+                    Implements.Logger.WriteEntry(ex.Message + ex.StackTrace + ex.InnerException, Implements.Level.Critical);
                 }
             }
         }

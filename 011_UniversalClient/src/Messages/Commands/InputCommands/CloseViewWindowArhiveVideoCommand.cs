@@ -13,7 +13,7 @@ namespace UniversalClient.Messages.Commands.InputCommands
     class CloseViewWindowArhiveVideoCommand : InputCommandBase
     {
         public CloseViewWindowArhiveVideoCommand(CommandParamsDictionary<string, object> commandParams, IClientContext context)
-            : base((MessageCommands)CloseDisplayArchiveParams.COMMAND_ARCHIVE_CLOSE_DISPLAY)
+            : base(MessageCommands.CloseViewWindowArhiveVideo)
         {
             this.CommandParams = commandParams;
             this.Context = context;

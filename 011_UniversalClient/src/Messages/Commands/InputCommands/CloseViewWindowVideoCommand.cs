@@ -13,7 +13,7 @@ namespace UniversalClient.Messages.Commands.InputCommands
     class CloseViewWindowVideoCommand : InputCommandBase
     {
         public CloseViewWindowVideoCommand(CommandParamsDictionary<string, object> commandParams, IClientContext context)
-            : base((MessageCommands)LiveInput2Commands.COMMAND_LIVE_CLOSE_DISPLAY)
+            : base(MessageCommands.CloseViewVideoWindow)
         {
             this.CommandParams = commandParams;
             this.Context = context;

@@ -31,7 +31,7 @@ namespace UniversalClient.Messages.Commands.InputCommands
     /// The integer is cut to a byte before the enum cast, so values above 255 wrap, for example 257
     /// becomes 1.
     /// </summary>
-    public CodecType Codec => (CodecType) (byte) CommandParams.ValueOrDefault("Codec", (int) CodecType.H265);
+    public CodecType Codec => (CodecType) CommandParams.ValueOrDefault("Codec", (int) CodecType.H265);
     public string RegistratorIP => CommandParams["RegistratorIP"].GetParamValue<string>();
     public bool IsOn => CommandParams["IsOn"].GetParamValue<bool>();
 

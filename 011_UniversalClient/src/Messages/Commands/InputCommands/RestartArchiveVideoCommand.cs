@@ -18,7 +18,7 @@ namespace UniversalClient.Messages.Commands.InputCommands
         /// from the dictionary on each property access, not once in the constructor.
         /// </summary>
         public RestartArchiveVideoCommand(CommandParamsDictionary<string, object> commandParams, IClientContext context)
-            : base((MessageCommands)ArchiveInput2Commands.COMMAND_ARCHIVE_RESTART)
+            : base(MessageCommands.RestartArchiveVideo)
         {
             this.CommandParams = commandParams;
             this.Context = context;

@@ -18,7 +18,7 @@ namespace UniversalClient.Messages.Commands.InputCommands
     class RestartVideoCommand : InputCommandBase
     {
         public RestartVideoCommand(CommandParamsDictionary<string, object> commandParams, IClientContext context)
-            : base((MessageCommands)LiveInput2Commands.COMMAND_LIVE_RESTART)
+            : base(MessageCommands.RestartVideo)
         {
             this.CommandParams = commandParams;
             this.Context = context;

@@ -15,7 +15,7 @@ namespace UniversalClient.Messages.Commands.InputCommands
     class SetArchiveIntervalsCommand : InputCommandBase
     {
         public SetArchiveIntervalsCommand(CommandParamsDictionary<string, object> commandParams, IClientContext context)
-            : base((MessageCommands)ArchiveInput2Commands.COMMAND_ARCHIVE_SET_INTERVALS)
+            : base(MessageCommands.SetArchiveIntervals)
         {
             this.CommandParams = commandParams;
             this.Context = context;

@@ -63,7 +63,7 @@ namespace UniversalClient.Messages.Commands.InputCommands
     /// Codec comes as an int and is narrowed to byte before the enum cast, so values above 255
     /// wrap.
     /// </summary>
-    public CodecType Codec => (CodecType)(byte) CommandParams.ValueOrDefault("Codec", (int) CodecType.Auto);
+    public CodecType Codec => (CodecType) CommandParams.ValueOrDefault("Codec", (int) CodecType.Auto);
 
     /// <summary>
     /// Reports the archive window as closed so the server stops counting it; Top, Left, Width and

@@ -56,7 +56,7 @@ namespace UniversalClient.Messages.Commands.InputCommands
     public int CameraIndex => CommandParams.ValueOrDefault("CameraIndex", -1);
     public string CameraId => CommandParams.ValueOrDefault<string>("CameraId");
 
-    public CodecType Codec => (CodecType)(byte)CommandParams.ValueOrDefault("Codec", (int)CodecType.Auto);
+    public CodecType Codec => (CodecType)CommandParams.ValueOrDefault("Codec", (int)CodecType.Auto);
 
     public bool UseMainStream => CommandParams.ValueOrDefault("UseMainStream", defaultValue: false);
     public override void DoWork(Guid guid, uint id)
