@@ -12,6 +12,7 @@ namespace GalvoRia.Archive.WriterClient
     using Realtime.BaseTypes.Structs;
     using Realtime.BaseTypes.Enums;
     using BaseClient;
+    using BaseClient.Enums;
 
     /// <summary>
     /// Per-camera settings client for one recorder. It holds a lazily opened control connection
@@ -23,8 +24,8 @@ namespace GalvoRia.Archive.WriterClient
         private const byte ONLY_WORKSTATE_VERSION = 2;
         private const byte EXTERNALEVENT_VERSION = 3;
         private const byte OVER_GATE_VERSION = 4;
-        private const int OVER_GATE_PORT = 4500;
-        private const int WRITER_CONTROL_PORT = 4800;
+        private const int OVER_GATE_PORT = (int)ControlPort.RealTime;
+        private const int WRITER_CONTROL_PORT = (int)ControlPort.Writer;
 
         private int ipAddress;
         private ushort cameraIndex;

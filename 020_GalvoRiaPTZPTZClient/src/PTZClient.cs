@@ -1,6 +1,7 @@
 using System;
 using System.Net.Sockets;
 using System.Threading;
+using GalvoRia.BaseClient.Enums;
 using GalvoRia.PTZ.PTZBase;
 using GalvoRia.PTZ.PTZBase.Enums;
 using GalvoRia.PTZ.PTZBase.Structs;
@@ -62,7 +63,7 @@ namespace GalvoRia.PTZ.PTZClient
         private bool ConnectToServer()
         {
             // connect to TCP server
-            client = GalvoRia.BaseClient.ClientService.ConnectClient(ipAddressInt, 4700);
+            client = GalvoRia.BaseClient.ClientService.ConnectClient(ipAddressInt, (int)ControlPort.PTZ);
 
             // Port 4700 is fixed. A failed connect leaves client null, so the next request tries
             // again.

@@ -1,5 +1,6 @@
 using System;
 using GalvoRia.BaseClient;
+using GalvoRia.BaseClient.Enums;
 using GalvoRia.Realtime.BaseTypes;
 using GalvoRia.Realtime.BaseTypes.Structs;
 using GalvoRia.Realtime.BaseTypes.Enums;
@@ -43,7 +44,7 @@ namespace GalvoRia.Realtime.RealtimeClient
                 bool success = CtrlClient.DefineChannelFeatures(ipAddress, cameraIndex, out flags);
                 // Only bit 0 of the feature flags means sub-channel support; 0x03 and 0x01 both
                 // give true.
-                return (flags & 1) != 0;
+                return (flags & RealTime.SUPPORTS_SUBCHANNEL) != 0;
             }
         }
 
@@ -56,7 +57,7 @@ namespace GalvoRia.Realtime.RealtimeClient
         {
             ControlHeader hdr;
             // A null reply is passed straight to the parser.
-            byte[] ret = CtrlClient.SimpleRequest(ipAddress, 4500, (ushort)3, cameraIndex, null, out hdr);
+            byte[] ret = CtrlClient.SimpleRequest(ipAddress, (int)ControlPort.RealTime, (ushort)Tag.GetPictureFormats, cameraIndex, null, out hdr);
             PictureFormat[] pfs = PictureFormat.ByteArrayToPictureFormatArray(ret);
             ret = null;
             return pfs;
@@ -86,7 +87,7 @@ namespace GalvoRia.Realtime.RealtimeClient
         internal static ushort[] OldGetPictureFormatSupporting(int ipAddress, byte cameraIndex)
         {
             ControlHeader hdr;
-            byte[] ret = CtrlClient.SimpleRequest(ipAddress, 4500, (ushort)3, cameraIndex, null, out hdr);
+            byte[] ret = CtrlClient.SimpleRequest(ipAddress, (int)ControlPort.RealTime, (ushort)Tag.GetPictureFormats, cameraIndex, null, out hdr);
             ushort[] pfs = ByteArrayToUshortArray(ret);
             ret = null;
             return pfs;
@@ -127,7 +128,7 @@ namespace GalvoRia.Realtime.RealtimeClient
         internal bool GetChannelParameters(int ipAddress, byte cameraIndex)
         {
             ControlHeader hdr;
-            byte[] ret = CtrlClient.SimpleRequest(ipAddress, 4500, (ushort)4, cameraIndex, null, out hdr);
+            byte[] ret = CtrlClient.SimpleRequest(ipAddress, (int)ControlPort.RealTime, (ushort)Tag.GetChannelParam, cameraIndex, null, out hdr);
             bool success = false;
             if (ret != null)
             {
@@ -151,12 +152,12 @@ namespace GalvoRia.Realtime.RealtimeClient
         {
             ControlHeader hdr;
             byte[] buf = CP.ToByteArray(CtrlClient.Version(ipAddress),0);
-            byte[] ret = CtrlClient.SimpleRequest(ipAddress, 4500, (ushort)5, cameraIndex, buf, out hdr);
+            byte[] ret = CtrlClient.SimpleRequest(ipAddress, (int)ControlPort.RealTime, (ushort)Tag.SetChannelParam, cameraIndex, buf, out hdr);
             buf = null;
             ret = null;
             // Success means the reply header carries tag 5, the same code as the request; the
             // reply body is not examined.
-            return hdr.tag == 0x0005;
+            return hdr.tag == (ushort)Tag.SetChannelParam;
         }
 
         /// <summary>
@@ -575,7 +576,7 @@ namespace GalvoRia.Realtime.RealtimeClient
             if (DateTime.Now - OSD_RefreshTime < TimeSpan.FromSeconds(10))
                 return true;
             ControlHeader hdr;
-            byte[] ret = CtrlClient.SimpleRequest(ipAddress, 4500, (ushort)27, cameraIndex, null, out hdr);
+            byte[] ret = CtrlClient.SimpleRequest(ipAddress, (int)ControlPort.RealTime, (ushort)Tag.GetCameraName, cameraIndex, null, out hdr);
             if (ret == null)
                 return false;
             try

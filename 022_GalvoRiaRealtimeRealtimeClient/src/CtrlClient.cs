@@ -12,6 +12,7 @@ namespace GalvoRia.Realtime.RealtimeClient
 
     using GalvoRia.Archive.BaseTypes.Enums;
     using GalvoRia.BaseClient;
+    using GalvoRia.BaseClient.Enums;
     using GalvoRia.Realtime.BaseTypes;
     using GalvoRia.Realtime.BaseTypes.Enums;
     using GalvoRia.Realtime.BaseTypes.Structs;
@@ -243,8 +244,8 @@ namespace GalvoRia.Realtime.RealtimeClient
                 return inputFormat;
 
             ControlHeader header;
-            byte[] response = SimpleRequest(ipAddressInt, 4500, 0, 0xFFFF, null, out header);
-            if (header.tag == 0 && response != null)
+            byte[] response = SimpleRequest(ipAddressInt, (int)ControlPort.RealTime, (ushort)Tag.Config, ControlHeader.ClientID, null, out header);
+            if (header.tag == (ushort)Tag.Config && response != null)
             {
                 inputFormat = (InputFormat)response[0];
                 // Before version 11 the reply holds only the format byte. From version 11 on, the
@@ -274,8 +275,8 @@ namespace GalvoRia.Realtime.RealtimeClient
                 return serverName;
 
             ControlHeader header;
-            byte[] response = SimpleRequest(ipAddressInt, 4500, 26, 0xFFFF, null, out header);
-            if (header.tag == 26 && response != null)
+            byte[] response = SimpleRequest(ipAddressInt, (int)ControlPort.RealTime, (ushort)Tag.GetServerName, ControlHeader.ClientID, null, out header);
+            if (header.tag == (ushort)Tag.GetServerName && response != null)
             {
                 serverName = ClientService.ByteArrayToString(response);
                 ServerConfiguration.SetServerName(ipAddressInt, serverName);
@@ -322,14 +323,14 @@ namespace GalvoRia.Realtime.RealtimeClient
                     if (!((version > 0) && ClientService.RunLookForServices.ContainsKey(ipAddress)
                         && ClientService.RunLookForServices[ipAddress]))
                     {
-                        using (var tcpClient = ClientService.ConnectClient(ipAddress, 4500))
+                        using (var tcpClient = ClientService.ConnectClient(ipAddress, (int)ControlPort.RealTime))
                         {
                             if (tcpClient == null)
                             {
                                 return -1;
                             }
                             ControlHeader header;
-                            byte[] response = SimpleRequest(tcpClient.GetStream(), 22, 0xFFFF, ClientService.StringToByteArray(login), out header);
+                            byte[] response = SimpleRequest(tcpClient.GetStream(), (ushort)Tag.Connect, ControlHeader.ClientID, ClientService.StringToByteArray(login), out header);
                             version = LookForService.CheckVersion(ipAddress, response, isNeedSaveVersion);
 
                             // A negative check result is returned as -1.
@@ -374,7 +375,7 @@ namespace GalvoRia.Realtime.RealtimeClient
         public static byte[] GetServerRealTimeState(int ipAddressInt)
         {
             ControlHeader header;
-            byte[] response = SimpleRequest(ipAddressInt, 4500, 1, 0xFFFF, null, out header);
+            byte[] response = SimpleRequest(ipAddressInt, (int)ControlPort.RealTime, (ushort)Tag.RealTimeState, ControlHeader.ClientID, null, out header);
             if (response == null)
             {
                 // A failed query is cached as an empty array, so later reads see zero channels
@@ -408,13 +409,13 @@ namespace GalvoRia.Realtime.RealtimeClient
             state = realTimeState[cameraIndex];
             // Feature bit 4 is cleared for servers older than version 10, and bit 64 for servers
             // older than 21, so those bits are never reported by older versions.
-            if (Version(ipAddressInt) < 10 && ((state & 4) != 0))
+            if (Version(ipAddressInt) < 10 && ((state & RealTime.FREE_LIVE_ACCESS) != 0))
             {
-                state -= 4;
+                state -= RealTime.FREE_LIVE_ACCESS;
             }
-            if (Version(ipAddressInt) < 21 && ((state & 64) != 0))
+            if (Version(ipAddressInt) < 21 && ((state & RealTime.EMERGENCY_MODE) != 0))
             {
-                state -= 64;
+                state -= RealTime.EMERGENCY_MODE;
             }
             return true;
         }
@@ -426,7 +427,7 @@ namespace GalvoRia.Realtime.RealtimeClient
             {
                 ControlHeader header;
                 onLineState = OnLineState.FromByteArray(
-                    SimpleRequest(ipAddressInt, 4500, 31, 0xFFFF, null, out header));
+                    SimpleRequest(ipAddressInt, (int)ControlPort.RealTime, (ushort)Tag.GetOnlineState, ControlHeader.ClientID, null, out header));
             }
             // When the server is older than version 13 or the query fails, one Unknown entry is
             // returned per known channel.
@@ -466,7 +467,7 @@ namespace GalvoRia.Realtime.RealtimeClient
             bool defChF = DefineChannelFeatures(ipAddressInt, cameraIndex, out state);
             // Bit 0x20 of the feature byte selects the channel type. When the features are
             // unavailable, state stays 0 and the result is type 0.
-            return (ChannelType)((state & 0x20) >> 5);
+            return (ChannelType)((state & RealTime.IS_IP) >> 5);
         }
 
         /// <summary>
@@ -483,7 +484,7 @@ namespace GalvoRia.Realtime.RealtimeClient
         public static bool GetServerRecordState(int ipAddressInt)
         {
             ControlHeader header;
-            byte[] response = SimpleRequest(ipAddressInt, 4500, 6, 0xFFFF, null, out header);
+            byte[] response = SimpleRequest(ipAddressInt, (int)ControlPort.RealTime, (ushort)Tag.GetRecordState, ControlHeader.ClientID, null, out header);
             if (response == null)
                 return false;
             lock (m_RecordState)
@@ -530,9 +531,9 @@ namespace GalvoRia.Realtime.RealtimeClient
         public static bool SetDateTime(int ipAddressInt)
         {
             ControlHeader header;
-            SimpleRequest(ipAddressInt, 4500, 203, 0xFFFF, null, out header);
+            SimpleRequest(ipAddressInt, (int)ControlPort.RealTime, (ushort)Tag.SetDateTime, ControlHeader.ClientID, null, out header);
 
-            return (header.tag == 203);
+            return (header.tag == (ushort)Tag.SetDateTime);
         }
 
         public static bool SetDateTime(string ipAddress)
@@ -543,7 +544,7 @@ namespace GalvoRia.Realtime.RealtimeClient
         internal static int GetCountZone(int ipAddressInt, byte cameraIndex)
         {
             ControlHeader header;
-            byte[] response = SimpleRequest(ipAddressInt, 4500, 14, cameraIndex, null, out header);
+            byte[] response = SimpleRequest(ipAddressInt, (int)ControlPort.RealTime, (ushort)Tag.GetCountZone, cameraIndex, null, out header);
             int count = -1;
             // Any reply that is not exactly one byte yields -1, including a failed request.
             if (header.size == 1)
@@ -559,7 +560,7 @@ namespace GalvoRia.Realtime.RealtimeClient
             ControlHeader header;
             byte[] request = new byte[1];
             request[0] = (byte)zoneNum;
-            byte[] response = SimpleRequest(ipAddressInt, 4500, 15, cameraIndex, request, out header);
+            byte[] response = SimpleRequest(ipAddressInt, (int)ControlPort.RealTime, (ushort)Tag.GetMotionZone, cameraIndex, request, out header);
             request = null;
             MotionZone motionZone = null;
             if (response != null)
@@ -571,7 +572,7 @@ namespace GalvoRia.Realtime.RealtimeClient
         internal static MotionZone[] GetMotionZones(int ipAddressInt, byte cameraIndex)
         {
             ControlHeader header;
-            byte[] response = SimpleRequest(ipAddressInt, 4500, 15, cameraIndex, null, out header);
+            byte[] response = SimpleRequest(ipAddressInt, (int)ControlPort.RealTime, (ushort)Tag.GetMotionZone, cameraIndex, null, out header);
             MotionZone[] mzs = new MotionZone[] { };
             if (response != null)
                 mzs = MotionDetection.ByteArrayToMotionZones(response);
@@ -582,16 +583,16 @@ namespace GalvoRia.Realtime.RealtimeClient
         internal static bool DelAllMotionZone(int ipAddressInt, byte cameraIndex)
         {
             ControlHeader header;
-            SimpleRequest(ipAddressInt, 4500, 16, cameraIndex, null, out header);
+            SimpleRequest(ipAddressInt, (int)ControlPort.RealTime, (ushort)Tag.DelAllMotionZone, cameraIndex, null, out header);
 
-            return (header.tag == 16);
+            return (header.tag == (ushort)Tag.DelAllMotionZone);
         }
 
         internal static int SetMotionZone(int ipAddressInt, byte cameraIndex, MotionZone motionZone)
         {
             ControlHeader header;
             byte[] request = MotionDetection.MotionZoneToByteArray(motionZone);
-            byte[] response = CtrlClient.SimpleRequest(ipAddressInt, 4500, 17, cameraIndex, request, out header);
+            byte[] response = CtrlClient.SimpleRequest(ipAddressInt, (int)ControlPort.RealTime, (ushort)Tag.SetMotionZone, cameraIndex, request, out header);
             request = null;
             int count = -1;
             if (header.size == 1)
@@ -604,7 +605,7 @@ namespace GalvoRia.Realtime.RealtimeClient
         {
             ControlHeader header;
             byte[] request = MotionDetection.MotionZonesToByteArray(motionZones);
-            byte[] response = CtrlClient.SimpleRequest(ipAddressInt, 4500, 17, cameraIndex, request, out header);
+            byte[] response = CtrlClient.SimpleRequest(ipAddressInt, (int)ControlPort.RealTime, (ushort)Tag.SetMotionZone, cameraIndex, request, out header);
             request = null;
             // Success requires the server's one-byte count to equal the number of zones sent.
             bool success = header.size == 1 && response[0] == motionZones.Length;
@@ -615,7 +616,7 @@ namespace GalvoRia.Realtime.RealtimeClient
         public static WorkState GetDetectorState(int ipAddress, byte cameraIndex)
         {
             ControlHeader header;
-            byte[] response = SimpleRequest(ipAddress, 4500, 32, cameraIndex, null, out header);
+            byte[] response = SimpleRequest(ipAddress, (int)ControlPort.RealTime, (ushort)Tag.GetDetectorState, cameraIndex, null, out header);
             WorkState detectorState = GalvoRia.Archive.BaseTypes.Enums.WorkState.WorkingBrokenWrongState;
             // Only a one-byte reply is decoded. Any other reply leaves WorkingBrokenWrongState.
             if (header.size == 1)
@@ -633,9 +634,9 @@ namespace GalvoRia.Realtime.RealtimeClient
         public static bool LoadAllSettingsCam(int ipAddress, byte cameraIndex)
         {
             ControlHeader header;
-            SimpleRequest(ipAddress, 4500, 20, cameraIndex, null, out header);
+            SimpleRequest(ipAddress, (int)ControlPort.RealTime, (ushort)Tag.LoadAllSettingsCam, cameraIndex, null, out header);
 
-            return (header.tag == 20);
+            return (header.tag == (ushort)Tag.LoadAllSettingsCam);
         }
 
         /// <summary>
@@ -647,8 +648,8 @@ namespace GalvoRia.Realtime.RealtimeClient
         public static bool SaveAllSettingsCam(int ipAddress, byte cameraIndex)
         {
             ControlHeader header;
-            SimpleRequest(ipAddress, 4500, 18, cameraIndex, null, out header);
-            return (header.tag == 18);
+            SimpleRequest(ipAddress, (int)ControlPort.RealTime, (ushort)Tag.SaveAllSettingsCam, cameraIndex, null, out header);
+            return (header.tag == (ushort)Tag.SaveAllSettingsCam);
         }
 
         /// <summary>
@@ -660,8 +661,8 @@ namespace GalvoRia.Realtime.RealtimeClient
         public static bool SaveAllSettingsAllCam(int ipAddress, byte cameraIndex, byte[] nChannels)
         {
             ControlHeader header;
-            SimpleRequest(ipAddress, 4500, 19, cameraIndex, nChannels, out header);
-            return (header.tag == 19);
+            SimpleRequest(ipAddress, (int)ControlPort.RealTime, (ushort)Tag.SaveAllSettingsAllCam, cameraIndex, nChannels, out header);
+            return (header.tag == (ushort)Tag.SaveAllSettingsAllCam);
         }
 
         /// <summary>
@@ -808,7 +809,7 @@ namespace GalvoRia.Realtime.RealtimeClient
             int intIP = ClientService.ipAddressToInt32(ip);
             int[] ips = new int[] { };
             ControlHeader header;
-            byte[] bytes = SimpleRequest(intIP, 4500, 30, 0xFFFF, null, out header);
+            byte[] bytes = SimpleRequest(intIP, (int)ControlPort.RealTime, (ushort)Tag.GetRetranlatorInfo, ControlHeader.ClientID, null, out header);
             if (bytes != null)
             {
                 try

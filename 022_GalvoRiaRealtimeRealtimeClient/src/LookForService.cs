@@ -17,6 +17,7 @@ namespace GalvoRia.Realtime.RealtimeClient
     using System.Threading;
     using System.Net.Sockets;
     using GalvoRia.BaseClient;
+    using GalvoRia.BaseClient.Enums;
     using GalvoRia.Realtime.BaseTypes.Structs;
     using GalvoRia.Realtime.BaseTypes.Enums;
     using System.Linq;
@@ -299,13 +300,13 @@ namespace GalvoRia.Realtime.RealtimeClient
                     {
                         // 65535 in the camera field addresses the connection itself, not a camera.
                         // The same value in the reply means identification was refused.
-                        CtrlClient.SendRequest(clientStream, (ushort)Asks.QUIT, (ushort)65535, null);
+                        CtrlClient.SendRequest(clientStream, (ushort)Asks.QUIT, ControlHeader.ClientID, null);
                         clientStream.Close();
                         client.Close();
                         client = null;
                     }
 
-                    client = ClientService.ConnectClient(accessIpAddress, 4500);
+                    client = ClientService.ConnectClient(accessIpAddress, (int)ControlPort.RealTime);
                     if (client == null)
                     {
                         Thread.Sleep(1000);
@@ -314,7 +315,7 @@ namespace GalvoRia.Realtime.RealtimeClient
 
                     clientStream = client.GetStream();
                     byte[] buf = CtrlClient.SimpleRequest(
-                        clientStream, (ushort)Asks.IDENTIFY, (ushort)65535, id,
+                        clientStream, (ushort)Asks.IDENTIFY, ControlHeader.ClientID, id,
                         out responseHeader
                         );
 
@@ -436,7 +437,7 @@ namespace GalvoRia.Realtime.RealtimeClient
                 {
                     // Connection-level messages, marked by 65535 in the camera field, are routed
                     // to the unit at index 0.
-                    byte serverIndex = responseHeader.cameraIndex == 65535 ? 
+                    byte serverIndex = responseHeader.cameraIndex == ControlHeader.ClientID ? 
                         (byte)0 : 
                         responseHeader.serverIndex;
                     ServerUnit serverUnit = null;
@@ -671,7 +672,7 @@ namespace GalvoRia.Realtime.RealtimeClient
             {
                 if (client != null && client.Connected)
                 {
-                    CtrlClient.SendRequest(clientStream, (ushort)Asks.QUIT, (ushort)65535, null);
+                    CtrlClient.SendRequest(clientStream, (ushort)Asks.QUIT, ControlHeader.ClientID, null);
                     clientStream.Close();
                     client.Close();
                     client = null;
@@ -728,7 +729,7 @@ namespace GalvoRia.Realtime.RealtimeClient
                     }
                     else
                     {
-                        ColorRectList[i].zoneType = (ZoneType)ZoneType.Unknown;
+                        ColorRectList[i].zoneType = ZoneType.Unknown;
 
                         // Masks outside 15..28 in an ignoring zone fall back to event value 3.
                         // Masks inside that range pass through unchanged as the event tag.

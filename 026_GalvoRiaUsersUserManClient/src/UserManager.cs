@@ -3,6 +3,7 @@ using System.IO;
 using System.Collections.Generic;
 using System.Net.Sockets;
 using GalvoRia.BaseClient;
+using GalvoRia.BaseClient.Enums;
 using GalvoRia.Realtime.BaseTypes.Enums;
 using GalvoRia.Realtime.BaseTypes.Structs;
 using GalvoRia.Realtime.RealtimeClient;
@@ -49,7 +50,7 @@ namespace GalvoRia.Users.UserManClient
 
         private bool ConnectToServer()
         {
-            client = ClientService.ConnectClient(ipAddress, 4500);
+            client = ClientService.ConnectClient(ipAddress, (int)ControlPort.RealTime);
             if (client == null) return false;
             clientStream = client.GetStream();
             return true;
