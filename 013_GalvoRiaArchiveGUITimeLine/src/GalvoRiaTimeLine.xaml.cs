@@ -185,7 +185,7 @@ namespace GalvoRia.Archive.GUI.TimeLine
         }
         private void parentGrid_MouseEnter(object sender, MouseEventArgs e)
         {
-                tempPosition.PercentValue = e.GetPosition((Grid)sender).X * 100 / (double)((Grid)sender).ActualWidth;
+                tempPosition.PercentValue = e.GetPosition((Grid)sender).X * 100 / ((Grid)sender).ActualWidth;
                 ticks = DateTime.Now.Ticks;
                 timerForHint.Stop();
                 timerForHint.Start();
@@ -205,7 +205,7 @@ namespace GalvoRia.Archive.GUI.TimeLine
         {
             // Sets the percentage first so that Time, read next, already reflects the clicked
             // point.
-            currentPosition.PercentValue = e.GetPosition((Grid)sender).X * 100 / (double)((Grid)sender).ActualWidth;
+            currentPosition.PercentValue = e.GetPosition((Grid)sender).X * 100 / ((Grid)sender).ActualWidth;
             // A double click raises seek-and-play; a single click only seeks.
             if (e.ClickCount > 1)
             {
@@ -226,7 +226,7 @@ namespace GalvoRia.Archive.GUI.TimeLine
         void scrollerGrid_MouseEnter(object sender, MouseEventArgs e)
         {
             tempPosition.Margin = new Thickness(e.GetPosition((Grid)sender).X, 0, 0, 0);
-            tempPosition.PercentValue = e.GetPosition((Grid)sender).X * 100 / (double)((Grid)sender).ActualWidth;
+            tempPosition.PercentValue = e.GetPosition((Grid)sender).X * 100 / ((Grid)sender).ActualWidth;
         }
         #region UpdateTimeline
        
@@ -621,7 +621,7 @@ namespace GalvoRia.Archive.GUI.TimeLine
             try
             {
                 // The rectangle keeps its proportion of the strip when the strip width changes.
-                visibleTimeLineArea.Width = visibleTimeLineArea.Width * ((double)staticTimeLine.Width / oldWidth);
+                visibleTimeLineArea.Width = visibleTimeLineArea.Width * (staticTimeLine.Width / oldWidth);
             }
             catch
             {

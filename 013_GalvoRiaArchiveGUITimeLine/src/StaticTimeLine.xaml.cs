@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Shapes;
+using GalvoRia.Archive.WriterBase;
 
 namespace GalvoRia.Archive.GUI.TimeLine
 {
@@ -22,7 +23,7 @@ namespace GalvoRia.Archive.GUI.TimeLine
         public StaticTimeLine()
         {
             InitializeComponent();
-            for (int i = 0; i < 24; i++)
+            for (int i = 0; i < Constants.HOURSOFADAY; i++)
             {
                 parentGrid.ColumnDefinitions.Add(new ColumnDefinition());
 
@@ -55,7 +56,7 @@ namespace GalvoRia.Archive.GUI.TimeLine
                     textOfSpan.SetValue(Grid.ColumnProperty, i);
                     // hoursGrid has not been measured yet, so ActualWidth is 0 and every margin
                     // starts at 0; hoursGrid_SizeChanged sets the real offsets.
-                    textOfSpan.Margin = new Thickness((hoursGrid.ActualWidth / 24) * hoursGrid.Children.Count, 1, 0, 0);
+                    textOfSpan.Margin = new Thickness((hoursGrid.ActualWidth / Constants.HOURSOFADAY) * hoursGrid.Children.Count, 1, 0, 0);
                     hoursGrid.Children.Add(textOfSpan);
                 }
             }
@@ -69,7 +70,7 @@ namespace GalvoRia.Archive.GUI.TimeLine
             onceLine.Y2 = 0;
             onceLine.Stroke = Brushes.Black;
             onceLine.StrokeThickness = 2;
-            onceLine.SetValue(Grid.ColumnSpanProperty, 24);
+            onceLine.SetValue(Grid.ColumnSpanProperty, Constants.HOURSOFADAY);
             parentGrid.Children.Add(onceLine);
         }
 
@@ -86,9 +87,9 @@ namespace GalvoRia.Archive.GUI.TimeLine
         {
                 // The cast needs the first 24 children of hoursGrid to be the hour TextBlocks;
                 // adding anything else to that grid breaks it.
-                for (int i = 0; i < 24; i++)
+                for (int i = 0; i < Constants.HOURSOFADAY; i++)
                 {
-                    ((TextBlock)hoursGrid.Children[i]).Margin = new Thickness((this.hoursGrid.ActualWidth / 24) * i, 1, 0, 0);
+                    ((TextBlock)hoursGrid.Children[i]).Margin = new Thickness((this.hoursGrid.ActualWidth / Constants.HOURSOFADAY) * i, 1, 0, 0);
                 }
                 onceLine.X2 = this.hoursGrid.ActualWidth;
          

@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Shapes;
+using GalvoRia.Archive.WriterBase;
 
 namespace GalvoRia.Archive.GUI.TimeLine
 {
@@ -19,7 +20,7 @@ namespace GalvoRia.Archive.GUI.TimeLine
             get
             {
                 // 1440 / 10 = 144.
-                return 1440 / 10;
+                return Constants.MINUTESOFADAY / 10;
             }
         }
 
@@ -28,7 +29,7 @@ namespace GalvoRia.Archive.GUI.TimeLine
         /// </summary>
         private void PixelOfDayRecalculate(double NewPixelOfHour)
         {
-            PixelOfOneMinute = (NewPixelOfHour - 70) / 1440;
+            PixelOfOneMinute = (NewPixelOfHour - 70) / Constants.MINUTESOFADAY;
         }
 
         private ListBox listSpan = new ListBox();
@@ -44,7 +45,7 @@ namespace GalvoRia.Archive.GUI.TimeLine
             int hh = 0, mm = 0;
 
             // One column, tick and "HH:MM" label for every minute of the day, so 1440 of each.
-            for (int i = 0; i < 1440; i++)
+            for (int i = 0; i < Constants.MINUTESOFADAY; i++)
             {
                 parentGrid.ColumnDefinitions.Add(new ColumnDefinition());
 
@@ -80,7 +81,7 @@ namespace GalvoRia.Archive.GUI.TimeLine
                     textOfSpan.Text = lableOfSpan;
                     textOfSpan.SetValue(Grid.RowProperty, 1);
                     textOfSpan.SetValue(Grid.ColumnProperty, i);
-                    textOfSpan.Margin = new Thickness((hoursGrid.ActualWidth / 1440) * hoursGrid.Children.Count, 1, 0, 0);
+                    textOfSpan.Margin = new Thickness((hoursGrid.ActualWidth / Constants.MINUTESOFADAY) * hoursGrid.Children.Count, 1, 0, 0);
                     hoursGrid.Children.Add(textOfSpan);
                 }
             }
@@ -92,7 +93,7 @@ namespace GalvoRia.Archive.GUI.TimeLine
             onceLine.Y2 = 0;
             onceLine.Stroke = Brushes.Black;
             onceLine.StrokeThickness = 2;
-            onceLine.SetValue(Grid.ColumnSpanProperty, 1440);
+            onceLine.SetValue(Grid.ColumnSpanProperty, Constants.MINUTESOFADAY);
             // A 2-pixel black Grid stretched across all 1440 columns draws the axis line. The
             // colour setter recolours it through its Background.
             testBackGrid.Height = 2;
@@ -100,7 +101,7 @@ namespace GalvoRia.Archive.GUI.TimeLine
             testBackGrid.HorizontalAlignment = HorizontalAlignment.Stretch;
 
             testBackGrid.Background = Brushes.Black;
-            testBackGrid.SetValue(Grid.ColumnSpanProperty, 1440);
+            testBackGrid.SetValue(Grid.ColumnSpanProperty, Constants.MINUTESOFADAY);
 
             parentGrid.Children.Add(testBackGrid);
 
@@ -114,7 +115,7 @@ namespace GalvoRia.Archive.GUI.TimeLine
             listSpan.Background = Brushes.Transparent;
             ScrollViewer.SetHorizontalScrollBarVisibility(listSpan, ScrollBarVisibility.Hidden);   // выключаем ScrollBar
             ScrollViewer.SetVerticalScrollBarVisibility(listSpan, ScrollBarVisibility.Hidden);      // выключаем ScrollBar
-            listSpan.SetValue(Grid.ColumnSpanProperty, 1440);
+            listSpan.SetValue(Grid.ColumnSpanProperty, Constants.MINUTESOFADAY);
 
             // The list box spans every column and holds the recorded spans shown through Items.
             parentGrid.Children.Add(listSpan);
@@ -166,9 +167,9 @@ namespace GalvoRia.Archive.GUI.TimeLine
         internal void hoursGrid_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             // Needs 1440 TextBlocks as the first children of hoursGrid, in minute order.
-            for (int i = 0; i < 1440; i++)
+            for (int i = 0; i < Constants.MINUTESOFADAY; i++)
             {
-                ((TextBlock)hoursGrid.Children[i]).Margin = new Thickness((this.hoursGrid.ActualWidth / 1440) * i, 1, 0, 0);
+                ((TextBlock)hoursGrid.Children[i]).Margin = new Thickness((this.hoursGrid.ActualWidth / Constants.MINUTESOFADAY) * i, 1, 0, 0);
             }
             // Uses the control's own width rather than hoursGrid's; the same width also sets
             // PixelOfOneMinute.

@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Shapes;
+using GalvoRia.Archive.WriterBase;
 
 namespace GalvoRia.Archive.GUI.TimeLine
 {
@@ -26,7 +27,7 @@ namespace GalvoRia.Archive.GUI.TimeLine
         /// </summary>
         private void PixelOfDayRecalculate(double NewPixelOfHour)
         {
-            PixelOfOneMinute = (NewPixelOfHour - 70) / 1440;
+            PixelOfOneMinute = (NewPixelOfHour - 70) / Constants.MINUTESOFADAY;
         }
 
         private ListBox listSpan = new ListBox();
@@ -37,7 +38,7 @@ namespace GalvoRia.Archive.GUI.TimeLine
             // pixels per minute.
             PixelOfDayRecalculate(1530);
             InitializeComponent();
-            for (int i = 0; i < 24; i++)
+            for (int i = 0; i < Constants.HOURSOFADAY; i++)
             {
                 parentGrid.ColumnDefinitions.Add(new ColumnDefinition());
 
@@ -68,7 +69,7 @@ namespace GalvoRia.Archive.GUI.TimeLine
                     textOfSpan.SetValue(Grid.ColumnProperty, i);
                     // hoursGrid has not been measured yet, so every margin is 0 until
                     // hoursGrid_SizeChanged runs.
-                    textOfSpan.Margin = new Thickness((hoursGrid.ActualWidth / 24) * hoursGrid.Children.Count, 1, 0, 0);
+                    textOfSpan.Margin = new Thickness((hoursGrid.ActualWidth / Constants.HOURSOFADAY) * hoursGrid.Children.Count, 1, 0, 0);
                     hoursGrid.Children.Add(textOfSpan);
                 }
             }
@@ -82,7 +83,7 @@ namespace GalvoRia.Archive.GUI.TimeLine
             onceLine.Y2 = 0;
             onceLine.Stroke = Brushes.Black;
             onceLine.StrokeThickness = 2;
-            onceLine.SetValue(Grid.ColumnSpanProperty, 24);
+            onceLine.SetValue(Grid.ColumnSpanProperty, Constants.HOURSOFADAY);
             parentGrid.Children.Add(onceLine);
 
             listSpan.Height = 20;
@@ -94,7 +95,7 @@ namespace GalvoRia.Archive.GUI.TimeLine
             ScrollViewer.SetHorizontalScrollBarVisibility(listSpan, ScrollBarVisibility.Hidden);   // выключаем ScrollBar
             ScrollViewer.SetVerticalScrollBarVisibility(listSpan, ScrollBarVisibility.Hidden);      // выключаем ScrollBar
             // The list box of recorded spans covers all 24 hour columns.
-            listSpan.SetValue(Grid.ColumnSpanProperty, 24);
+            listSpan.SetValue(Grid.ColumnSpanProperty, Constants.HOURSOFADAY);
 
             parentGrid.Children.Add(listSpan);
         }
@@ -140,9 +141,9 @@ namespace GalvoRia.Archive.GUI.TimeLine
         {
             // Label i goes to width/24*i. At 1200 pixels "12:00" sits at 600. The cast needs the
             // 24 TextBlocks first in hoursGrid.
-            for (int i = 0; i < 24; i++)
+            for (int i = 0; i < Constants.HOURSOFADAY; i++)
             {
-                ((TextBlock)hoursGrid.Children[i]).Margin = new Thickness((this.hoursGrid.ActualWidth / 24) * i, 1, 0, 0);
+                ((TextBlock)hoursGrid.Children[i]).Margin = new Thickness((this.hoursGrid.ActualWidth / Constants.HOURSOFADAY) * i, 1, 0, 0);
             }
             onceLine.X2 = this.ActualWidth;
             // Recomputed on every resize so callers turning minutes into pixels follow the current

@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Shapes;
+using GalvoRia.Archive.WriterBase;
 
 namespace GalvoRia.Archive.GUI.TimeLine
 {
@@ -22,7 +23,7 @@ namespace GalvoRia.Archive.GUI.TimeLine
         private void PixelOfDayRecalculate(double NewPixelOfHour)
         {
             // The width less 70 pixels, divided by the 1440 minutes of a day.
-            PixelOfOneMinute = (NewPixelOfHour - 70) / 1440;
+            PixelOfOneMinute = (NewPixelOfHour - 70) / Constants.MINUTESOFADAY;
         }
 
         private ListBox listSpan = new ListBox();

@@ -6,6 +6,7 @@ namespace GalvoRia.Archive.GUI.TimeLine
 	using System.Windows.Media;
 	using System.Windows.Shapes;
 	using System;
+	using GalvoRia.Archive.WriterBase;
 	
 	/// <summary>
 	/// Interaction logic for TimeLine24h.xaml
@@ -25,7 +26,7 @@ namespace GalvoRia.Archive.GUI.TimeLine
         {
             // Seventy pixels are taken off the width before dividing by 1440 minutes of a day; at
             // width 800 this gives (800 - 70) / 1440, about 0.507 pixels per minute.
-            this.PixelOfOneMinute = ((double)NewPixelOfHour - 70) / (double)(24 * 60);
+            this.PixelOfOneMinute = (NewPixelOfHour - 70) / Constants.MINUTESOFADAY;
         }
 
         ListBox listSpan = new ListBox();
@@ -38,7 +39,7 @@ namespace GalvoRia.Archive.GUI.TimeLine
 
             InitializeComponent();
 
-            for (int i = 0; i < 24; i++)
+            for (int i = 0; i < Constants.HOURSOFADAY; i++)
             {
                 parentGrid.ColumnDefinitions.Add(new ColumnDefinition());
 
@@ -70,7 +71,7 @@ namespace GalvoRia.Archive.GUI.TimeLine
                     blockText.SetValue(Grid.ColumnProperty, i);
                     // At construction hoursGrid.ActualWidth is still 0, so this margin is 0;
                     // hoursGrid_SizeChanged sets the real offsets later.
-                    blockText.Margin = new Thickness(((hoursGrid.ActualWidth / 24) * hoursGrid.Children.Count), 1, 0, 0);
+                    blockText.Margin = new Thickness(((hoursGrid.ActualWidth / Constants.HOURSOFADAY) * hoursGrid.Children.Count), 1, 0, 0);
                     hoursGrid.Children.Add(blockText);
                 }
             }
@@ -83,7 +84,7 @@ namespace GalvoRia.Archive.GUI.TimeLine
             onceLine.Stroke = System.Windows.Media.Brushes.Black;
             onceLine.StrokeThickness = 2;
             // Spans all 24 columns so the horizontal base line runs under every hour tick.
-            onceLine.SetValue(Grid.ColumnSpanProperty, 24);
+            onceLine.SetValue(Grid.ColumnSpanProperty, Constants.HOURSOFADAY);
             parentGrid.Children.Add(onceLine);
 
             listSpan.Style = (Style)Resources["Windows7ListStyle"];
@@ -98,7 +99,7 @@ namespace GalvoRia.Archive.GUI.TimeLine
             ScrollViewer.SetHorizontalScrollBarVisibility(listSpan, ScrollBarVisibility.Hidden);
             ScrollViewer.SetVerticalScrollBarVisibility(listSpan, ScrollBarVisibility.Hidden);
 
-            listSpan.SetValue(Grid.ColumnSpanProperty, 24);
+            listSpan.SetValue(Grid.ColumnSpanProperty, Constants.HOURSOFADAY);
 
             parentGrid.Children.Add(listSpan);
         }
@@ -154,9 +155,9 @@ namespace GalvoRia.Archive.GUI.TimeLine
         /// </summary>
         private void hoursGrid_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            for (int i = 0; i < 24; i++)
+            for (int i = 0; i < Constants.HOURSOFADAY; i++)
             {
-                ((TextBlock)hoursGrid.Children[i]).Margin = new Thickness((hoursGrid.ActualWidth / 24) * i, 1, 0, 0);
+                ((TextBlock)hoursGrid.Children[i]).Margin = new Thickness((hoursGrid.ActualWidth / Constants.HOURSOFADAY) * i, 1, 0, 0);
             }
             onceLine.X2 = this.ActualWidth;
             // Uses the control's width, not hoursGrid's, for both the base line end and the

@@ -6,6 +6,7 @@ namespace GalvoRia.Archive.GUI.TimeLine
 	using System.Windows.Media;
 	using System.Windows.Shapes;
 	using System;
+	using GalvoRia.Archive.WriterBase;
 	
 	/// <summary>
 	/// Interaction logic for TimeLine2m.xaml
@@ -23,7 +24,7 @@ namespace GalvoRia.Archive.GUI.TimeLine
         {
             // Same formula as the other strips: 70 pixels are removed, then the rest is divided by
             // 1440 minutes.
-            this.PixelOfOneMinute = ((double)NewPixelOfHour - 70) / (double)(24 * 60);
+            this.PixelOfOneMinute = (NewPixelOfHour - 70) / Constants.MINUTESOFADAY;
         }
 
         ListBox listSpan = new ListBox();

@@ -6,6 +6,7 @@ namespace GalvoRia.Archive.GUI.TimeLine
 	using System.Windows.Media;
 	using System.Windows.Shapes;
 	using System;
+	using GalvoRia.Archive.WriterBase;
 	
 	/// <summary>
 	/// Interaction logic for TimeLine30m.xaml
@@ -22,7 +23,7 @@ namespace GalvoRia.Archive.GUI.TimeLine
         private void PixelOfDayRecalculate(double NewPixelOfHour)
         {
             // Subtracts 70 pixels, then divides by 1440 minutes in a day.
-            this.PixelOfOneMinute = ((double)NewPixelOfHour - 70) / (double)(24 * 60);
+            this.PixelOfOneMinute = (NewPixelOfHour - 70) / Constants.MINUTESOFADAY;
         }
 
         ListBox listSpan = new ListBox();

@@ -6,6 +6,7 @@ namespace GalvoRia.Archive.GUI.TimeLine
 	using System.Windows.Media;
 	using System.Windows.Shapes;
 	using System;
+	using GalvoRia.Archive.WriterBase;
 	
 	/// <summary>
 	/// Interaction logic for TimeLine3h.xaml
@@ -22,7 +23,7 @@ namespace GalvoRia.Archive.GUI.TimeLine
         private void PixelOfDayRecalculate(double NewPixelOfHour)
         {
             // Width minus 70 pixels, divided by 1440 minutes of a day.
-            this.PixelOfOneMinute = ((double)NewPixelOfHour - 70) / (double)(24 * 60);
+            this.PixelOfOneMinute = (NewPixelOfHour - 70) / Constants.MINUTESOFADAY;
         }
 
         ListBox listSpan = new ListBox();

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
+using GalvoRia.Realtime.BaseTypes.Enums;
 
 namespace GalvoRia.Archive.ReaderClient
 {
@@ -291,10 +292,10 @@ namespace GalvoRia.Archive.ReaderClient
 			BaseTypes.Structs.TimelineRecord tr = new BaseTypes.Structs.TimelineRecord();
 			if (stop + 1000 < start)
 			{
-				tr.State = 1;
+				tr.State = (byte)EventTag.VideoStart;
 				tr.Time = start;
 				result.Add(tr);
-				tr.State = 2;
+				tr.State = (byte)EventTag.VideoFinal;
 				tr.Time = stop1;
 				result.Add(tr);
 			}

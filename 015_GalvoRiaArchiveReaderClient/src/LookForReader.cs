@@ -5,6 +5,7 @@ using System.Threading;
 using System.IO;
 
 using GalvoRia.BaseClient;
+using GalvoRia.BaseClient.Enums;
 using GalvoRia.Rtp;
 using GalvoRia.Archive.ReaderBase;
 using GalvoRia.Archive.ReaderBase.Enums;
@@ -152,7 +153,7 @@ namespace GalvoRia.Archive.ReaderClient
 		/// </summary>
 		private void ArchiveThreadCycle()
 		{
-			int length;
+			int version;
 			byte[] result;
 			RetranslatorConfig RetranslatorConfig = RetranslatorConfig.DefaultRetranslatorConfig;
 			bool request = true;
@@ -169,32 +170,32 @@ namespace GalvoRia.Archive.ReaderClient
 						ReaderChannel.Close();
 					// Clears stale wakeups so SetEvent can cut the one-second retry wait.
 					m_Event.Reset();
-					ReaderChannel.client = ClientService.ConnectClient(ReaderChannel.accessIpAddress, 4600);
+					ReaderChannel.client = ClientService.ConnectClient(ReaderChannel.accessIpAddress, (int)ControlPort.Reader);
 					if (ReaderChannel.client == null)
 					{
 						m_Event.WaitOne(1000);
 						continue;
 					}
 					ReaderChannel.clientStream = ReaderChannel.client.GetStream();
-					byte[] id1 = ReaderChannel.SimpleRequest(ReaderTag.Open, id);
-					length = CheckVersion(ReaderChannel.accessIpAddress, id1);
-					if (length < 0)
+					byte[] openReply = ReaderChannel.SimpleRequest(ReaderTag.Open, id);
+					version = CheckVersion(ReaderChannel.accessIpAddress, openReply);
+					if (version < 0)
 					{
 						continue;
 					}
 					// Byte 16 of the version reply is passed as the UDP port.
-					ushort UdpPort = id1[16];
+					ushort UdpPort = openReply[16];
 
-					RtpClient.add_user(ReaderChannel.accessIpAddress, server_inx, id1, UdpPort);
+					RtpClient.add_user(ReaderChannel.accessIpAddress, server_inx, openReply, UdpPort);
 
 					// Byte 18 flags a relay; the config follows from byte 19.
-					if (id1.Length > 19)
+					if (openReply.Length > 19)
 					{
-						ReaderChannel.Retranslator = id1[18] != 0;
-						id1 = id1.Skip(19).ToArray();
+						ReaderChannel.Retranslator = openReply[18] != 0;
+						openReply = openReply.Skip(19).ToArray();
 						if (ReaderChannel.Retranslator)
 						{
-							RetranslatorConfig = new RetranslatorConfig(id1);
+							RetranslatorConfig = new RetranslatorConfig(openReply);
 							ClientService.SetRetranslator(RetranslatorConfig.IPaddress, ReaderChannel.accessIpAddress);
 							for (byte i = 0; i < RetranslatorConfig.ServerCount; i++)
 							{
@@ -205,7 +206,7 @@ namespace GalvoRia.Archive.ReaderClient
 						}
 						else
 						{
-							ServerConfiguration.SetServerConfig(ReaderChannel.accessIpAddress, id1);
+							ServerConfiguration.SetServerConfig(ReaderChannel.accessIpAddress, openReply);
 						}
 					}
 

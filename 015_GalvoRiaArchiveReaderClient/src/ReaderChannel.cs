@@ -12,6 +12,7 @@ using GalvoRia.Realtime.BaseTypes.Enums;
 using GalvoRia.Archive.ReaderBase;
 using GalvoRia.Archive.ReaderBase.Structs;
 using GalvoRia.Archive.ReaderBase.Enums;
+using GalvoRia.Archive.ReaderClient.Enums;
 using GalvoRia.Archive.ReaderClient.Interfaces;
 using GalvoRia.Archive.ReaderClient.Structs;
 
@@ -19,6 +20,7 @@ using GalvoRia.Archive.BaseTypes;
 using GalvoRia.Archive.BaseTypes.Structs;
 
 using GalvoRia.BaseClient;
+using GalvoRia.BaseClient.Enums;
 
 using System.Threading;
 
@@ -210,7 +212,7 @@ namespace GalvoRia.Archive.ReaderClient
         /// </summary>
         private bool ConnectToServer()
         {
-            client = ClientService.ConnectClient(ipAddressInt, 4600);
+            client = ClientService.ConnectClient(ipAddressInt, (int)ControlPort.Reader);
 
             if (client == null)
                 return false;
@@ -337,7 +339,7 @@ namespace GalvoRia.Archive.ReaderClient
 
                         // Tag 253 frames are skipped without reading a payload. This loop assumes
                         // they carry none.
-                        if (h.tag == 253)
+                        if (h.tag == (ushort)ReaderTag.Working)
                             continue;
 
                         if (h.size > 0)
@@ -471,18 +473,18 @@ namespace GalvoRia.Archive.ReaderClient
 
             bool sync = false;
 
-            int dursnDateKey, durslDateKey;
+            int firstDateKey, lastDateKey;
             int newDateKey = ReaderBase.ReaderBase.DateTimeToDateKey(vers, dt);
 
             lock (ServerUnits)
             {
-                dursnDateKey = ServerUnits[ipAddressInt].FirstDateKey();
-                durslDateKey = ServerUnits[ipAddressInt].LastDateKey();
+                firstDateKey = ServerUnits[ipAddressInt].FirstDateKey();
+                lastDateKey = ServerUnits[ipAddressInt].LastDateKey();
             }
 
             // When the cached day has become the first or last archive day, the cache is dropped.
             // Such a day may still be receiving recordings.
-            if (ViewDateKey == dursnDateKey || ViewDateKey == durslDateKey)
+            if (ViewDateKey == firstDateKey || ViewDateKey == lastDateKey)
             {
                 ViewDateKey = int.MinValue;
                 m_LastEventLog.Clear();
@@ -499,8 +501,8 @@ namespace GalvoRia.Archive.ReaderClient
                 // are written into the existing cache.
                 sync = true;
             }
-            else if (durslDateKey != int.MinValue && newDateKey != durslDateKey &&
-                dursnDateKey != int.MinValue && newDateKey != dursnDateKey)
+            else if (lastDateKey != int.MinValue && newDateKey != lastDateKey &&
+                firstDateKey != int.MinValue && newDateKey != firstDateKey)
             {
                 sync = true;
                 ViewDateKey = newDateKey;
@@ -533,9 +535,9 @@ namespace GalvoRia.Archive.ReaderClient
                 len = 4 * count;
             }
 
-            byte[] reqest = SimpleRequest(tag, pb);
+            byte[] reply = SimpleRequest(tag, pb);
 
-            if (reqest == null || reqest.Length < len)
+            if (reply == null || reply.Length < len)
                 return false;
 
 
@@ -546,10 +548,10 @@ namespace GalvoRia.Archive.ReaderClient
 
             if (vers >= 6)
             {
-                eventLogArch = TimelineRecord.ByteArrayToArchiveEvents(reqest);
+                eventLogArch = TimelineRecord.ByteArrayToArchiveEvents(reply);
             }
 
-            using (MemoryStream ms = new MemoryStream(reqest))
+            using (MemoryStream ms = new MemoryStream(reply))
             {
                 BinaryReader br = new BinaryReader(ms);
 
@@ -809,7 +811,7 @@ namespace GalvoRia.Archive.ReaderClient
                     while (nProcessed < pbSpanInfo.Length)
                     {
                         int nTestNextRule = BitConverter.ToInt32(pbSpanInfo, nProcessed);
-                        if (nTestNextRule == -1 || nTestNextRule == -2)
+                        if (nTestNextRule == (int)SpanType.BeginSpan || nTestNextRule == (int)SpanType.EndSpan)
                             break;
 
                         nProcessed += sizeof(int);
@@ -840,7 +842,7 @@ namespace GalvoRia.Archive.ReaderClient
                         while (nProcessed < pbSpanInfo.Length)
                         {
                             int nTestNextRule = BitConverter.ToInt32(pbSpanInfo, nProcessed);
-                            if (nTestNextRule == -1 || nTestNextRule == -2)
+                            if (nTestNextRule == (int)SpanType.BeginSpan || nTestNextRule == (int)SpanType.EndSpan)
                                 break;
 
                             nProcessed += sizeof(int);
@@ -854,7 +856,7 @@ namespace GalvoRia.Archive.ReaderClient
                     switch (nCurrentState)
                     {
                         // end of motion
-                        case -2:
+                        case (int)SpanType.EndSpan:
                             {
                                 if (nTime <= nTimeValue)
                                 {
@@ -864,14 +866,14 @@ namespace GalvoRia.Archive.ReaderClient
                                     te.ChannelNum = chNum;
 
                                     te.Flags = 0;
-                                    te.State = 1;
+                                    te.State = (byte)EventTag.VideoStart;
                                     te.Time = nTime;
 
                                     spanlist.Add(te);
 
                                     // The record is a struct, so reusing it after Add stores a
                                     // separate end record with state 2.
-                                    te.State = 2;
+                                    te.State = (byte)EventTag.VideoFinal;
                                     te.Time = nTimeValue;
 
                                     spanlist.Add(te);
@@ -882,7 +884,7 @@ namespace GalvoRia.Archive.ReaderClient
                             }
 
                         // end of previous motion
-                        case -1:
+                        case (int)SpanType.BeginSpan:
                             {
                                 if (nTime < nTimeValue)
                                     nTime = nTimeValue;
@@ -973,16 +975,16 @@ namespace GalvoRia.Archive.ReaderClient
         {
             byte[] pb = TwoDatesToToByteArray(dtFrom, dtTo);
 
-            byte[] reqest = SimpleRequest(ReaderTag.GetFileSize, pb);
+            byte[] reply = SimpleRequest(ReaderTag.GetFileSize, pb);
 
             pb = null;
             long ReqestedSize = -1;
 
             // Only an exact 8-byte answer counts. Otherwise -1 is returned.
-            if (reqest != null && reqest.Length == 8)
-                ReqestedSize = ByteArrayLong(reqest);
+            if (reply != null && reply.Length == 8)
+                ReqestedSize = ByteArrayLong(reply);
 
-            reqest = null;
+            reply = null;
 
             return ReqestedSize;
         }
@@ -1451,18 +1453,18 @@ namespace GalvoRia.Archive.ReaderClient
                 pb[0] = m_Render.Synchro() ? (byte)1 : (byte)0;
             }
 
-            byte[] reqest = SimpleRequest(ReaderTag.GetCurrentDateTime, pb);
+            byte[] reply = SimpleRequest(ReaderTag.GetCurrentDateTime, pb);
 
-            if (reqest == null)
+            if (reply == null)
                 return false;
 
             // Versions below 3 answer with a bare 8-byte DateTime binary and no channel list.
             if (serverVersion < 3)
             {
-                NextFrameDateTime = ReaderBase.ReaderBase.DateTimeToLong(ByteArrayToDateTime(reqest));
+                NextFrameDateTime = ReaderBase.ReaderBase.DateTimeToLong(ByteArrayToDateTime(reply));
 
                 // buffer to free
-                reqest = null;
+                reply = null;
 
                 return true;
             }
@@ -1472,7 +1474,7 @@ namespace GalvoRia.Archive.ReaderClient
 
             try
             {
-                using (MemoryStream ms = new MemoryStream(reqest))
+                using (MemoryStream ms = new MemoryStream(reply))
                 {
                     BinaryReader br = new BinaryReader(ms);
 
@@ -1512,7 +1514,7 @@ namespace GalvoRia.Archive.ReaderClient
             if (!ServerUnit.TheSame(nChannels, nc))
                 SetChannels(nc);
 
-            reqest = null;
+            reply = null;
 
             return nc != null;
         }
