@@ -41,8 +41,8 @@ namespace GalvoRia.Archive.FileSigner
 
         public void SignFileAndSaveSignature(string savingSignatureFilePath)
         {
-            var hash = GetSignFile(_fileStream, _cert);
-            File.WriteAllBytes(savingSignatureFilePath, hash);
+            var signature = GetSignFile(_fileStream, _cert);
+            File.WriteAllBytes(savingSignatureFilePath, signature);
             // Rewinds so the same stream can be read again, for example by a later verification.
             _fileStream.Seek(0, SeekOrigin.Begin);
         }
@@ -53,8 +53,8 @@ namespace GalvoRia.Archive.FileSigner
         /// </summary>
         public void SignFileAndSaveSignatureWithoutStream(string savingSignatureFilePath)
         {
-            var hash = GetSignFile(_fileName, _cert);
-            File.WriteAllBytes(savingSignatureFilePath, hash);
+            var signature = GetSignFile(_fileName, _cert);
+            File.WriteAllBytes(savingSignatureFilePath, signature);
         }
 
         public bool IsVerifyFileSignature(string signatureFilePath)

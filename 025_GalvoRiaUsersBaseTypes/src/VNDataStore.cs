@@ -206,12 +206,12 @@ namespace GalvoRia.Users.BaseTypes
 			}
 
 
-			foreach (UserData thisUser in other.Store)
+			foreach (UserData otherUser in other.Store)
 			{
-				var user = this[thisUser.Login];
+				var user = this[otherUser.Login];
 				if(user == null)
 					return false;
-				if (!user.Equals(thisUser))
+				if (!user.Equals(otherUser))
 					return false;
 			}
 			return true;

@@ -65,14 +65,14 @@ namespace GalvoRia.Users.UserManClient
                 ud = m.GetUser(Login, Password, Login, out tag);
             }
             m = null;
-            string S = null;
+            string errorMessage = null;
             bool res = false;
             if (ud != null)
             {
                 if (ud.Fdel)
                 {
                     if (ShowMessage)
-                        S = "Учетная запись заблокирована. Обратитесь к начальнику смены";
+                        errorMessage = "Учетная запись заблокирована. Обратитесь к начальнику смены";
                 }
                 else
                 {
@@ -98,18 +98,18 @@ namespace GalvoRia.Users.UserManClient
                     {
                         switch (tag)
                         {
-                            case Tag.Error: S = "Сервер авторизации недоступен!"; break;
-                            case Tag.AccessDeniedInvalidPassword: S = "Отказано в доступе, неверный пароль!"; break;
-                            case Tag.AccessDeniedNoRights: S = "Отказано в доступе, недостаточно прав для выполнения операции!"; break;
+                            case Tag.Error: errorMessage = "Сервер авторизации недоступен!"; break;
+                            case Tag.AccessDeniedInvalidPassword: errorMessage = "Отказано в доступе, неверный пароль!"; break;
+                            case Tag.AccessDeniedNoRights: errorMessage = "Отказано в доступе, недостаточно прав для выполнения операции!"; break;
                         }
                     }
             }
             if (!res && ShowMessage && OnAuthorizeError != null)
             {
-                if (S == null) S = "Неверные учетные данные!";
-                OnAuthorizeError(S);
+                if (errorMessage == null) errorMessage = "Неверные учетные данные!";
+                OnAuthorizeError(errorMessage);
             }
-            S = null;
+            errorMessage = null;
             return res;
         }
 
