@@ -1406,26 +1406,18 @@ namespace Universal.Common
         // Playback (полностью или одного окна)
         private void RunMultyReaders(DateTime dtStart, bool Sequal)
         {
-            // IsArchiveRunning lets StopArchiveInPolyScreen wait for this method; it must be
-            // cleared on every return path. _isArchiveRun is rechecked between steps so a stop
+            // IsArchiveRunning lets StopArchiveInPolyScreen wait for this method; the finally
+            // clears it on every way out. _isArchiveRun is rechecked between steps so a stop
             // request cancels the start.
             IsArchiveRunning = true;
             try
             {
                 GetArhiveChannels();
 
-                if (!_isArchiveRun)
-                {
-                    IsArchiveRunning = false;
-                    return;
-                }
+                if (!_isArchiveRun) return;
                 
                 if (ArchiveAgent.UseTuneMulyReaderOnRun) TuneMultyReaders();
-                if (!_isArchiveRun)
-                {
-                    IsArchiveRunning = false;
-                    return;
-                }
+                if (!_isArchiveRun) return;
                 
                 for (int screenInx = 0; screenInx < CameraCount; screenInx++)
                 {
@@ -1433,11 +1425,7 @@ namespace Universal.Common
                     int chInx = avc_dec.FrameLink[WindowInx, screenInx];
                     if (chInx >= 0) m_ArchChannels[chInx].Play(screenInx);
                 }
-                if (!_isArchiveRun)
-                {
-                    IsArchiveRunning = false;
-                    return;
-                }
+                if (!_isArchiveRun) return;
                 
                 m_currentState = CurrentState.Play;
                 ArchiveAgent?.OnStartingMultyReaders(this, dtStart, Sequal);
