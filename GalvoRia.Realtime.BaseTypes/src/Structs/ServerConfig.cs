@@ -23,33 +23,25 @@ namespace GalvoRia.Realtime.BaseTypes.Structs
         public ServerConfig(BinaryReader reader)
             : this()
         {
-            try
-            {
-                InputFormat = (InputFormat)reader.ReadByte();
-                // An UNKNOWN format ends the record after its single byte, matching the writer
-                // side.
-                if (InputFormat == InputFormat.UNKNOWN)
-                {
-                    this = DefaultServerConfig;
-                    return;
-                }
-                Version = reader.ReadByte();
-                ServerName = reader.ReadString();
-                ChannelCount = reader.ReadInt32();
-                // The length check only runs on seekable streams; on others a short read of the
-                // state bytes throws below.
-                if (ChannelCount < 0 ||
-                    (reader.BaseStream.CanSeek && ChannelCount > reader.BaseStream.Length - reader.BaseStream.Position))
-                    throw new InvalidDataException();
-                RealTimeState = reader.ReadBytes(ChannelCount);
-                if (RealTimeState.Length != ChannelCount)
-                    throw new EndOfStreamException();
-            }
-            catch
+            InputFormat = (InputFormat)reader.ReadByte();
+            // An UNKNOWN format ends the record after its single byte, matching the writer
+            // side.
+            if (InputFormat == InputFormat.UNKNOWN)
             {
                 this = DefaultServerConfig;
-                throw;
+                return;
             }
+            Version = reader.ReadByte();
+            ServerName = reader.ReadString();
+            ChannelCount = reader.ReadInt32();
+            // The length check only runs on seekable streams; on others a short read of the
+            // state bytes throws below.
+            if (ChannelCount < 0 ||
+                (reader.BaseStream.CanSeek && ChannelCount > reader.BaseStream.Length - reader.BaseStream.Position))
+                throw new InvalidDataException();
+            RealTimeState = reader.ReadBytes(ChannelCount);
+            if (RealTimeState.Length != ChannelCount)
+                throw new EndOfStreamException();
         }
 
         /// <summary>
