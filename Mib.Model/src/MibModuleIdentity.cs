@@ -68,7 +68,7 @@ namespace Mib.Model
             {
                 // "--" outside quoted text starts a comment that runs to the end of the line.
                 bool inQuote = false;
-                linesAfterMibDefinition[i] = MibObjectType.RemoveComment(linesAfterMibDefinition[i], ref inQuote);
+                linesAfterMibDefinition[i] = linesAfterMibDefinition[i].RemoveComment(ref inQuote);
                 
                 // The key is the first word on the line; lines starting with anything else are
                 // skipped.

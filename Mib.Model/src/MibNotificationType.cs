@@ -46,7 +46,7 @@ namespace Mib.Model
             for (var j = 0; j < mibLineParts.Length; j++)
             {
                 var inQuote = false;
-                mibLineParts[j] = MibObjectType.RemoveComment(mibLineParts[j], ref inQuote);
+                mibLineParts[j] = mibLineParts[j].RemoveComment(ref inQuote);
 
                 // The property keyword is the text before the first space; a line holding only the
                 // keyword, such as DESCRIPTION, is matched whole.

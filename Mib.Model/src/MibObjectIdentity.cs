@@ -38,7 +38,7 @@ namespace Mib.Model
             for (var j = 0; j < mibLineParts.Length; j++)
             {
                 var inQuote = false;
-                mibLineParts[j] = MibObjectType.RemoveComment(mibLineParts[j], ref inQuote);
+                mibLineParts[j] = mibLineParts[j].RemoveComment(ref inQuote);
 
                 var split = mibLineParts[j].IndexOf(SmiKeywords.SPACE);
                 var propertyName = string.Empty;

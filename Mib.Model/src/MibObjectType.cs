@@ -53,7 +53,7 @@ namespace Mib.Model
             // comment never ends up in a value; a "--" inside quoted text is kept.
             bool inQuote = false;
             for (int j = 0; j < blocks.Length; j++)
-                blocks[j] = RemoveComment(blocks[j], ref inQuote);
+                blocks[j] = blocks[j].RemoveComment(ref inQuote);
 
             for(int i = 0; i < blocks.Length; i++)
             {
@@ -384,21 +384,6 @@ namespace Mib.Model
         /// <param name="parentIdentifiers">List of parent identifiers.</param>
         /// <returns>MibObjectType instance.</returns>
         public static MibObjectType FromString(string mibObjectTypeBlock, IEnumerable<MibObjectIdentifier> parentIdentifiers) { return new MibObjectType(mibObjectTypeBlock, parentIdentifiers); }
-
-        /// <summary>
-        /// Cuts a trailing "--" comment off a line, ignoring "--" inside quoted text.
-        /// </summary>
-        internal static string RemoveComment(string line, ref bool inQuote)
-        {
-            for (int k = 0; k < line.Length; k++)
-            {
-                if (line[k] == '"')
-                    inQuote = !inQuote;
-                else if (!inQuote && line[k] == '-' && k + 1 < line.Length && line[k + 1] == '-')
-                    return line.Remove(k);
-            }
-            return line;
-        }
 
         #endregion
     }

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using Mib.Model.Base;
+using Mib.Model.Extensions;
 using Mib.Model.Extensions.Attributes;
 
 namespace Mib.Model
@@ -186,7 +187,7 @@ namespace Mib.Model
                     continue;
                 }
 
-                lineRead = MibObjectType.RemoveComment(lineRead, ref inQuote); //strip out comment ex: CompValConstants  ::= 2   -- valueOf  compType Fan
+                lineRead = lineRead.RemoveComment(ref inQuote); //strip out comment ex: CompValConstants  ::= 2   -- valueOf  compType Fan
 
                 var block_end = MibObjectsName.FirstOrDefault(c => lineRead.Contains(c));
 
