@@ -8,7 +8,6 @@ using GalvoRia.Common.Enums;
 using GalvoRia.Common.Enums.Extensions;
 using ControlsUI.Properties;
 using System.Windows.Interop;
-using System.Runtime.InteropServices;
 
 namespace ControlsUI.HardwareTemplateEditor
 {
@@ -22,28 +21,13 @@ namespace ControlsUI.HardwareTemplateEditor
         private Dictionary<int, string> pinInNames = new Dictionary<int, string>();
         private Dictionary<int, string> pinOutNames = new Dictionary<int, string>();
 
-        [DllImport("gdi32.dll")]
-        private static extern bool DeleteObject(IntPtr hObject);
-
         /// <summary>
         /// Builds default pin lists of 5 inputs and 16 outputs, keyed by pin number from 1.
         /// </summary>
         public HardwareConditionPurposeSelector()
         {
             InitializeComponent();
-            using (var deleteRowBitmap = ControlsUI.Properties.Resources.DeleteRow)
-            {
-                IntPtr hBitmap = deleteRowBitmap.GetHbitmap();
-                try
-                {
-                    imgDelete.Source = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty,
-                    BitmapSizeOptions.FromEmptyOptions());
-                }
-                finally
-                {
-                    DeleteObject(hBitmap);
-                }
-            }
+            imgDelete.Source = ResourceImage.From(ControlsUI.Properties.Resources.DeleteRow);
             for (int i = 1; i <= 5; i++)
             {
                 pinInNames.Add(i, string.Format("Вход №{0}", i));

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media.Imaging;
-using System.Runtime.InteropServices;
 using GalvoRia.Common.Enums;
 using GalvoRia.Common.Enums.Extensions;
 
@@ -23,23 +22,11 @@ namespace ControlsUI.HardwareTemplateEditor
         private Dictionary<BoolValue, string> boolValue = new Dictionary<BoolValue, string>();
         private Dictionary<SystemPurposeName, string> systemPurposeName = new Dictionary<SystemPurposeName, string>();
 
-        [DllImport("gdi32.dll")]
-        [return: MarshalAs(UnmanagedType.Bool)]
-        private static extern bool DeleteObject(IntPtr hObject);
-
         public SystemConditionPurposeSelector()
         {
             InitializeComponent();
 
-            IntPtr hBitmap = ControlsUI.Properties.Resources.DeleteRow.GetHbitmap();
-            try
-            {
-                imgDelete.Source = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
-            }
-            finally
-            {
-                DeleteObject(hBitmap);
-            }
+            imgDelete.Source = ResourceImage.From(ControlsUI.Properties.Resources.DeleteRow);
 
             systemPurposeName.Add(SystemPurposeName.CurentRecognizeTokenType, SystemPurposeName.CurentRecognizeTokenType.GetTitle());
             systemPurposeName.Add(SystemPurposeName.IsDoubtfulToken, SystemPurposeName.IsDoubtfulToken.GetTitle());

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;
 using System.Windows.Media.Imaging;
-using System.Runtime.InteropServices;
 using GalvoRia.Common.Enums;
 
 namespace ControlsUI.HardwareTemplateEditor.Action
@@ -21,21 +20,10 @@ namespace ControlsUI.HardwareTemplateEditor.Action
         /// </summary>
         HardwareActionSelector hardwareActionValue;
 
-        [DllImport("gdi32.dll")]
-        private static extern bool DeleteObject(IntPtr hObject);
-
         public ActionSelector(Dictionary<int, string> pinIn, Dictionary<int, string> pinOut)
         {
             InitializeComponent();
-            IntPtr hBitmap = ControlsUI.Properties.Resources.DeleteRow.GetHbitmap();
-            try
-            {
-                imgDelete.Source = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
-            }
-            finally
-            {
-                DeleteObject(hBitmap);
-            }
+            imgDelete.Source = ResourceImage.From(ControlsUI.Properties.Resources.DeleteRow);
 
             hardwareActionValue = new HardwareActionSelector(pinIn, pinOut) { Name = "hardwareActionValue", Visibility = Visibility.Collapsed };
             hardwareActionValue.ActionSelectionChanged += new SelectionChangedEventHandler(actionValue_SelectionChanged);

@@ -19,24 +19,12 @@ namespace ControlsUI.HardwareTemplateEditor.Action
         Dictionary<int, string> pinOutNames = new Dictionary<int, string>();
         #endregion
 
-        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
-        private static extern bool DeleteObject(IntPtr hObject);
-
         #region Constructor
         public ActionTemplateEditor()
         {
             InitializeComponent();
-            // Turns the resource bitmap into a WPF image source for the add button; the native
-            // handle is deleted once the image source holds a copy.
-            IntPtr hBitmap = Properties.Resources.EditRow.GetHbitmap();
-            try
-            {
-                imgEdit.Source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
-            }
-            finally
-            {
-                DeleteObject(hBitmap);
-            }
+            // Turns the resource bitmap into a WPF image source for the add button.
+            imgEdit.Source = ResourceImage.From(Properties.Resources.EditRow);
         }
 
         /// <summary>
