@@ -57,10 +57,9 @@ namespace Mib.Model
             blockAfterName =
                 blockAfterName.Substring(index + "MODULE-IDENTITY".Length).TrimStart(SmiKeywords.StartEndTrim);
 
-            // Splits on Environment.NewLine only, so text with other line endings stays as a
-            // single line.
+            // Splits on CR LF or LF, whichever the text has.
             string[] linesAfterMibDefinition =
-                blockAfterName.Split(new string[] {Environment.NewLine}, StringSplitOptions.None).Select(c => c.Trim()).
+                blockAfterName.Split(new string[] {"\r\n", "\n"}, StringSplitOptions.None).Select(c => c.Trim()).
                     ToArray();
 
 

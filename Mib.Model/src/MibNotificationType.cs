@@ -39,9 +39,8 @@ namespace Mib.Model
             miblines = miblines.Substring(typeStart + SmiKeywords.NOTIFICATION_TYPE.Length).
                 TrimStart(SmiKeywords.StartEndTrim);
 
-            // Splits on Environment.NewLine only, so input whose line endings differ from the
-            // current platform stays one line and most properties go unmatched.
-            var mibLineParts = miblines.Split(new[] {Environment.NewLine}, StringSplitOptions.None);
+            // Splits on CR LF or LF, whichever the text has.
+            var mibLineParts = miblines.Split(new[] {"\r\n", "\n"}, StringSplitOptions.None);
             mibLineParts = mibLineParts.Select(c => c.Trim()).ToArray();
             for (var j = 0; j < mibLineParts.Length; j++)
             {

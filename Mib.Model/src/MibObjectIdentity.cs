@@ -33,7 +33,7 @@ namespace Mib.Model
             miblines = miblines.Substring(typeStart + SmiKeywords.OBJECT_IDENTITY.Length).
                 TrimStart(SmiKeywords.StartEndTrim);
 
-            var mibLineParts = miblines.Split(new[] { Environment.NewLine }, StringSplitOptions.None);
+            var mibLineParts = miblines.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
             mibLineParts = mibLineParts.Select(c => c.Trim()).ToArray();
             for (var j = 0; j < mibLineParts.Length; j++)
             {

@@ -34,8 +34,8 @@ namespace Mib.Model
         /// <param name="parentIdentifiers">List of parent identifiers</param>
         private MibObjectType(string mibObjectTypeBlock, IEnumerable<MibObjectIdentifier> parentIdentifiers) : this()
         {
-            // The whole definition text is one block; lines are split on Environment.NewLine, so
-            // text with other line endings stays one line and no section is found.
+            // The whole definition text is one block; lines are split on CR LF or LF, whichever
+            // the text has.
             string block = mibObjectTypeBlock.TrimStart(SmiKeywords.StartEndTrim).TrimEnd(SmiKeywords.StartEndTrim);
                                     
             int start = block.IndexOf("OBJECT-TYPE");
@@ -47,7 +47,7 @@ namespace Mib.Model
             Name = block.Substring(0, start).Trim();
             block = block.Substring(start + "OBJECT-TYPE".Length).TrimStart(SmiKeywords.StartEndTrim);
 
-            string[] blocks = block.Split(new string[] { Environment.NewLine }, StringSplitOptions.None).Select(c => c.Trim()).ToArray();
+            string[] blocks = block.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None).Select(c => c.Trim()).ToArray();
 
             // Trailing "--" comments are cut off every line before any section is read, so a
             // comment never ends up in a value; a "--" inside quoted text is kept.

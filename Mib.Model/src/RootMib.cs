@@ -84,9 +84,10 @@ namespace Mib.Model
                 if (lineRead.StartsWith("IMPORTS"))
                 {
                     block.AppendLine(lineRead);
-                    // Collects import lines until one contains a semicolon; reading past the end
-                    // of input here gives a null line and throws.
-                    while ((lineRead = reader.ReadLine().Trim()) != "END")
+                    // Collects import lines until one contains a semicolon, the IMPORTS line
+                    // itself included; reading past the end of input here gives a null line and
+                    // throws.
+                    while (!lineRead.Contains(";") && (lineRead = reader.ReadLine().Trim()) != "END")
                     {
                         if (!lineRead.StartsWith("--")) //ignore comment
                         {
@@ -103,7 +104,7 @@ namespace Mib.Model
                 }
 
                 //สการหาเปิด-ปิดบล็อก mib items
-                var block_end = MibObjectsName.FirstOrDefault(c => lineRead.Contains(c));
+                var block_end = MibObjectsName.FirstOrDefault(c => lineRead.Contains(c) && (c != " OBJECT IDENTIFIER" || lineRead.Contains("::=")));
 
                 if (block_end != null)
                 {
@@ -148,12 +149,17 @@ namespace Mib.Model
                     lineRead = lineRead.Substring(0, commentIndex); //strip out comment ex: CompValConstants  ::= 2   -- valueOf  compType Fan
                 }
 
-                var block_end_2 = MibObjectsName.FirstOrDefault(c => lineRead.Contains(c));
+                var block_end_2 = MibObjectsName.FirstOrDefault(c => lineRead.Contains(c) && (c != " OBJECT IDENTIFIER" || lineRead.Contains("::=")));
 
                 if (block_end_2 != null)
                 {
                     block.AppendLine(lineRead);
                     FillMibObjects(reader, block, block_end_2.Trim());
+                }
+                // A second one-line type right after the first is stored too.
+                else if (lineRead.IndexOf("::=") > 0 && !lineRead.Contains(" TEXTUAL-CONVENTION"))
+                {
+                    DataTypes.Add(MibSingleDataType.FromString(lineRead));
                 }
             }
         }
@@ -170,8 +176,8 @@ namespace Mib.Model
 
         /// <summary>
         /// Accumulates lines of the current object into block until the next object header appears,
-        /// builds the object from the block, then recurses for the next one. Each object in the
-        /// module therefore adds one level of recursion.
+        /// builds the object from the block, then goes on with the next one in the same loop, so a
+        /// module of many objects needs no deeper stack.
         /// </summary>
         private void FillMibObjects(TextReader reader, StringBuilder block, string mibObjectName)
         {
@@ -189,10 +195,11 @@ namespace Mib.Model
 
                 lineRead = lineRead.RemoveComment(ref inQuote); //strip out comment ex: CompValConstants  ::= 2   -- valueOf  compType Fan
 
-                var block_end = MibObjectsName.FirstOrDefault(c => lineRead.Contains(c));
+                var block_end = MibObjectsName.FirstOrDefault(c => lineRead.Contains(c) && (c != " OBJECT IDENTIFIER" || lineRead.Contains("::=")));
 
                 // A new header ends the current object: the finished block is turned into its
-                // model object before the new header line is appended.
+                // model object before the new header line is appended. An OBJECT IDENTIFIER header
+                // carries its "::=", so a syntax or SEQUENCE member of that type is none.
                 if (block_end != null)
                 {
                     block_end = block_end.Trim();
@@ -244,7 +251,7 @@ namespace Mib.Model
                             break;
                     }
                     block.AppendLine(lineRead);
-                    FillMibObjects(reader, block, block_end);
+                    mibObjectName = block_end;
                     continue;
                 }
 
@@ -279,10 +286,15 @@ namespace Mib.Model
                             lineRead = lineRead.Substring(0, commentIndex);
                         }
 
-                        block_end = MibObjectsName.FirstOrDefault(c => lineRead.Contains(c));
+                        block_end = MibObjectsName.FirstOrDefault(c => lineRead.Contains(c) && (c != " OBJECT IDENTIFIER" || lineRead.Contains("::=")));
 
                         if (block_end == null)
                         {
+                            // A further one-line type is stored too, as the first was.
+                            if (lineRead.IndexOf("::=") > 0 && lineRead.IndexOf("SEQUENCE") == -1 && !lineRead.Contains(" TEXTUAL-CONVENTION"))
+                            {
+                                DataTypes.Add(MibSingleDataType.FromString(lineRead));
+                            }
                             continue;
                         }
 
@@ -331,9 +343,8 @@ namespace Mib.Model
                                 break;
                         }
                         block.AppendLine(lineRead);
-                        FillMibObjects(reader, block, block_end.Trim());
-                        // The recursive call has already consumed the rest of the input, so the
-                        // outer loop's scan stops here.
+                        mibObjectName = block_end.Trim();
+                        // The skipping ends here; the outer loop goes on with the new object.
                         break;
                     }
                 }

@@ -78,6 +78,38 @@ namespace Mib.Model.Tests
         }
 
         [Fact]
+        public void OneLineImportsAndTypesAndObjectIdentifierSyntaxAreRead()
+        {
+            var text = File.ReadAllText(SampleFile)
+                .Replace("IMPORTS\n    MODULE-IDENTITY", "IMPORTS MODULE-IDENTITY").Replace("enterprises\n        FROM SNMPv2-SMI\n    DisplayString\n        FROM", "enterprises FROM SNMPv2-SMI DisplayString FROM")
+                .Replace("\nsampleMib MODULE-IDENTITY", "SampleCount ::= Integer32\nSampleText ::= DisplayString\n\nsampleMib MODULE-IDENTITY")
+                .Replace("(0..100)\n", "(0..100)\nSampleRate ::= Integer32\n")
+                .Replace("SYNTAX INTEGER { up(1), down(2) }\n    MAX-ACCESS read-write", "SYNTAX OBJECT IDENTIFIER\n    MAX-ACCESS write-only");
+            Assert.Contains("IMPORTS MODULE-IDENTITY, OBJECT-TYPE, NOTIFICATION-TYPE, Integer32, enterprises FROM SNMPv2-SMI DisplayString FROM SNMPv2-TC;", text);
+
+            var mib = RootMib.FromString(text);
+
+            Assert.Equal(new[] { "MODULE-IDENTITY", "OBJECT-TYPE", "NOTIFICATION-TYPE", "Integer32", "enterprises", "DisplayString" }, mib.Imports.ImportItems.ToArray());
+            Assert.Equal(new[] { "SampleCount", "SampleText", "SampleLevel", "SampleRate" }, mib.DataTypes.Select(c => c.Name).ToArray());
+            Assert.Equal(Tree(RootMib.FromMibFileInfo(new FileInfo(SampleFile))), Tree(mib));
+            var state = (MibObjectType)mib.ObjectIdentifierList[3];
+            Assert.Equal(new object[] { "OBJECT IDENTIFIER", Access.WriteOnly }, new object[] { state.Syntax.DataType, state.Access });
+        }
+
+        [Fact]
+        public void AModuleOfManyObjectsIsReadOnTheStackOfAWindowsMainThread()
+        {
+            var text = "MANY-MIB DEFINITIONS ::= BEGIN\nIMPORTS enterprises\n    FROM SNMPv2-SMI;\nmany OBJECT IDENTIFIER ::= { enterprises 1 }\n"
+                + string.Concat(Enumerable.Range(1, 12000).Select(i => "o" + i + " OBJECT IDENTIFIER ::= { many " + i + " }\n")) + "END\n";
+            RootMib mib = null;
+            var reader = new System.Threading.Thread(() => mib = RootMib.FromString(text), 1024 * 1024);
+            reader.Start();
+            reader.Join();
+
+            Assert.Equal(".1.12000", mib.ObjectIdentifierList.Last().Oid);
+        }
+
+        [Fact]
         public void WrittenMibReadsBackIntoTheSameTree()
         {
             var mib = RootMib.FromMibFileInfo(new FileInfo(SampleFile));

@@ -46,6 +46,7 @@ namespace Mib.Model.Extensions
             if (Access.ReadCreate.GetMibTitle() == title) return Access.ReadCreate;
             if (Access.ReadOnly.GetMibTitle() == title) return Access.ReadOnly;
             if (Access.ReadWrite.GetMibTitle() == title) return Access.ReadWrite;
+            if (Access.WriteOnly.GetMibTitle() == title) return Access.WriteOnly;
             
             // Any unknown title, null included, throws instead of giving a default value.
             throw new Exception("Title: " + title + " is not present in Access enum");
