@@ -172,7 +172,7 @@ namespace GalvoRia.Archive.WriterClient
         {
             bool error;
             byte[] buff = SimpleRequest(WriterTag.GetWriterParam, null, out error);
-            if (buff == null) return false;
+            if (buff == null || error) return false;
             byte version = WriterParameters.FromArray(buff);
             // The stored version is only ever raised here, never lowered, so a parameter reply
             // cannot downgrade the protocol level.
@@ -227,8 +227,8 @@ namespace GalvoRia.Archive.WriterClient
             set
             {
                 // The setters refresh before changing one field, because SaveWP sends the entire
-                // block.
-                RefreshWP();
+                // block; when the refresh fails, nothing is changed or sent.
+                if (!RefreshWP()) return;
                 WP.WriteStream = value; 
                 SaveWP();
             }
@@ -243,7 +243,7 @@ namespace GalvoRia.Archive.WriterClient
             }
             set
             {
-                RefreshWP();
+                if (!RefreshWP()) return;
                 WP.MainStreamInterval = value;
                 SaveWP();
             }
@@ -274,7 +274,7 @@ namespace GalvoRia.Archive.WriterClient
             }
             set
             {
-                RefreshWP();
+                if (!RefreshWP()) return;
                 WP.PostEventInterval = value;
                 SaveWP();
             }
@@ -289,7 +289,7 @@ namespace GalvoRia.Archive.WriterClient
             }
             set
             {
-                RefreshWP();
+                if (!RefreshWP()) return;
                 WP.PreEventInterval = value; 
                 SaveWP();
             }
@@ -315,7 +315,7 @@ namespace GalvoRia.Archive.WriterClient
                 {
                     // Before version 2, the state can only change by writing back the whole
                     // parameter block. Refreshing first keeps the other fields current.
-                    RefreshWP();
+                    if (!RefreshWP()) return;
                     WP.State = value;
                     SaveWP();
                 }
@@ -331,7 +331,7 @@ namespace GalvoRia.Archive.WriterClient
             }
             set
             {
-                RefreshWP();
+                if (!RefreshWP()) return;
                 // Recorders older than version 3, including version 0 when the version is unknown,
                 // accept modes only up to RecordOnEvent. Higher values are lowered to RecordOnEvent rather
                 // than rejected.

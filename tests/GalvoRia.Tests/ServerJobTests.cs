@@ -8,8 +8,10 @@ using GalvoRia.Archive.BaseTypes.Structs;
 using GalvoRia.Archive.ReaderBase;
 using GalvoRia.Archive.ReaderBase.Structs;
 using GalvoRia.Archive.ReaderClient;
+using GalvoRia.Archive.WriterBase.Enums;
 using GalvoRia.Archive.WriterClient;
 using GalvoRia.BaseClient;
+using GalvoRia.BaseClient.Enums;
 using GalvoRia.PTZ.PTZClient;
 using GalvoRia.Realtime.BaseTypes;
 using GalvoRia.Realtime.BaseTypes.Enums;
@@ -214,6 +216,58 @@ namespace GalvoRia.Tests
                     Assert.True(CtrlClient.GetServerRecordState(Local));
                     Assert.Equal(ExtendedWorkState.RecordOff, CtrlClient.GetRecordState(Local, 1));
                     Assert.Equal(WorkState.On, new ChannelPropertySet(Local, 1).DetectorState);
+                }
+            });
+        }
+
+        [Fact]
+        public void WriterSettingsRefusedByTheWriterAreNeitherTakenNorWrittenBack()
+        {
+            Isolated(() =>
+            {
+                var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, (int)ControlPort.Writer);
+                listener.Start();
+                var tags = new List<WriterTag>();
+                // A writer of version 3 that answers each parameter read with the error tag and a
+                // block of its own (post-event 99 s).
+                new Thread(() =>
+                {
+                    while (true)
+                    {
+                        var stream = listener.AcceptTcpClient().GetStream();
+                        new Thread(() =>
+                        {
+                            byte[] head;
+                            while ((head = ClientService.ReadData(stream, 8)) != null)
+                            {
+                                var tag = (WriterTag)head[0];
+                                if (BitConverter.ToInt32(head, 4) > 0)
+                                    ClientService.ReadData(stream, BitConverter.ToInt32(head, 4));
+                                lock (tags)
+                                    tags.Add(tag);
+                                byte[] body = tag == WriterTag.CheckWriter ? new byte[] { 3 } : tag == WriterTag.GetWriterParam ? new WriterParameters { PostEventInterval = 99 }.ToArray(3) : new byte[0];
+                                byte[] reply = new byte[8 + body.Length];
+                                reply[0] = (byte)(tag == WriterTag.GetWriterParam ? WriterTag.Error : tag);
+                                BitConverter.GetBytes(body.Length).CopyTo(reply, 4);
+                                body.CopyTo(reply, 8);
+                                stream.Write(reply, 0, reply.Length);
+                            }
+                        }) { IsBackground = true }.Start();
+                    }
+                }) { IsBackground = true }.Start();
+                try
+                {
+                    using (var writer = new WriterPropertySet(Local, 1, "admin", AdminPassword))
+                    {
+                        Assert.Equal(0u, writer.PostEventInterval);
+                        writer.PostEventInterval = 30;
+                    }
+                    lock (tags)
+                        Assert.Equal(new[] { WriterTag.CheckWriter, WriterTag.GetWriterParam }, tags.Distinct().ToArray());
+                }
+                finally
+                {
+                    listener.Stop();
                 }
             });
         }
