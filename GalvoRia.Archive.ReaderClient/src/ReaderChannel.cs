@@ -114,6 +114,9 @@ namespace GalvoRia.Archive.ReaderClient
         /// Archive mode methods
         #region Archive mode
 
+        /// <summary>
+        /// Filled on the caller's thread and drained by the worker, so each use takes its lock.
+        /// </summary>
         private Queue<ReaderTag> ArchQueue = new Queue<ReaderTag>();
 
         private bool m_ArchRun = false;
@@ -1212,10 +1215,10 @@ namespace GalvoRia.Archive.ReaderClient
 
             if (!m_ArchRun)
             {
-                ArchQueue.Clear();
+                lock (ArchQueue) ArchQueue.Clear();
             }
 
-            ArchQueue.Enqueue(ReaderTag.StartPlay);
+            lock (ArchQueue) ArchQueue.Enqueue(ReaderTag.StartPlay);
 
             // Wakes the worker at once instead of after its one-second wait.
             ArchClosing.Set();
@@ -1303,7 +1306,7 @@ namespace GalvoRia.Archive.ReaderClient
             }
             else
             {
-                ArchQueue.Enqueue(ReaderTag.Play);
+                lock (ArchQueue) ArchQueue.Enqueue(ReaderTag.Play);
                 ArchClosing.Set();
             }
         }
@@ -1315,7 +1318,7 @@ namespace GalvoRia.Archive.ReaderClient
             if (!m_ArchRun)
                 return;
 
-            ArchQueue.Enqueue(ReaderTag.Pause);
+            lock (ArchQueue) ArchQueue.Enqueue(ReaderTag.Pause);
             
             ArchClosing.Set();
         }
@@ -1339,7 +1342,7 @@ namespace GalvoRia.Archive.ReaderClient
             }
             else
             {
-                ArchQueue.Enqueue(ReaderTag.SetSpeed);
+                lock (ArchQueue) ArchQueue.Enqueue(ReaderTag.SetSpeed);
                 ArchClosing.Set();
             }
         }
@@ -1355,7 +1358,7 @@ namespace GalvoRia.Archive.ReaderClient
             }
             else
             {
-                ArchQueue.Enqueue(ReaderTag.Slower);
+                lock (ArchQueue) ArchQueue.Enqueue(ReaderTag.Slower);
                 ArchClosing.Set();
             }
         }
@@ -1370,7 +1373,7 @@ namespace GalvoRia.Archive.ReaderClient
             }
             else
             {
-                ArchQueue.Enqueue(ReaderTag.Faster);
+                lock (ArchQueue) ArchQueue.Enqueue(ReaderTag.Faster);
                 ArchClosing.Set();
             }
         }
@@ -1383,7 +1386,7 @@ namespace GalvoRia.Archive.ReaderClient
                 return;
 
             audioRequest[0] = (byte)audioChannel;
-            ArchQueue.Enqueue(ReaderTag.SetAudioIndex);
+            lock (ArchQueue) ArchQueue.Enqueue(ReaderTag.SetAudioIndex);
             ArchClosing.Set();
 
         }
@@ -1595,7 +1598,8 @@ namespace GalvoRia.Archive.ReaderClient
                     {
                         while (ArchQueue.Count > 0)
                         {
-                            ReaderTag comand = ArchQueue.Dequeue();
+                            ReaderTag comand;
+                            lock (ArchQueue) comand = ArchQueue.Dequeue();
                             switch (comand)
                             {
                                 case ReaderTag.StartPlay:
@@ -1654,7 +1658,7 @@ namespace GalvoRia.Archive.ReaderClient
 
             // long.MaxValue makes State report PlayError once the loop is gone.
             NextFrameDateTime = long.MaxValue;
-            ArchQueue.Clear();
+            lock (ArchQueue) ArchQueue.Clear();
             
             // Stop is sent only on an orderly exit. After a failed request the connection is taken
             // as lost and nothing more is sent.
