@@ -69,8 +69,13 @@ namespace Domination.Module.Tests
                 Assert.Equal(paused, archive.Position);
                 archive.Play();
                 decoder.Next(f => f.Time < paused);
+                // a restart on another stream closes the decoder of the one it ends
+                archive.StreamStart(0, 8);
+                Assert.True(decoder.Calls.TryTake(out var closed));
+                Assert.True(decoder.Calls.TryTake(out var reopened, 5000));
+                Assert.Equal(new[] { "close 7", "open 8 H264 False" }, new[] { closed, reopened });
                 archive.Dispose();
-                Assert.Contains("close 7", decoder.Calls);
+                Assert.Contains("close 8", decoder.Calls);
             }
         }
 

@@ -172,11 +172,12 @@ namespace Domination.Module.Logics
 
         public void StreamStart(int channelId, int streamInx)
         {
+            // Stops any previous read and write tasks first, so a restart never runs two pairs;
+            // the previous stream's decoder is closed under its own index.
+            Dispose();
+
             _streamInx = streamInx;
             _channelId = channelId;
-
-            // Stops any previous read and write tasks first, so a restart never runs two pairs.
-            Dispose();
 
             // A cancelled token source cannot be reused, so a new one is created for the new
             // tasks.
