@@ -71,8 +71,8 @@ namespace Universal.Common
         }
 
         /// <summary>
-        /// This constructor leaves the registrator unset. SetState reads the registrator's IP
-        /// address.
+        /// This constructor leaves the registrator unset, so SetState reports RegistratorIP from
+        /// the device info.
         /// </summary>
         public Camera(DeviceInfo info, IClientContext context)
         {
@@ -540,12 +540,12 @@ namespace Universal.Common
             switch (newState)
             {
                 case CameraStateEvent.Connected:
-                    // Connection and motion events report the registrator's IP address, not
-                    // RegistratorIP from the device info, together with the server-side time.
+                    // Connection and motion events report the registrator's IP address (RegistratorIP
+                    // from the device info when there is no registrator), with the server-side time.
                     ClientContext.Messager.SendCommand(new CameraConnectionInfoCommand
                                                        {
                                                            CameraIndex = CameraIndex,
-                                                           RegistratorIP = _parent.IPAddress,
+                                                           RegistratorIP = _parent?.IPAddress ?? RegistratorIP,
                                                            CameraState = Utils.ParseToDriverEventTag(newState),
                                                            StateChangedDateTime = serverTime
                                                        }
@@ -556,7 +556,7 @@ namespace Universal.Common
                     ClientContext.Messager.SendCommand(new CameraConnectionInfoCommand
                                                        {
                                                            CameraIndex = CameraIndex,
-                                                           RegistratorIP = _parent.IPAddress,
+                                                           RegistratorIP = _parent?.IPAddress ?? RegistratorIP,
                                                            CameraState = Utils.ParseToDriverEventTag(newState),
                                                            StateChangedDateTime = serverTime
                                                        }
@@ -570,7 +570,7 @@ namespace Universal.Common
                                                            CameraName = Name,
                                                            MoutionDateTime = serverTime,
                                                            MoutionType = 1,
-                                                           RegistratorIP = _parent.IPAddress,
+                                                           RegistratorIP = _parent?.IPAddress ?? RegistratorIP,
                                                        }
                                                        , DriverType);
                                                        
