@@ -413,14 +413,12 @@ namespace IntellectGuiHost.Config.ViewModels
             var token = _closeCts.Token;
             IsInProgress = true;
             IsSavingDataProgress = true;
-            // Lets the UI show the progress state before the save starts.
-            await Task.Yield();
-            // Runs before the try, so a cancellation here escapes this async void method instead
-            // of being caught.
-            token.ThrowIfCancellationRequested();
-
             try
             {
+                // Lets the UI show the progress state before the save starts.
+                await Task.Yield();
+                token.ThrowIfCancellationRequested();
+
                 await _model.SaveDataAsync(token);
                 token.ThrowIfCancellationRequested();
 
