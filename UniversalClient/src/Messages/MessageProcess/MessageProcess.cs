@@ -109,12 +109,14 @@ namespace UniversalClient.Messages.MessageProcess
                 {
                     group = "Все";
                 }
+                // The drivers, which may run under other accounts, only send to the input queue
+                // and only receive from the output queues.
                 if (!MessageQueue.Exists(inputQueue)) 
                 {
                     m_inputQueue = MessageQueue.Create(inputQueue);
                     try
                     {
-                        m_inputQueue.SetPermissions(group, MessageQueueAccessRights.FullControl, AccessControlEntryType.Allow);
+                        m_inputQueue.SetPermissions(group, MessageQueueAccessRights.GenericWrite, AccessControlEntryType.Allow);
                     }
                     catch (Exception ex)
                     {
@@ -132,7 +134,7 @@ namespace UniversalClient.Messages.MessageProcess
                                 m_outputQueues.Add(queue.DriverType, outputQueue);
                                 try
                                 {
-                                    outputQueue.SetPermissions(group, MessageQueueAccessRights.FullControl, AccessControlEntryType.Allow);
+                                    outputQueue.SetPermissions(group, MessageQueueAccessRights.GenericRead, AccessControlEntryType.Allow);
                                 }
                                 catch (Exception ex)
                                 {
@@ -171,7 +173,7 @@ namespace UniversalClient.Messages.MessageProcess
                     try
                     {
                         m_inputDvrHostQueue = MessageQueue.Create(inputQueue);
-                        m_inputDvrHostQueue.SetPermissions(group, MessageQueueAccessRights.FullControl, AccessControlEntryType.Allow);
+                        m_inputDvrHostQueue.SetPermissions(group, MessageQueueAccessRights.GenericWrite, AccessControlEntryType.Allow);
                     }
                     catch (Exception ex)
                     {
@@ -189,7 +191,7 @@ namespace UniversalClient.Messages.MessageProcess
                                 {
                                     MessageQueue outputQueue = MessageQueue.Create(queue.OutputQueue);
                                     m_outputDvrHostQueues.Add(queue.DriverType, outputQueue);
-                                    outputQueue.SetPermissions(group, MessageQueueAccessRights.FullControl, AccessControlEntryType.Allow);
+                                    outputQueue.SetPermissions(group, MessageQueueAccessRights.GenericRead, AccessControlEntryType.Allow);
                                 }
                                 catch(Exception ex)
                                 {
