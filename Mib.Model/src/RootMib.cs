@@ -291,7 +291,8 @@ namespace Mib.Model
                         if (block_end == null)
                         {
                             // A further one-line type is stored too, as the first was.
-                            if (lineRead.IndexOf("::=") > 0 && lineRead.IndexOf("SEQUENCE") == -1 && !lineRead.Contains(" TEXTUAL-CONVENTION"))
+                            commentIndex = lineRead.IndexOf("::=");
+                            if (commentIndex > 0 && lineRead.IndexOf("SEQUENCE", commentIndex) == -1 && !lineRead.Contains(" TEXTUAL-CONVENTION"))
                             {
                                 DataTypes.Add(MibSingleDataType.FromString(lineRead));
                             }
